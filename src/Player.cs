@@ -8,9 +8,6 @@ public class Player : PlayerEntity
 	public bool mute = false;//是否靜音
 	public bool tileVoice = false;//麻雀音效
 	
-	public Record scoringRecord;
-	public Record battleRecord;
-	public Record onlineRecord;	 
 		
 	public Player() : this(true)
 	{

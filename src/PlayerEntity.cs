@@ -10,6 +10,9 @@ public class PlayerEntity
 	public MJHand currentHand;
 	public Record currentRecord;
 	public Record sessionRecord;
+	public Record scoringRecord;
+	public Record battleRecord;
+	public Record onlineRecord;
 	public AIAgent aiAgent;											 
 	
  	public Texture2D photo;		

@@ -25,6 +25,9 @@ public class PlayerInfoView : MonoBehaviour {
 	private static Rect rectOnline = new Rect(500, 15, 235, 95);
 	
 	public delegate void ProcessExitDelegate();
+
+	// SetInfo's types: the scoring record, the battle record, the current record, the online record.
+	public enum Mode { RECORD = 1, RECORD_BATTLE = 2, FULL = 3, SHORT = 4 }
 	
 	private ProcessExitDelegate exitDelegate;
 	

@@ -4,10 +4,274 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using GalleryAndContactBrowser;
+using GoogleMobileAds.Api;
+
+/// <summary>
+/// Shared helpers of every view: the 1024x768 reference layout and its scaling to the screen, drawing,
+/// storage on PlayerPrefs, sounds, and the account keys kept in storage.
+/// </summary>
+public static class Root
+{
+    public const float REF_SCREEN_WIDTH = 1024f;
+    public const float REF_SCREEN_HEIGHT = 768f;
+
+    public const int LANGUAGE_ZH_CHT = LANGUAGE_LIST.LANG_CHINESE;
+
+    public const string REGISTRY_CURRENT_USER = "currentUser";
+    public const string REGISTRY_CURRENT_ACCOUNTTYPE = "currentAccountType";
+    public const string REGISTRY_DEVICE_USER = "deviceUser";
+    public const string REGISTRY_FB_USER = "fbUser";
+    public const string REGISTRY_FB_ID = "fbId";
+    public const string REGISTRY_NORDETIA_USER = "nordetiaUser";
+
+    public static int language;
+    public static float androidDensity = 1f;
+    public static GameObject soundPlayer;
+    public static string debug1 = string.Empty;
+
+    // The calling sheets: "star_1" holds three frames, "star_2" two.
+    public static Dictionary<MJAction, string> imageFileDictionary = new Dictionary<MJAction, string>()
+    {
+        {MJAction.MJ_WIN, "star_1"}, {MJAction.MJ_SELFDRAW, "star_1"}, {MJAction.MJ_KONG, "star_1"},
+        {MJAction.MJ_CHOW, "star_2"}, {MJAction.MJ_PONG, "star_2"}
+    };
+    public static Dictionary<MJAction, int> imageTileDictionary = new Dictionary<MJAction, int>()
+    {
+        {MJAction.MJ_WIN, 0}, {MJAction.MJ_SELFDRAW, 1}, {MJAction.MJ_KONG, 2},
+        {MJAction.MJ_CHOW, 0}, {MJAction.MJ_PONG, 1}
+    };
+
+    static Dictionary<string, Texture2D> images = new Dictionary<string, Texture2D>();
+    static Texture2D quad = new Texture2D(1, 1) { name = "quad" };
+
+    static float ScaleX { get { return Screen.width / REF_SCREEN_WIDTH; } }
+    static float ScaleY { get { return Screen.height / REF_SCREEN_HEIGHT; } }
+    static float Aspect { get { return ScaleY / ScaleX; } }
+
+    //----------------------------------------
+    // storage
+    //----------------------------------------
+    public static bool HasKey(string key) { return PlayerPrefs.HasKey(key); }
+    public static int ReadInt(string key) { return PlayerPrefs.GetInt(key); }
+    public static void WriteInt(string key, int value) { PlayerPrefs.SetInt(key, value); }
+    public static string ReadString(string key) { return PlayerPrefs.GetString(key); }
+    public static void WriteString(string key, string value) { PlayerPrefs.SetString(key, value); }
+
+    // The encrypted variants keep Encrypt_1 of the value under the same key.
+    public static void WriteStringEncrypted(string key, string value) { WriteString(key, Encrypt_1(value)); }
+    public static void WriteIntEncrypted(string key, int value) { WriteStringEncrypted(key, value.ToString()); }
+
+    public static string ReadEncryptedString(string key)
+    {
+        return HasKey(key) ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(ReadString(key))) : string.Empty;
+    }
+
+    public static int ReadEncryptedInt(string key)
+    {
+        int value;
+        return int.TryParse(ReadEncryptedString(key), out value) ? value : 0;
+    }
+
+    public static string Encrypt_1(string text)
+    {
+        return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty));
+    }
+
+    public static string StringToMD5(string text)
+    {
+        byte[] hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(text));
+        return string.Concat(hash.Select(b => b.ToString("x2")));
+    }
+
+    public static void Log(string message)
+    {
+        Debug.Log(message);
+    }
+
+    //----------------------------------------
+    // sounds: "Mute" silences all, "TileVoice" turns the tile names on
+    //----------------------------------------
+    public static void ClickSound()
+    {
+        PlaySound("click");
+    }
+
+    public static void PlaySound(string name)
+    {
+        if (ReadInt("Mute") == 1 || soundPlayer == null)
+            return;
+        soundPlayer.GetComponent<AudioSource>().PlayOneShot(Resources.Load<AudioClip>(name));
+    }
+
+    public static void PlayVoice(Gender_ gender, int aiId, MJAction action)
+    {
+        PlaySound("voice_" + (int)gender + "_" + aiId + "_" + action);
+    }
+
+    public static void PlayTileVoice(Gender_ gender, int aiId, int cardType)
+    {
+        if (ReadInt("TileVoice") == 1)
+            PlaySound("tile_" + (int)gender + "_" + aiId + "_" + cardType);
+    }
+
+    //----------------------------------------
+    // scaling between the reference layout and the screen
+    //----------------------------------------
+    public static Vector2 AdjustedScreenPos(Vector2 screenPos) { return new Vector2(screenPos.x / ScaleX, screenPos.y / ScaleY); }
+    public static Vector2 RecoverPointAspect(Vector2 screenPos) { return AdjustedScreenPos(screenPos); }
+    public static Vector2 ToScreenSize(Vector2 size) { return size * ScaleY; }
+    public static int ConvertedFontSize(int fontSize) { return Mathf.CeilToInt(fontSize * ScaleY); }
+    public static Vector2 ConvertSizeAspect(this Vector2 size) { return new Vector2(size.x * Aspect, size.y); }
+    public static Vector2 ConvertSizeAspect(this Texture2D image) { return ConvertSizeAspect(new Vector2(image.width, image.height)); }
+    public static Rect ConvertRectAspect(Rect rect) { return new Rect(rect.x, rect.y, rect.width * Aspect, rect.height); }
+    public static Vector2 GetDrawSizeRatainAspect(Texture2D image) { return ToScreenSize(new Vector2(image.width, image.height)); }
+
+    static Rect ToScreen(Rect rect)
+    {
+        return new Rect(rect.x * ScaleX, rect.y * ScaleY, rect.width * ScaleX, rect.height * ScaleY);
+    }
+
+    //----------------------------------------
+    // drawing: each returns the drawn rect in reference units, for hit tests
+    //----------------------------------------
+    public static Texture2D LoadImage(string name)
+    {
+        Texture2D image;
+        if (!images.TryGetValue(name, out image))
+            images[name] = image = Resources.Load<Texture2D>(name);
+        return image;
+    }
+
+    public static Rect DrawImage(Texture2D image)
+    {
+        Vector2 size = ConvertSizeAspect(image);
+        return DrawImage(new Vector2((REF_SCREEN_WIDTH - size.x) / 2, (REF_SCREEN_HEIGHT - size.y) / 2), image);
+    }
+
+    public static Rect DrawImage(Vector2 position, Texture2D image)
+    {
+        Vector2 size = ConvertSizeAspect(image);
+        return DrawImage(new Rect(position.x, position.y, size.x, size.y), image);
+    }
+
+    public static Rect DrawImage(Rect rect, Texture2D image)
+    {
+        if (image != null)
+            GUI.DrawTexture(ToScreen(rect), image);
+        return rect;
+    }
+
+    public static Rect DrawImage(Rect rect, Texture2D image, Rect texCoords, bool alphaBlend)
+    {
+        GUI.DrawTextureWithTexCoords(ToScreen(rect), image, texCoords);
+        return rect;
+    }
+
+    public static Rect DrawImageRetainAspectRatio(Vector2 position, Texture2D image)
+    {
+        return DrawImage(position, image);
+    }
+
+    public static Rect DrawImageRetainAspectRatio(Rect rect, Texture2D image)
+    {
+        return DrawImage(ConvertRectAspect(rect), image);
+    }
+
+    public static Rect DrawImageRetainHotizonalRatio(Vector2 position, Texture2D image)
+    {
+        return DrawImage(new Rect(position.x, position.y, image.width, image.height), image);
+    }
+
+    public static Rect DrawTransparentImage(Rect rect, Texture2D image, Rect texCoords, float alpha)
+    {
+        Color color = GUI.color;
+        GUI.color = new Color(color.r, color.g, color.b, alpha);
+        DrawImage(rect, image, texCoords, true);
+        GUI.color = color;
+        return rect;
+    }
+
+    // Nothing is rendered here, so a turned image keeps its rect; the view only sets the turn.
+    public static Rect DrawImageRotate90(MonoBehaviour view, Rect rect, Texture2D image, Rect texCoords) { return DrawImage(rect, image, texCoords, true); }
+    public static Rect DrawImageRotate180(MonoBehaviour view, Rect rect, Texture2D image, Rect texCoords) { return DrawImage(rect, image, texCoords, true); }
+    public static Rect DrawImageRotate270(MonoBehaviour view, Rect rect, Texture2D image, Rect texCoords) { return DrawImage(rect, image, texCoords, true); }
+
+    public static void DrawQuad(Rect rect, Color color)
+    {
+        Color previous = GUI.color;
+        GUI.color = color;
+        GUI.DrawTexture(ToScreen(rect), quad);
+        GUI.color = previous;
+    }
+
+    public static void DrawHorizontalLine(int y, Color color) { DrawQuad(new Rect(0, y, REF_SCREEN_WIDTH, 1), color); }
+    public static void DrawVerticalLine(int x, Color color) { DrawQuad(new Rect(x, 0, 1, REF_SCREEN_HEIGHT), color); }
+
+    // The frame around the medium rectangle ad at the top left; returns its close button.
+    public static Rect DrawAdMobMidiumFrame()
+    {
+        Vector2 size = new Vector2(AdSize.MediumRectangle.Width, AdSize.MediumRectangle.Height) * androidDensity;
+        DrawImage(new Rect(0, 0, size.x, size.y), LoadImage("ad_frame"));
+        Texture2D close = LoadImage("ad_close");
+        return DrawImage(new Vector2(size.x - close.width, 0), close);
+    }
+
+    public static void DrawLabel(Rect rect, string text)
+    {
+        DrawLabel(rect, text, Color.white, 20, TextAnchor.UpperLeft);
+    }
+
+    public static void DrawLabel(Rect rect, string text, Color color, int fontSize, TextAnchor anchor)
+    {
+        GUI.Label(ToScreen(rect), text, Style(color, fontSize, anchor));
+    }
+
+    public static void DrawLabelX(Rect rect, string text, Color color, int fontSize, TextAnchor anchor)
+    {
+        DrawLabel(rect, text, color, fontSize, anchor);
+    }
+
+    // Text wrapped to the rect's width.
+    public static void DrawBox(Rect rect, string text, Color color, int fontSize)
+    {
+        GUIStyle style = Style(color, fontSize, TextAnchor.UpperLeft);
+        style.wordWrap = true;
+        GUI.Label(ToScreen(rect), text, style);
+    }
+
+    public static string DrawTextFieldRetainAspectRatio(Rect rect, string text, int maxLength, GUIStyle style)
+    {
+        return GUI.TextField(ToScreen(ConvertRectAspect(rect)), text, maxLength, style);
+    }
+
+    public static string DrawPasswordFieldRetainAspectRatio(Rect rect, string password, int maxLength, GUIStyle style)
+    {
+        return GUI.PasswordField(ToScreen(ConvertRectAspect(rect)), password, '*', maxLength, style);
+    }
+
+    static GUIStyle Style(Color color, int fontSize, TextAnchor anchor)
+    {
+        GUIStyle style = new GUIStyle();
+        style.fontSize = ConvertedFontSize(fontSize);
+        style.alignment = anchor;
+        style.normal.textColor = color;
+        return style;
+    }
+}
+
+public class LANGUAGE_LIST
+{
+    public const int LANG_NOT_SET = 0;
+    public const int LANG_CHINESE = 1;
+    public const int LANG_ENGLISH = 2;
+}
 
 public class DialogView
 {
     public delegate void ProcessExitDelegate(DialogView dialog,int button);
+
+    // The button index the delegate gets: the left (cancel) button, then the right (OK) one.
+    public enum DIALOG_RESULT { BUTTON_NO = 0, BUTTON_YES = 1 }
     private ProcessExitDelegate exitDelegate;
     private string msg;
     private List<Texture2D> buttons;

@@ -6,7 +6,6 @@ using System;
 
 using com.nordetia.hkmahjong.online;
 
-using GameMode = HKPlayAPI.GameMode;
 
 public class TableView: UnityEngine.MonoBehaviour {
 	private const int SCORE_TICK = 80;
@@ -541,7 +540,7 @@ public class TableView: UnityEngine.MonoBehaviour {
 			if (pHand.picked != null && Card.IsTriple(cards)) {
 				Card card = Card.FindCardFromList(pHand.myCards, cards[0].GetCardType());
 				if (card != null) {
-					kongActions.Add(new MJCommand(MJAction.MJ_KONG_EXTENSION, new List<Card>{card}));
+					kongActions.Add(new MJCommand(MJAction.MJ_KONG, new List<Card>{card}));
 				}
 			}
 		}

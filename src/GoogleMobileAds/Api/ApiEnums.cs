@@ -3,7 +3,8 @@ namespace GoogleMobileAds.Api
 	public enum AdPosition
 	{
 		Top = 0,
-		Bottom = 1
+		Bottom = 1,
+		TopLeft = 2
 	}
 
 	/// <summary>
