@@ -188,7 +188,7 @@ public class AIAgent : MonoBehaviour
             yield break;
         }
 
-        // If the chosen tile matches one of our exposed pongs, it is sent as an MJ_PONG action
+        // If the chosen tile matches one of our exposed pongs, it is sent as an MJ_KONG action
         // with one card. This is how adding to an exposed pong is requested, and onKonging records
         // that the request is pending.
         Card cardToPlay = AgentPlay();
@@ -203,7 +203,7 @@ public class AIAgent : MonoBehaviour
         this.aiHand.myCards.Remove(cardToPlay);
         List<Card> actionCards = new List<Card>();
         actionCards.Add(cardToPlay);
-        MJCommand command = new MJCommand(canAddToPong ? MJAction.MJ_PONG : MJAction.MJ_PLAY, actionCards);
+        MJCommand command = new MJCommand(canAddToPong ? MJAction.MJ_KONG : MJAction.MJ_PLAY, actionCards);
 
         aiAgentDelegate(aiPlayer, command);
         this.aiHand.onKonging = canAddToPong;
