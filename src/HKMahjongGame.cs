@@ -694,6 +694,11 @@ public class HKMahjongGame : MonoBehaviour {
 	void DicingComplete(int exitCode,int[] diceValue){
 
 		Root.Log ("DealingComplete:" + diceValue);
+		// Exit code -1: the player left at the dice, with no dice.
+		if (exitCode == -1) {
+			nextGameDelegate (null);
+			return;
+		}
 
 		//calculate the door
 		door = dealer;
@@ -1238,9 +1243,12 @@ public class HKMahjongGame : MonoBehaviour {
 		//check if it is a valid file
 		if (!Root.HasKey (l_tag + "door"))
 			return false;
-		bool l_useFlowers = (Root.ReadInt ("useFlower") == 1);
+		// The options of the saved hand are the ones stored: a resumed hand keeps its rules.
+		gameMode = (GameMode)Root.ReadInt ("gameMode");
+		minScore = Root.ReadInt ("minimumWinScore");
+		useFlower = (Root.ReadInt ("useFlower") == 1);
 		// A fresh deck is built but not kept. The saved deck list is what gets used.
-		Card.NewDeck (l_useFlowers);
+		Card.NewDeck (useFlower);
 		this.door = Root.ReadInt (l_tag + "door");
 		//the main deck will be restored in original order to carry the deal
 		gameDeck = Card.LoadList (l_tag + "deck");
