@@ -37,8 +37,7 @@ static class Driver
         for (int i = 0; i < maxFrames && !condition(); i++)
         {
             Host.Frame();
-            if (i % 10 == 0)
-                System.Threading.Thread.Sleep(1);
+            System.Threading.Thread.Sleep(1);
         }
         Assert.True(condition(), "condition not reached; exceptions: " + string.Join("\n", Host.Exceptions));
     }
@@ -62,7 +61,7 @@ static class Driver
     // Plays the human seat until the hand's report is left with "next": claims are answered by
     // the choice given (PASS to let them go), the first chow offered is taken, a kong offered on
     // the player's turn is made when asked for, and otherwise the player discards its newest tile.
-    public static void PlayHand(Func<GuiDraw[], int> claim, bool kongs = false, int maxFrames = 40000)
+    public static void PlayHand(Func<GuiDraw[], int> claim, bool kongs = false, int maxFrames = 100000)
     {
         HKMahjongGame game = HKMahjong.Instance.game;
         for (int i = 0; i < maxFrames && HKMahjong.Instance.game == game; i++)

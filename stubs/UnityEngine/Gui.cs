@@ -243,7 +243,7 @@ namespace UnityEngine
         static List<GuiDraw> drawing = new List<GuiDraw>();
         static int fieldIndex;
         static int focusedField = -1;
-        static string typed = string.Empty;
+        static string typed;
 
         public static GUISkin skin { get; private set; } = new GUISkin();
 
@@ -257,7 +257,7 @@ namespace UnityEngine
             drawing = new List<GuiDraw>();
             LastFrame = drawing;
             focusedField = -1;
-            typed = string.Empty;
+            typed = null;
             skin = new GUISkin();
         }
 
@@ -281,10 +281,11 @@ namespace UnityEngine
                 focusedField = hit;
         }
 
-        // The host's side: text typed into the focused field, taken in when the field is next drawn.
+        // The host's side: text typed into the focused field (replacing what it held), taken in when
+        // the field is next drawn.
         public static void Type(string text)
         {
-            typed += text;
+            typed = text;
         }
 
         public static void DrawTexture(Rect position, Texture image)
@@ -320,12 +321,10 @@ namespace UnityEngine
         static string Field(string kind, Rect position, string text, int maxLength)
         {
             bool focused = fieldIndex++ == focusedField;
-            if (focused && typed.Length > 0)
+            if (focused && typed != null)
             {
-                text = (text ?? string.Empty) + typed;
-                if (text.Length > maxLength)
-                    text = text.Substring(0, maxLength);
-                typed = string.Empty;
+                text = typed.Length > maxLength ? typed.Substring(0, maxLength) : typed;
+                typed = null;
             }
             drawing.Add(new GuiDraw { Kind = kind, Rect = position, Text = text, Focused = focused });
             return text;

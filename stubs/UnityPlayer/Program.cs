@@ -1,6 +1,7 @@
 // Stand-in for the engine's player (the host program, not rebuilt): it registers the scenes the game
 // loads by name, loads the first, and runs frames as it reads commands from a file or standard input:
 //   frames N | click X Y | click NAME | drag X1 Y1 X2 Y2 | key Escape | type TEXT | show
+// (type replaces the text of the field last clicked).
 // Coordinates are the reference layout's (1024x768, origin top left). Frames last 1/60 s of real time
 // (RealTime; tests turn it off). Options: --prefs FILE (the PlayerPrefs file), then an optional script.
 using System;
@@ -157,7 +158,8 @@ public static class UnityPlayer
         foreach (GuiDraw draw in GUI.LastFrame)
         {
             Rect r = draw.Rect;
-            string text = draw.Kind == "texture" ? draw.Text : "\"" + draw.Text + "\"";
+            string text = draw.Kind == "texture" ? draw.Text
+                : "\"" + (draw.Kind == "password" ? new string('*', draw.Text.Length) : draw.Text) + "\"";
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} at {2:0.#},{3:0.#} size {4:0.#}x{5:0.#}{6}",
                 draw.Kind, text, r.x, r.y, r.width, r.height, draw.Focused ? " (focused)" : ""));
         }
