@@ -82,7 +82,7 @@ public class ScoreView
     public static Dictionary<HKMahjongScoring, string> HKMJScores_en = new Dictionary<HKMahjongScoring, string> {
         { HKMahjongScoring.GUNG_STEALER, "Robbing the kong" },
         { HKMahjongScoring.HEAVEN, "Heavenly Hand" },
-        { HKMahjongScoring.EARTH, "Heavenly Ready Hand" },
+        { HKMahjongScoring.EARTH, "Earthly Hand" },
         { HKMahjongScoring.CLEAN, "Concealed Hand" },
         { HKMahjongScoring.SELF, "Self-Drawn" },
         { HKMahjongScoring.ON_GUNG, "Add Glory to Gong" },

@@ -115,15 +115,17 @@ public class SettingUserProfileView : SettingItemView {
 		if(rectSoundOn.Contains(position)) {
 			Root.ClickSound();
 			player.mute = !player.mute;
-			// The local setting is written before the server call, so the toggle takes effect even
-			// if the update fails; the result callback does nothing.
+			// The local setting and the profile are stored before the server call, so the toggle
+			// takes effect and is kept even if the update fails; the result callback does nothing.
 			Root.WriteInt("Mute",(player.mute? 1:0));
+			player.ArchiveProfile();
 			UpdateMuteService service = gameObject.AddComponent<UpdateMuteService>();
 			service.StartUpdateMute(player.userid,player.mute,new UpdateMuteService.UpdateDelegate(UpdateMuteResult));
 		} else if(rectTileVoiceOn.Contains(position)) {
 			Root.ClickSound();
 			player.tileVoice = !player.tileVoice;
 			Root.WriteInt("TileVoice",(player.tileVoice?1:0));
+			player.ArchiveProfile();
 			UpdateTileVoiceService service = gameObject.AddComponent<UpdateTileVoiceService>();
 			service.StartUpdateTileVoice(player.userid,player.tileVoice,new UpdateTileVoiceService.UpdateDelegate(UpdateTileVoiceResult));
 		} else if(rectMale.Contains(position)) {
@@ -135,6 +137,7 @@ public class SettingUserProfileView : SettingItemView {
 				player.imageFile = "ai_0";
 				player.photo = Root.LoadImage(player.imageFile);
 			}
+			player.ArchiveProfile();
 			UpdateGenderService service = gameObject.AddComponent<UpdateGenderService>();
 			service.StartUpdateGender(player.userid,Gender_.MALE,new UpdateGenderService.UpdateDelegate(UpdateGenderResult));
 		} else if(rectFemale.Contains(position)) {
@@ -144,6 +147,7 @@ public class SettingUserProfileView : SettingItemView {
 				player.imageFile = "ai_0b";
 				player.photo = Root.LoadImage(player.imageFile);
 			}
+			player.ArchiveProfile();
 			UpdateGenderService service = gameObject.AddComponent<UpdateGenderService>();
 			service.StartUpdateGender(player.userid,Gender_.FEMALE,new UpdateGenderService.UpdateDelegate(UpdateGenderResult));
 		} else if(rectEditPhoto.Contains(position)) {
