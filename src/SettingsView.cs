@@ -365,6 +365,8 @@ public class SettingsView : MonoBehaviour {
 			//登入失敗，無原來正確的帳號可以使用
 			if(nordetiaLoginView != null) {
 				nordetiaLoginView.LoginFailed(resultCode,errString);
+			} else if(registerView != null) {
+				registerView.RegisterFailed();
 			} else {
 				dialog = new DialogView(3, new DialogView.ProcessExitDelegate(ExitFromDialog),false,true);
 			}

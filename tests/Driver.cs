@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -61,12 +62,15 @@ static class Driver
     // Plays the human seat until the hand's report is left with "next": claims are answered by
     // the choice given (PASS to let them go), the first chow offered is taken, a kong offered on
     // the player's turn is made when asked for, and otherwise the player discards its newest tile.
-    public static void PlayHand(Func<GuiDraw[], int> claim, bool kongs = false, int maxFrames = 100000)
+    // Returns the names of all that was drawn meanwhile.
+    public static HashSet<string> PlayHand(Func<GuiDraw[], int> claim, bool kongs = false, int maxFrames = 100000)
     {
         HKMahjongGame game = HKMahjong.Instance.game;
+        HashSet<string> seen = new HashSet<string>();
         for (int i = 0; i < maxFrames && HKMahjong.Instance.game == game; i++)
         {
             Host.Frame();
+            seen.UnionWith(GUI.LastFrame.Select(d => d.Text));
             GuiDraw[] buttons = ClaimButtons();
             MJHand hand = Account.currentPlayer.currentHand;
             if (Drawn("i_next"))
@@ -83,6 +87,7 @@ static class Driver
         }
         Assert.NotSame(game, HKMahjong.Instance.game);
         NoExceptions();
+        return seen;
     }
 
     public static void NoExceptions()

@@ -1,0 +1,98 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SinglePlayerTests
+{
+    static void NewGame(string prefs, params string[] options)
+    {
+        Driver.Start(prefs);
+        Driver.Run("click button_en_1", "frames 2", "click menu_start_en", "frames 2");
+        Driver.Run(options);
+        Driver.Run("click start_go", "frames 2");
+    }
+
+    static Rect DealerMark()
+    {
+        Driver.Until(() => Driver.Drawn("dealer"));
+        return GUI.LastFrame.Last(d => d.Text == "dealer").Rect;
+    }
+
+    [Fact]
+    public void AScoringHandIsPlayedToItsReportAndTheNextHandMovesTheDealer()
+    {
+        NewGame(Driver.NewPrefs());
+        Rect firstDealer = DealerMark();
+        int passes = 0, claims = 0;
+        for (int hand = 0; hand < 6 && (passes == 0 || claims == 0); hand++)
+        {
+            var seen = Driver.PlayHand(buttons =>
+            {
+                bool canClaim = buttons[Driver.PONG].Text == "action_1" || buttons[Driver.CHOW].Text == "action_1";
+                if (passes == 0 || !canClaim)
+                {
+                    passes++;
+                    return Driver.PASS;
+                }
+                claims++;
+                return buttons[Driver.PONG].Text == "action_1" ? Driver.PONG : Driver.CHOW;
+            });
+            Assert.Contains("board_5_p", seen);
+            Assert.Contains("bg_3_p", seen);
+            Assert.Equal(hand + 1, Account.currentPlayer.scoringRecord.matches);
+            if (hand == 0)
+                Assert.NotEqual(firstDealer, DealerMark());
+        }
+        Assert.True(passes > 0 && claims > 0);
+    }
+
+    [Fact]
+    public void AHandLeftAtTheTableIsResumedWithTheSameTilesAfterARestart()
+    {
+        string prefs = Driver.NewPrefs();
+        NewGame(prefs);
+        DealerMark();
+        MJHand hand = Account.currentPlayer.currentHand;
+        Driver.Click(hand.myCards.Last().bounds.center);
+        Driver.Click(hand.myCards.Last().bounds.center);
+        Driver.Run("frames 120");
+        int[] tiles = hand.myCards.Select(c => c.index).ToArray();
+        Driver.Run("click i_menu", "frames 2");
+        Assert.True(Driver.Drawn("menu_start_en"));
+
+        Driver.Start(prefs);
+        Driver.Run("frames 200", "click menu_start_en");
+        Driver.Until(() => Driver.Drawn("i_menu"));
+        Assert.Equal(tiles, Account.currentPlayer.currentHand.myCards.Select(c => c.index).ToArray());
+        Driver.NoExceptions();
+    }
+
+    // The battle option is a tap area of the options panel, at its top left corner (480, 352) + (518, 369).
+    [Fact]
+    public void ABattleStartsFromTheRosterAndEndsWithTheResultItsScoresCallFor()
+    {
+        NewGame(Driver.NewPrefs(), "click 1000 725", "frames 2");
+        Assert.True(Driver.Drawn("start_select"));
+        Driver.Run("click start_go");
+        DealerMark();
+        Account.currentPlayer.battleRecord.score = 0;
+        Driver.PlayHand(buttons => Driver.PASS);
+        if (Account.currentPlayer.battleRecord.score <= 0)
+        {
+            Driver.Run("frames 2");
+            Assert.True(Driver.Drawn("cont_start") && !Driver.Drawn("champion"));
+            Driver.Run("click cont_start", "frames 2");
+            Assert.True(Driver.Drawn("start_select"));
+            Assert.Equal(HKMahjong.INITIAL_BATTLE_SCORE, Account.currentPlayer.battleRecord.score);
+            Driver.Run("click start_go");
+            DealerMark();
+        }
+        AIPlayer[] roster = HKMahjong.Instance.scoringAIProfiles.ToArray();
+        foreach (AIPlayer ai in roster)
+            ai.record.score = 10;
+        for (int hand = 0; hand < 6 && roster.All(ai => ai.record.score > 0); hand++)
+            Driver.PlayHand(buttons => Driver.PASS);
+        Driver.Run("frames 2");
+        Assert.True(roster.All(ai => ai.record.score <= 0) ? Driver.Drawn("champion") : Driver.Drawn("fail_next"));
+    }
+}
