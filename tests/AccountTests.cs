@@ -127,7 +127,7 @@ public class AccountTests
         Driver.NoExceptions();
     }
 
-    static string LoginWithANewDevice(string prefs)
+    public static string LoginWithANewDevice(string prefs)
     {
         string deviceId = Guid.NewGuid().ToString();
         Environment.SetEnvironmentVariable("DEVICE_ID", deviceId);
