@@ -818,7 +818,7 @@ public class HKMahjongGame : MonoBehaviour {
 			l_scores.Add(HKMJScores [HKMahjongScoring.EARTH]);
 
 		//special win : 13 ONES
-		if (Card.Is13Ones(l_hand.myCards)){
+		if (Card.Is13Ones(l_allCards)){
 			l_scores.Add(HKMJScores [HKMahjongScoring.THIRTEEN_1]);
 			return l_scores;
 		}
@@ -1314,6 +1314,7 @@ public class HKMahjongGame : MonoBehaviour {
 				}
 				break;
 			case MJAction.MJ_PLAY:
+				whosTurn = index + 1;
 				command.actionCards [0].player = index;
 				sender.currentHand.myCards.Remove(command.actionCards[0]);
 				discarded = new TransferedCard (players[index], command.actionCards [0]);

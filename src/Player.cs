@@ -21,8 +21,8 @@ public class Player : PlayerEntity
 	{
 		 						
 		 if (loadFromStorage){
-		 	 this.scoringRecord = Record.UnarchiveEncryptedRecord(username+"_s");			 			
-		     this.battleRecord = Record.UnarchiveEncryptedRecord(username+"_b");			 		     						 
+		 	 this.scoringRecord = Record.UnarchiveEncryptedRecord("user_"+userid+"_s");			 			
+		     this.battleRecord = Record.UnarchiveEncryptedRecord("user_"+userid+"_b");			 		     						 
 		 }
 		
 		if (this.scoringRecord == null){
@@ -43,8 +43,8 @@ public class Player : PlayerEntity
 		this.currentRecord = this.scoringRecord;
 						
 		if (loadFromStorage){			
-		    this.scoringRecord.ArchiveRecordEncrypted(username+"_s");  
-            this.battleRecord.ArchiveRecordEncrypted(username+"_b");		
+		    this.scoringRecord.ArchiveRecordEncrypted("user_"+userid+"_s");  
+            this.battleRecord.ArchiveRecordEncrypted("user_"+userid+"_b");		
 		}
 	}
 	

@@ -527,9 +527,8 @@ public class TableView: UnityEngine.MonoBehaviour {
 					myActions.Add(new MJCommand(MJAction.MJ_SELFDRAW, null));
 				}
 				else {
-					// The self-draw warning has no dismiss coroutine, so it stays up until
-					// ShowScore or a discard claim clears it.
 					scoreNotifyTick = NOTIFY_SCORE_NOT_ENOUGH;
+					StartCoroutine(DelayDismissFanWarning());
 				}
 			}
     	}

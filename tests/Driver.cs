@@ -10,6 +10,12 @@ using Xunit;
 // Runs the game as the player does, without the player's real-time pacing, on a prefs file of its own.
 static class Driver
 {
+    // The game reaches the server stand-in through the web client's proxy, fixed at its first request.
+    static Driver()
+    {
+        Assert.NotNull(Server.App);
+    }
+
     public static string NewPrefs()
     {
         return Path.Combine(Path.GetTempPath(), "hk13-" + Guid.NewGuid().ToString("N") + ".prefs");

@@ -12,9 +12,11 @@ public class SinglePlayerTests
         Driver.Run("click start_go", "frames 2");
     }
 
+    // Where the table marks the dealer, once the tiles are dealt.
     static Rect DealerMark()
     {
-        Driver.Until(() => Driver.Drawn("dealer"));
+        Driver.Until(() => HKMahjong.Instance.game.tableView != null);
+        Driver.Run("frames 2");
         return GUI.LastFrame.Last(d => d.Text == "dealer").Rect;
     }
 
@@ -55,7 +57,6 @@ public class SinglePlayerTests
         MJHand hand = Account.currentPlayer.currentHand;
         Driver.Click(hand.myCards.Last().bounds.center);
         Driver.Click(hand.myCards.Last().bounds.center);
-        Driver.Run("frames 120");
         int[] tiles = hand.myCards.Select(c => c.index).ToArray();
         Driver.Run("click i_menu", "frames 2");
         Assert.True(Driver.Drawn("menu_start_en"));
@@ -64,6 +65,7 @@ public class SinglePlayerTests
         Driver.Run("frames 200", "click menu_start_en");
         Driver.Until(() => Driver.Drawn("i_menu"));
         Assert.Equal(tiles, Account.currentPlayer.currentHand.myCards.Select(c => c.index).ToArray());
+        Driver.Run("frames 120");
         Driver.NoExceptions();
     }
 
