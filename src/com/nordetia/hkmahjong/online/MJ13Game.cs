@@ -221,6 +221,7 @@ namespace com.nordetia.hkmahjong.online
 			mjHand.mStraights.Clear ();
 			mjHand.mTrios2.Clear ();
 			mjHand.mScores.Clear ();
+			mjHand.hasSuite = new bool[4];
 
 			bool isSelfDrawn = discarded == null;
 			List<ScoreElement> scores = new List<ScoreElement> (); // the Scoring result
@@ -319,14 +320,14 @@ namespace com.nordetia.hkmahjong.online
 			}
 			if (pos == wind) {
 				if (honorGroups [pos] == 3) {
-					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.DOUBLE_WIND + pos)]);
+					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.HONOR_DOUBLE_EAST + pos)]);
 				}
 			} else {
 				if (honorGroups [pos] == 3) {
-					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.DEAD_WIND + pos)]);
+					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.HONOR_EAST + pos)]);
 				}
 				if (honorGroups [wind] == 3) { // 入场风
-					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.DEAD_WIND + wind)]);
+					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.HONOR_EAST + wind)]);
 				}
 			}
 			if (useFlower) { // 计花牌

@@ -116,7 +116,7 @@ namespace com.nordetia.hkmahjong.online
 					Debug.Log("aiPool.Count=" + aiPoll.Count);
 					int aiIndex = UnityEngine.Random.Range(0, aiPoll.Count);
 					Debug.Log("aiIndex=" + aiIndex);
-					AIPlayer aiPlayer = HKMahjong.Instance.scoringAIProfiles[aiIndex].Clone();
+					AIPlayer aiPlayer = aiPoll[aiIndex].Clone();
 					Debug.Log("aiPlayer=" + aiPlayer.username);
 					aiPoll.RemoveAt(aiIndex);
 					Debug.Log("aiPool.Count=" + aiPoll.Count);
@@ -445,7 +445,7 @@ namespace com.nordetia.hkmahjong.online
 						}
 					}else{
 						int seat = GetLocalSeat(sender==players[0]? players[0] : aiMap[sender])-1;
-						tableView.CallAction(sender, command);
+						tableView.CallAction(sender==players[0]? players[0] : aiMap[sender], command);
 						
 						sender.currentHand.onKonging = true;
 						foreach(Card c in command.actionCards)
@@ -1489,7 +1489,7 @@ namespace com.nordetia.hkmahjong.online
 			if(waitForLaunch){
 				bool gameReady = true;
 				foreach(ExitGames.Client.Photon.LoadBalancing.Player p in gameClient.CurrentRoom.Players.Values){
-					if(p.ID==1)
+					if(p.IsMasterClient)
 						continue;
 					
 					PlayerEntity pp = photonPlayerToMJPlayer[p.ID];
@@ -1999,7 +1999,7 @@ namespace com.nordetia.hkmahjong.online
 		}
 		
 		void ReportResult(int resultCode, JSONNode record){
-			Debug.Log("ReportResult,resultCode=" + resultCode + ",record=" + record.ToString());
+			Debug.Log("ReportResult,resultCode=" + resultCode + ",record=" + (record != null ? record.ToString() : "null"));
 		}
 		
 	    bool IsMaster(){
