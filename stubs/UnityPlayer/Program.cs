@@ -155,6 +155,8 @@ public static class UnityPlayer
     static void Show()
     {
         Console.WriteLine("-- frame " + Time.frameCount + " (" + Host.LoadedLevel + ")");
+        if (WebMediator.IsVisible())
+            Console.WriteLine("webview " + WebMediator.Url);
         foreach (GuiDraw draw in GUI.LastFrame)
         {
             Rect r = draw.Rect;
