@@ -195,18 +195,6 @@ namespace UnityEngine
         public bool wordWrap;
         public GUIStyleState normal = new GUIStyleState();
 
-        public GUIStyle()
-        {
-        }
-
-        public GUIStyle(GUIStyle other)
-        {
-            fontSize = other.fontSize;
-            alignment = other.alignment;
-            wordWrap = other.wordWrap;
-            normal = new GUIStyleState { textColor = other.normal.textColor };
-        }
-
         // No font is rendered: a wide (CJK) character is as wide as the font size, others 0.6 of it.
         public Vector2 CalcSize(GUIContent content)
         {

@@ -76,11 +76,6 @@ namespace UnityEngine
         {
             get { return gameObject.transform; }
         }
-
-        public T GetComponent<T>() where T : Component
-        {
-            return gameObject.GetComponent<T>();
-        }
     }
 
     public class Behaviour : Component

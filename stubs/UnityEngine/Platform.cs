@@ -29,11 +29,6 @@ namespace UnityEngine
             get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
         }
 
-        public static string loadedLevelName
-        {
-            get { return Host.LoadedLevel; }
-        }
-
         public static void LoadLevel(string name)
         {
             Host.LoadLevel(name);
@@ -73,11 +68,6 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
 
         public static float time { get; internal set; }
-
-        public static float deltaTime
-        {
-            get { return Host.FRAME_TIME; }
-        }
     }
 
     public static class Input
