@@ -251,6 +251,17 @@ public class HKMahjong : MonoBehaviour {
 	}
 
 	void StartSession(GameMode mode, List<AIPlayer> opponents) {
+		Seat(mode, opponents);
+		foreach (PlayerEntity p in players)
+			p.sessionRecord = new Record();
+		wind = 0;
+		match = 0;
+		dealer = 1;
+		StartHand(false);
+	}
+
+	// The player on the record of the mode, and the opponents on their own.
+	void Seat(GameMode mode, IEnumerable<AIPlayer> opponents) {
 		gameMode = mode;
 		Player player = Account.currentPlayer;
 		player.currentRecord = mode == GameMode.GAME_MODE_BATTLE ? player.battleRecord : player.scoringRecord;
@@ -259,12 +270,6 @@ public class HKMahjong : MonoBehaviour {
 			ai.currentRecord = ai.record;
 			players.Add(ai);
 		}
-		foreach (PlayerEntity p in players)
-			p.sessionRecord = new Record();
-		wind = 0;
-		match = 0;
-		dealer = 1;
-		StartHand(false);
 	}
 
 	void StartHand(bool fromSave) {
@@ -362,18 +367,11 @@ public class HKMahjong : MonoBehaviour {
 	}
 
 	void ResumeGame() {
-		gameMode = (GameMode)Root.ReadInt(SAVE + "mode");
 		wind = Root.ReadInt(SAVE + "wind");
 		match = Root.ReadInt(SAVE + "match");
 		dealer = Root.ReadInt(SAVE + "dealer");
-		Player player = Account.currentPlayer;
-		player.currentRecord = gameMode == GameMode.GAME_MODE_BATTLE ? player.battleRecord : player.scoringRecord;
-		players = new List<PlayerEntity>{player};
-		foreach (string aiId in Root.ReadString(SAVE + "ai").Split(',')) {
-			AIPlayer ai = battleAIProfiles.First(p => p.aiId == int.Parse(aiId));
-			ai.currentRecord = ai.record;
-			players.Add(ai);
-		}
+		Seat((GameMode)Root.ReadInt(SAVE + "mode"),
+			Root.ReadString(SAVE + "ai").Split(',').Select(aiId => battleAIProfiles.First(ai => ai.aiId == int.Parse(aiId))));
 		foreach (PlayerEntity p in players) {
 			p.UnarchiveSessionRecord();
 			if (p.sessionRecord == null)
