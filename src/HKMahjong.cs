@@ -315,12 +315,14 @@ public class HKMahjong : MonoBehaviour {
 	// The battle goes on unless the player lost, every opponent is out, or some just went out.
 	bool ShowBattleResult() {
 		if (Account.currentPlayer.battleRecord.score <= 0) {
+			EndBattle();
 			BattleLoseView lose = gameObject.AddComponent<BattleLoseView>();
 			lose.ShowBattleLose(RestartBattle);
 			view = lose;
 			return true;
 		}
 		if (battleAIProfiles.All(ai => ai.provisioningStatus == ProvisioningStatus.PROVISION_NPC || ai.record.score <= 0)) {
+			EndBattle();
 			BattleCompleteView complete = gameObject.AddComponent<BattleCompleteView>();
 			complete.ShowComplete(RestartBattle);
 			view = complete;
@@ -339,17 +341,23 @@ public class HKMahjong : MonoBehaviour {
 		return true;
 	}
 
-	// 1: a new battle with every purse full again; 0: back to the menu.
+	// 1: a new battle; 0: back to the menu.
 	void RestartBattle(int code) {
 		Close();
-		if (code != 1)
-			return;
+		if (code == 1)
+			LaunchOption();
+	}
+
+	// The battle has ended: the next one begins with every purse full again and every opponent back.
+	void EndBattle() {
 		Account.currentPlayer.battleRecord.score = INITIAL_BATTLE_SCORE;
 		Account.currentPlayer.currentRecord = Account.currentPlayer.battleRecord;
 		Account.currentPlayer.ArchiveCurrentRecord();
-		foreach (AIPlayer ai in battleAIProfiles)
+		foreach (AIPlayer ai in battleAIProfiles) {
 			ai.ResetScore();
-		LaunchOption();
+			if (ai.provisioningStatus != ProvisioningStatus.PROVISION_NPC)
+				ai.provisioningStatus = ProvisioningStatus.PROVISION_HIDE;
+		}
 	}
 
 	//----------------------------------------

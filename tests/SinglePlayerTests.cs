@@ -70,31 +70,27 @@ public class SinglePlayerTests
     }
 
     // The battle option is a tap area of the options panel, at its top left corner (480, 352) + (518, 369).
+    // A battle lost (the player at 0, passing every claim) ends at its result; the next battle, even
+    // from the menu, begins with every purse full and every opponent back in the roster.
     [Fact]
-    public void ABattleStartsFromTheRosterAndEndsWithTheResultItsScoresCallFor()
+    public void ABattleThatEndedLeavesTheNextBattleToStartAfresh()
     {
         NewGame(Driver.NewPrefs(), "click 1000 725", "frames 2");
         Assert.True(Driver.Drawn("start_select"));
         Driver.Run("click start_go");
         DealerMark();
-        Account.currentPlayer.battleRecord.score = 0;
-        Driver.PlayHand(buttons => Driver.PASS);
-        if (Account.currentPlayer.battleRecord.score <= 0)
-        {
-            Driver.Run("frames 2");
-            Assert.True(Driver.Drawn("cont_start") && !Driver.Drawn("champion"));
-            Driver.Run("click cont_start", "frames 2");
-            Assert.True(Driver.Drawn("start_select"));
-            Assert.Equal(HKMahjong.INITIAL_BATTLE_SCORE, Account.currentPlayer.battleRecord.score);
-            Driver.Run("click start_go");
-            DealerMark();
-        }
         AIPlayer[] roster = HKMahjong.Instance.scoringAIProfiles.ToArray();
-        foreach (AIPlayer ai in roster)
-            ai.record.score = 10;
-        for (int hand = 0; hand < 6 && roster.All(ai => ai.record.score > 0); hand++)
-            Driver.PlayHand(buttons => Driver.PASS);
+        Account.currentPlayer.battleRecord.score = 0;
+        roster[0].record.score = 0;
+        Driver.PlayHand(buttons => Driver.PASS);
         Driver.Run("frames 2");
-        Assert.True(roster.All(ai => ai.record.score <= 0) ? Driver.Drawn("champion") : Driver.Drawn("fail_next"));
+        Assert.True(Driver.Drawn("cont_start") && !Driver.Drawn("champion"));
+        Driver.Run("click cont_menu", "frames 2", "click menu_start_en", "frames 2", "click start_go", "frames 2");
+        Assert.True(Driver.Drawn("start_select"));
+        Assert.Equal(HKMahjong.INITIAL_BATTLE_SCORE, Account.currentPlayer.battleRecord.score);
+        Assert.All(roster, ai => Assert.Equal(ProvisioningStatus.PROVISION_SHOWUP, ai.provisioningStatus));
+        Driver.Run("click start_go");
+        DealerMark();
+        Driver.NoExceptions();
     }
 }
