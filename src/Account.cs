@@ -20,7 +20,6 @@ public class Account : MonoBehaviour
 	private ProcessLoginDelegate loginDelegate;
 	private LoginService loginService;
 	private RegisterService registerService;
-	private RecordService recordService;
 
 	public void SetDelegate(ProcessLoginDelegate _delegate)
 	{
@@ -64,11 +63,11 @@ public class Account : MonoBehaviour
 		return loginService;
 	}
 
+	// A service of its own for each request: RecordService hands every answer to its one delegate, so
+	// each answer reaches only the player it was asked for.
 	private RecordService Records()
 	{
-		if (recordService == null)
-			recordService = gameObject.AddComponent<RecordService>();
-		return recordService;
+		return gameObject.AddComponent<RecordService>();
 	}
 
 	private void LoginResult(int resultCode, Player player, bool syncRecordNeeded, bool uploadRecordNeeded)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using com.nordetia.hkmahjong.online;
@@ -30,6 +31,7 @@ public class HKMahjong : MonoBehaviour {
 	MonoBehaviour view;
 	DialogView dialog;
 	bool helpShown;
+	string photoFile, photoLoading;
 
 	GameObject handObject;
 	GameMode gameMode;
@@ -87,11 +89,12 @@ public class HKMahjong : MonoBehaviour {
 	}
 
 	// The accounts stored by earlier logins; without one the player is a guest on the device account.
+	// The e-mail account in use is the current user (a registration stores only that one).
 	void RestoreAccount() {
+		int accountType = Root.ReadInt(Root.REGISTRY_CURRENT_ACCOUNTTYPE);
 		Account.devicePlayer = Player.UnArchive(Root.ReadString(Root.REGISTRY_DEVICE_USER)) ?? new Player();
 		Account.fbPlayer = Player.UnArchive(Root.ReadString(Root.REGISTRY_FB_USER));
-		Account.nordetiaPlayer = Player.UnArchive(Root.ReadString(Root.REGISTRY_NORDETIA_USER));
-		int accountType = Root.ReadInt(Root.REGISTRY_CURRENT_ACCOUNTTYPE);
+		Account.nordetiaPlayer = Player.UnArchive(Root.ReadString(accountType == 1 ? Root.REGISTRY_CURRENT_USER : Root.REGISTRY_NORDETIA_USER));
 		Account.currentPlayer = (accountType == 1 ? Account.nordetiaPlayer : accountType == 2 ? Account.fbPlayer : null)
 			?? Account.devicePlayer;
 	}
@@ -109,6 +112,7 @@ public class HKMahjong : MonoBehaviour {
 	}
 
 	void Update () {
+		LoadPhoto(Account.currentPlayer);
 		if (view is HelpView) {
 			helpShown |= WebMediator.IsVisible();
 			if (Input.GetKeyUp(KeyCode.Escape) || helpShown && !WebMediator.IsVisible()) {
@@ -133,8 +137,6 @@ public class HKMahjong : MonoBehaviour {
 			return;
 		GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), Root.LoadImage("bg"));
 		Player player = Account.currentPlayer;
-		if (player.photo == null && !string.IsNullOrEmpty(player.imageFile) && !player.imageFile.StartsWith("http"))
-			player.photo = Root.LoadImage(player.imageFile);
 		if (player.photo != null)
 			Root.DrawImage(new Rect(20, 20, 100, 100), player.photo);
 		Root.DrawLabel(new Rect(130, 30, 400, 40), player.username, Color.white, 28, TextAnchor.UpperLeft);
@@ -152,6 +154,38 @@ public class HKMahjong : MonoBehaviour {
 		}
 		if (dialog != null)
 			dialog.Draw();
+	}
+
+	// The player's photo, for the menu, the profile and the table: a picture of the game's, or one on
+	// the server, loaded as Room.GetPhoto loads the online players'.
+	void LoadPhoto(Player player) {
+		if (string.IsNullOrEmpty(player.imageFile) || player.photo != null && player.imageFile == photoFile)
+			return;
+		if (PlayerEntity.photoCenter.ContainsKey(player.imageFile))
+			player.photo = PlayerEntity.photoCenter[player.imageFile];
+		else if (!player.imageFile.StartsWith("http"))
+			player.photo = Root.LoadImage(player.imageFile);
+		else {
+			if (photoLoading != player.imageFile) {
+				photoLoading = player.imageFile;
+				StartCoroutine(GetPhoto(player));
+			}
+			return;
+		}
+		photoFile = player.imageFile;
+	}
+
+	IEnumerator GetPhoto(Player player) {
+		WWW www = new WWW(player.imageFile);
+		yield return www;
+		if (!string.IsNullOrEmpty(www.error)) {
+			print("GetPhoto error:" + www.error);
+			yield return new WaitForSeconds(30.0f);
+			photoLoading = null;
+		} else {
+			player.photo = www.texture;
+			PlayerEntity.photoCenter[player.imageFile] = player.photo;
+		}
 	}
 
 	void Released(Vector2 position) {

@@ -89,7 +89,7 @@ public static class Root
     }
 
     //----------------------------------------
-    // sounds: "Mute" silences all, "TileVoice" turns the tile names on
+    // sounds: the current player's mute silences all, its tile voice turns the tile names on
     //----------------------------------------
     public static void ClickSound()
     {
@@ -98,7 +98,7 @@ public static class Root
 
     public static void PlaySound(string name)
     {
-        if (ReadInt("Mute") == 1 || soundPlayer == null)
+        if (Account.currentPlayer.mute || soundPlayer == null)
             return;
         soundPlayer.GetComponent<AudioSource>().PlayOneShot(Resources.Load<AudioClip>(name));
     }
@@ -110,7 +110,7 @@ public static class Root
 
     public static void PlayTileVoice(Gender_ gender, int aiId, int cardType)
     {
-        if (ReadInt("TileVoice") == 1)
+        if (Account.currentPlayer.tileVoice)
             PlaySound("tile_" + (int)gender + "_" + aiId + "_" + cardType);
     }
 

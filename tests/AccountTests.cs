@@ -75,7 +75,8 @@ public class AccountTests
     public void ANewEmailIsRegisteredOnceBothPasswordsAgree()
     {
         string email = NewEmail();
-        OpenAccounts(Driver.NewPrefs());
+        string prefs = Driver.NewPrefs();
+        OpenAccounts(prefs);
         EnterEmail(email);
         Wait("login_btn_register");
         Driver.Run("click login_btn_register", "frames 2");
@@ -88,6 +89,11 @@ public class AccountTests
         Assert.Equal(1, Root.ReadInt(Root.REGISTRY_CURRENT_ACCOUNTTYPE));
         Assert.Equal(0, (int)Server.Post("login", "site", "1", "email", Root.Encrypt_1(email), "password", Root.Encrypt_1("secret"))["resultCode"]);
         Driver.NoExceptions();
+
+        Driver.Start(prefs);
+        Driver.Run("frames 200");
+        Assert.Equal("Nova", Account.currentPlayer.username);
+        Assert.Same(Account.nordetiaPlayer, Account.currentPlayer);
     }
 
     [Fact]
@@ -124,6 +130,15 @@ public class AccountTests
         Wait("Switch account to : Lin");
         Assert.Equal(1, Root.ReadInt(Root.REGISTRY_CURRENT_ACCOUNTTYPE));
         Assert.Same(Account.nordetiaPlayer, Account.currentPlayer);
+
+        // The device's record, uploaded at its next login, stays the device's.
+        Account.devicePlayer.scoringRecord.matches = 2;
+        Driver.Run("click ask_exit_ok", "frames 2", "click login_btn_local");
+        string deviceUser = Account.devicePlayer.userid;
+        Driver.Until(() => (int)Server.Get("records/" + deviceUser + "?gameMode=0&token=" + Uri.EscapeDataString(Root.Encrypt_1(deviceUser)))["matches"] == 2, 3000);
+        System.Threading.Thread.Sleep(300);
+        Driver.Run("frames 2");
+        Assert.Equal(0, Account.nordetiaPlayer.scoringRecord.matches);
         Driver.NoExceptions();
     }
 

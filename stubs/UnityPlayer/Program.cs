@@ -44,10 +44,10 @@ public static class UnityPlayer
 
     static void Frame()
     {
-        long due = clock.ElapsedMilliseconds + (long)(1000 * Host.FRAME_TIME);
+        double due = clock.Elapsed.TotalMilliseconds + 1000 * Host.FRAME_TIME;
         Host.Frame();
-        if (RealTime && clock.ElapsedMilliseconds < due)
-            Thread.Sleep((int)(due - clock.ElapsedMilliseconds));
+        if (RealTime && clock.Elapsed.TotalMilliseconds < due)
+            Thread.Sleep((int)Math.Ceiling(due - clock.Elapsed.TotalMilliseconds));
     }
 
     // A run of the game from its first scene, on the prefs file given.
@@ -114,7 +114,7 @@ public static class UnityPlayer
                 Frame();
                 break;
             case "type":
-                GUI.Type(line.Substring(line.IndexOf(' ') + 1));
+                GUI.Type(words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1) : string.Empty);
                 Frame();
                 break;
             case "show":
