@@ -39,9 +39,14 @@ public class Account : MonoBehaviour
 		Login().LoginAndroidRequest(LoginResult);
 	}
 
+	// Signs in with Facebook, keeps the profile it hands back, and logs in with it; a cancelled
+	// sign-in sends no profile, which the server refuses.
 	public void FBLogin()
 	{
-		Login().LoginFBRequest(LoginResult);
+		string fbProfile = FacebookSignIn.SignIn();
+		if (fbProfile != null)
+			Root.WriteString("fbProfile", fbProfile);
+		Login().LoginFBRequest(fbProfile ?? string.Empty, LoginResult);
 	}
 
 	public void LoginWithNordeTiaMJ(string email, string password)

@@ -142,6 +142,30 @@ public class AccountTests
         Driver.NoExceptions();
     }
 
+    // Facebook signs in the user that FACEBOOK_USER names, the same account on every device; with no
+    // such setting the sign-in is cancelled and the login fails.
+    [Fact]
+    public void AFacebookLoginSignsInTheUserTheSettingNamesOnEveryDevice()
+    {
+        string name = "Fiona " + NewEmail();
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", null);
+        OpenAccounts(Driver.NewPrefs());
+        Driver.Run("click login_btn_fb");
+        Wait("Cannot connect to server!");
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", name);
+        Driver.Run("click ask_exit_ok", "frames 2", "click login_btn_fb");
+        Wait("Switch account to : " + name);
+        Assert.Equal(2, Root.ReadInt(Root.REGISTRY_CURRENT_ACCOUNTTYPE));
+        string userid = Account.currentPlayer.userid;
+
+        OpenAccounts(Driver.NewPrefs());
+        Driver.Run("click login_btn_fb");
+        Wait("Switch account to : " + name);
+        Environment.SetEnvironmentVariable("FACEBOOK_USER", null);
+        Assert.Equal(userid, Account.currentPlayer.userid);
+        Driver.NoExceptions();
+    }
+
     public static string LoginWithANewDevice(string prefs)
     {
         string deviceId = Guid.NewGuid().ToString();
