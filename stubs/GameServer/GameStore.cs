@@ -53,6 +53,7 @@ sealed class GameStore
 {
     const string ImageBase = "http://game.example:8080/MJ13/rest/images/";
     const int PointsPerProduct = 100;
+    const int InitialOnlineScore = 1000; // HKMahjong.INITIAL_ONLINE_SCORE
 
     readonly object gate = new();
     readonly Dictionary<string, Account> accounts = new();
@@ -362,18 +363,46 @@ sealed class GameStore
             return name == null ? null : images.GetValueOrDefault(name);
     }
 
+    // gameReport (Room.GameResultJSON): only the master's table reports a hand, with every seat's score for it,
+    // so the hand counts once for the online record of each player in it that has an account here (AI seats
+    // have none), as Room counts it on the table: the hand's score, a match, a win (and a self-draw when result
+    // is 2) for the winner, a loss for the loser. A first online record starts from the game's initial online
+    // score. The answer is the reporter's online record.
     public JsonObject GameReport(string userId, string token, string gameResult)
     {
         lock (gate)
         {
             if (userId == null || token == null || tokens.GetValueOrDefault(token) != userId)
                 return Result(Code.Denied);
-            if (string.IsNullOrEmpty(gameResult))
+            JsonObject json = null;
+            try { json = JsonNode.Parse(gameResult ?? "") as JsonObject; } catch (System.Text.Json.JsonException) { }
+            if (json?["players"] is not JsonArray players)
                 return Result(Code.BadRequest);
             reports.Add((userId, gameResult, DateTime.UtcNow));
-            return Result(Code.Ok);
+            foreach (JsonNode player in players)
+            {
+                string id = Text(player?["player"]);
+                if (id == null || !accounts.ContainsKey(id))
+                    continue;
+                Record r = OnlineRecord(id);
+                r.Score += Int(player["score"]);
+                r.Matches++;
+                if (Text(json["winner"]) == id)
+                {
+                    r.Wins++;
+                    if (Int(json["result"]) == 2)
+                        r.SelfDraws++;
+                }
+                if (Text(json["loser"]) == id)
+                    r.Losses++;
+                records[1][id] = r;
+            }
+            return RecordJson(OnlineRecord(userId));
         }
     }
+
+    Record OnlineRecord(string userId) =>
+        records[1].GetValueOrDefault(userId) ?? new Record { Score = InitialOnlineScore };
 
     // iab: a purchase counts only once the order was marked paid (MarkOrderPaid, a test's own call).
     // Points for a product: the number its name ends with (e.g. "points500" -> 500), else PointsPerProduct.
