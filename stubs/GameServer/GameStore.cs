@@ -104,8 +104,7 @@ sealed class GameStore
     {
         if (string.IsNullOrEmpty(profile))
             return Result(Code.BadRequest);
-        JsonObject json = null;
-        try { json = JsonNode.Parse(profile) as JsonObject; } catch (System.Text.Json.JsonException) { }
+        JsonObject json = ParseObject(profile);
         string key = Text(json?["id"]) ?? profile;
         if (!byFacebook.TryGetValue(key, out string id))
         {
@@ -196,8 +195,7 @@ sealed class GameStore
                 return Result(Code.Denied);
             if (!TryMode(gameMode, out int mode))
                 return Result(Code.BadRequest);
-            JsonObject json = null;
-            try { json = JsonNode.Parse(record ?? "") as JsonObject; } catch (System.Text.Json.JsonException) { }
+            JsonObject json = ParseObject(record);
             if (json == null)
                 return Result(Code.BadRequest);
             Record r = records[mode].GetValueOrDefault(userId) ?? new Record();
@@ -374,8 +372,7 @@ sealed class GameStore
         {
             if (userId == null || token == null || tokens.GetValueOrDefault(token) != userId)
                 return Result(Code.Denied);
-            JsonObject json = null;
-            try { json = JsonNode.Parse(gameResult ?? "") as JsonObject; } catch (System.Text.Json.JsonException) { }
+            JsonObject json = ParseObject(gameResult);
             if (json?["players"] is not JsonArray players)
                 return Result(Code.BadRequest);
             reports.Add((userId, gameResult, DateTime.UtcNow));
@@ -549,6 +546,13 @@ sealed class GameStore
             return null;
         try { return Encoding.UTF8.GetString(Convert.FromBase64String(encoded)); }
         catch (FormatException) { return null; }
+    }
+
+    // A JSON object sent as text; null when absent, malformed or not an object.
+    static JsonObject ParseObject(string text)
+    {
+        try { return JsonNode.Parse(text ?? "") as JsonObject; }
+        catch (System.Text.Json.JsonException) { return null; }
     }
 
     // A JSON value as text (strings as they are, numbers as written).
