@@ -313,7 +313,7 @@ public class LoginService : MonoBehaviour {
 
 
 				player = Account.nordetiaPlayer;
-				if(player != null ){
+				if(player != null && player.userid.Equals(userid)){
 					int matches = int.Parse((string)account["matches"]);
 					bool modified = false;
 					if(player.scoringRecord.matches != matches){

@@ -113,10 +113,10 @@ public class AccountTests
     [Fact]
     public void AnEmailAccountIsSwitchedBackToOnlyWithItsPassword()
     {
-        string email = NewEmail();
-        Server.Register(email, "secret", "Lin");
+        string email = NewEmail(), prefs = Driver.NewPrefs();
+        string lin = (string)Server.Register(email, "secret", "Lin")["account"]["accountid"];
         Environment.SetEnvironmentVariable("DEVICE_ID", Guid.NewGuid().ToString());
-        OpenAccounts(Driver.NewPrefs());
+        OpenAccounts(prefs);
         Driver.Run("click login_btn_local");
         Wait("Connected with account: ");
         Assert.Equal(3, Root.ReadInt(Root.REGISTRY_CURRENT_ACCOUNTTYPE));
@@ -139,7 +139,29 @@ public class AccountTests
         System.Threading.Thread.Sleep(300);
         Driver.Run("frames 2");
         Assert.Equal(0, Account.nordetiaPlayer.scoringRecord.matches);
+
+        // A second e-mail account on this device is a player of its own, also after a restart.
+        string email2 = NewEmail();
+        string ned = (string)Server.Register(email2, "secret", "Ned")["account"]["accountid"];
+        Driver.Run("click ask_exit_ok", "frames 2");
+        LogIn(email2, "Ned");
+        Assert.Equal(ned, Account.currentPlayer.userid);
+        Assert.Equal("Lin", Player.UnArchive(lin).username);
+        Driver.Start(prefs);
+        Driver.Run("frames 200");
+        Assert.Equal("Ned", Account.currentPlayer.username);
+        Driver.Run("click menu_settings_en", "frames 10", "click 770 502", "frames 2");
+        LogIn(email, "Lin");
+        Assert.Equal(lin, Account.currentPlayer.userid);
         Driver.NoExceptions();
+    }
+
+    static void LogIn(string email, string name)
+    {
+        EnterEmail(email);
+        Wait("login_forget");
+        Driver.Run("click 700 570", "type secret", "click login_btn_ok");
+        Wait("Switch account to : " + name);
     }
 
     // Facebook signs in the user that FACEBOOK_USER names, the same account on every device; with no
