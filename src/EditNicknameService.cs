@@ -7,7 +7,7 @@ public class EditNicknameService : MonoBehaviour {
 	public delegate void UpdateDelegate(int resultCode, string nickname);
 	private UpdateDelegate updateDelegate;
 
-	private static readonly string url = "http://mj.example:8080/MJ13/rest/editNickname";
+	private static readonly string url = "https://mj.example:8080/MJ13/rest/editNickname";
 
 	// Use this for initialization
 	void Start ()

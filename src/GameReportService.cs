@@ -6,7 +6,7 @@ public class GameReportService : MonoBehaviour {
 
 	public delegate void ReportDelegate(int resultCode, JSONNode record);
 
-	private static readonly string REPORT_URL = "http://mj.example:8080/MJ13/rest/gameReport";
+	private static readonly string REPORT_URL = "https://mj.example:8080/MJ13/rest/gameReport";
 	
 	private ReportDelegate reportDelegate;
 

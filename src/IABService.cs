@@ -8,7 +8,7 @@ using SimpleJSON;
 public class IABService : MonoBehaviour {
 	public delegate void IABDelegate(int resultCode, string product, int point);
 	IABService.IABDelegate iabDelegate;
-	private static readonly string url = "http://mj-server.example:8080/MJ13/rest/iab";
+	private static readonly string url = "https://mj-server.example:8080/MJ13/rest/iab";
 
 	public void StartIABService(string userid, string product, string orderId, IABDelegate aDelegate){
 		this.iabDelegate = aDelegate;

@@ -19,11 +19,11 @@ public class LoginService : MonoBehaviour {
 	public delegate void LoginResultDelegate(int resultCode,  Player player, bool syncRecordNeeded, bool uploadRecordNeeded);
 
 	LoginService.LoginResultDelegate resultDelegate;
-	private static readonly string loginURL = "http://mj-server.example:8080/MJ13/rest/login";
+	private static readonly string loginURL = "https://mj-server.example:8080/MJ13/rest/login";
 
 	public delegate void ResetPasswordDelegate(int resultCode);
 	LoginService.ResetPasswordDelegate resetPasswordDelegate;
-	private static readonly string resetPasswordURL = "http://mj-server.example:8080/MJ13/rest/resetPassword";
+	private static readonly string resetPasswordURL = "https://mj-server.example:8080/MJ13/rest/resetPassword";
 
 
 	void Start()
@@ -81,7 +81,7 @@ public class LoginService : MonoBehaviour {
 		}
 		else
 		{
-			print (  "LoginToGameServer result:" + www.text);
+			print (  "LoginToGameServer result received");
 			JSONNode loginResult = JSON.Parse(www.text);
 			print("result:"+loginResult["resultCode"]);
 			bool syncRecordNeeded = false;
@@ -193,7 +193,7 @@ public class LoginService : MonoBehaviour {
 		else
 		{   
 
-			print (   "HK13MJ:LoginToServerAndroid result:" + www.text);
+			print (   "HK13MJ:LoginToServerAndroid result received");
 			JSONNode loginResult = JSON.Parse(www.text);
 			print("result:"+loginResult["resultCode"]);
 			bool syncRecordNeeded = false;
@@ -294,7 +294,7 @@ public class LoginService : MonoBehaviour {
 		}
 		else
 		{
-			print (   "LoginToServerNordeTiaMJ result:" + www.text);
+			print (   "LoginToServerNordeTiaMJ result received");
 			JSONNode loginResult = JSON.Parse(www.text);
 			print("result:"+loginResult["resultCode"]);
 			bool syncRecordNeeded = false;

@@ -25,17 +25,17 @@ public class Rank{
 public class RankService : MonoBehaviour {
 	
 	private static readonly string ranksURL 
-		= "http://game-server.example:8080/MJ13/rest/ranks";
+		= "https://game-server.example:8080/MJ13/rest/ranks";
 	private static readonly string ranksURLOnline 
-		= "http://game-server.example:8080/MJ13/rest/ranksOnline";
+		= "https://game-server.example:8080/MJ13/rest/ranksOnline";
 	private static readonly string scoringForceURL 
-		= "http://game-server.example:8080/MJ13/rest/scoringForces";
+		= "https://game-server.example:8080/MJ13/rest/scoringForces";
 	
 	private static readonly string winForceURL 
-		= "http://game-server.example:8080/MJ13/rest/winForces";
+		= "https://game-server.example:8080/MJ13/rest/winForces";
 	
 	private static readonly string selfDrawForceURL 
-		= "http://game-server.example:8080/MJ13/rest/selfdrawForces";
+		= "https://game-server.example:8080/MJ13/rest/selfdrawForces";
 	
 	private static readonly string[] urls = {
 		ranksURL,

@@ -6,7 +6,7 @@ using P31RestKit;
 
 public class RecordService : MonoBehaviour {
 	private static readonly string RECORD_URL
-		= "http://game-server.example:8080/MJ13/rest/records";
+		= "https://game-server.example:8080/MJ13/rest/records";
 	
 	private RecordResultDelegate resultDelegate;
 

@@ -14,7 +14,7 @@ public class RegisterService : MonoBehaviour {
 	public const int REGISTER_ASKFOR_NICKNAME = 1;
 	
 	private static readonly string url 
-		= "http://game-server.example:8080/MJ13/rest/register";
+		= "https://game-server.example:8080/MJ13/rest/register";
 	private RegisterResultDelegate resultDelegate;
 			
 	// Use this for initialization
@@ -56,7 +56,7 @@ public class RegisterService : MonoBehaviour {
 		     print("LoginToServerAndroid error:"+ www.error);
 			 resultDelegate(REGISTER_FAIL, null);
 		} else {	
-		     print("RegisterToServerNordeTiaMJ result:"+ www.text);
+		     print("RegisterToServerNordeTiaMJ result received");
 			 var registerResult = SimpleJSON.JSON.Parse(www.text);
 			 print("result:"+(string)registerResult["resultCode"]);
 			 var resultCode = int.Parse((string)registerResult["resultCode"]);

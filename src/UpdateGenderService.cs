@@ -9,7 +9,7 @@ public class UpdateGenderService : MonoBehaviour
 
 	private UpdateDelegate updateDelegate;
 
-	private static readonly string url= "http://game.example:8080/MJ13/rest/updateGender";
+	private static readonly string url= "https://game.example:8080/MJ13/rest/updateGender";
 
 	public void StartUpdateGender(string userid,Gender_ gender,UpdateDelegate aDelegate)
 	{

@@ -9,7 +9,7 @@ public class UpdateMuteService : MonoBehaviour
 
 	private UpdateDelegate updateDelegate;
 
-	private static readonly string url= "http://game.example:8080/MJ13/rest/updateMute";
+	private static readonly string url= "https://game.example:8080/MJ13/rest/updateMute";
 
 	public void StartUpdateMute(string userid,bool mute,UpdateDelegate aDelegate)
 	{

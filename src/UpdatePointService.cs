@@ -9,7 +9,7 @@ public class UpdatePointService : MonoBehaviour
 
 	private UpdateDelegate updateDelegate;
 
-	private static readonly string url= "http://game.example:8080/MJ13/rest/updatePoint";
+	private static readonly string url= "https://game.example:8080/MJ13/rest/updatePoint";
 
 	public void StartUpdatePoint(string userid,int point,UpdateDelegate aDelegate)
 	{

@@ -7,7 +7,7 @@ public class UpdateTileVoiceService : MonoBehaviour
 	
 	public delegate void UpdateDelegate(int resultCode,bool mute);	
 	private UpdateDelegate updateDelegate;	
-	private static readonly string url= "http://game.example:8080/MJ13/rest/updateTileVoice";	
+	private static readonly string url= "https://game.example:8080/MJ13/rest/updateTileVoice";	
 
 	public void StartUpdateTileVoice(string userid,bool tileVoice,UpdateDelegate aDelegate)
 	{

@@ -4,7 +4,7 @@ using SimpleJSON;
 
 public class UploadService : MonoBehaviour {
 
-	private static readonly string url= "http://game.example:8080/MJ13/rest/uploadUserImage";
+	private static readonly string url= "https://game.example:8080/MJ13/rest/uploadUserImage";
 
 	// Use this for initialization
 	void Start () {

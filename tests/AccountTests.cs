@@ -9,30 +9,35 @@ using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using Xunit;
 
-// The game's server stand-in, started once on a free loopback port; the game reaches it as its proxy.
+// The game's server stand-in, started once on a free loopback port; the game reaches it as its proxy, and so
+// do these requests, in the game's own web requests (TLS only).
 static class Server
 {
     public static readonly WebApplication App = GameServerHost.Start(0);
-    static readonly HttpClient client;
 
     static Server()
     {
         HttpClient.DefaultProxy = new WebProxy(App.Urls.First());
-        client = new HttpClient();
     }
 
     public static JsonNode Post(string path, params string[] fields)
     {
-        var form = new List<KeyValuePair<string, string>>();
+        WWWForm form = new WWWForm();
         for (int i = 0; i < fields.Length; i += 2)
-            form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-        HttpResponseMessage answer = client.PostAsync("http://game.example:8080/MJ13/rest/" + path, new FormUrlEncodedContent(form)).Result;
-        return JsonNode.Parse(answer.Content.ReadAsStringAsync().Result);
+            form.AddField(fields[i], fields[i + 1]);
+        return Answer(new WWW("https://game.example:8080/MJ13/rest/" + path, form));
     }
 
     public static JsonNode Get(string path)
     {
-        return JsonNode.Parse(client.GetStringAsync("http://game.example:8080/MJ13/rest/" + path).Result);
+        return Answer(new WWW("https://game.example:8080/MJ13/rest/" + path));
+    }
+
+    static JsonNode Answer(WWW www)
+    {
+        while (!www.isDone)
+            System.Threading.Thread.Sleep(1);
+        return JsonNode.Parse(www.text);
     }
 
     public static JsonNode Register(string email, string password, string nickname)

@@ -120,6 +120,8 @@ public class OnlineTests
         Assert.Equal(results[a][0], results[b][0]);
         Assert.Equal(results[a].Skip(1).OrderBy(s => s, StringComparer.Ordinal), results[b].Skip(1).OrderBy(s => s, StringComparer.Ordinal));
         Assert.Contains("ReportResult,resultCode=0,record={\"resultCode\":0,", a.Log);
+        // The login answer's token is kept, not written to the log.
+        Assert.DoesNotContain("\"token\"", a.Log + b.Log);
         System.Text.Json.Nodes.JsonNode rank = Server.Get("ranksOnline/" + Regex.Match(a.Log, @"(?m)^userid:(\d+)").Groups[1].Value);
         Assert.True((int)rank["rank"] >= 1);
         Assert.Equal(1, (int)rank["matches"]);

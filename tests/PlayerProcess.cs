@@ -11,7 +11,7 @@ using Xunit;
 
 // A player process (tests/OnlinePlayer: the player without real-time pacing) on a prefs file of its own,
 // driven through its commands: the online test needs two clients, and the engine stand-in's state is
-// process-wide. Settings reach it as the README's start does: PHOTON_SERVER, HTTP_PROXY, DEVICE_ID.
+// process-wide. Settings reach it as the README's start does: PHOTON_SERVER, HTTPS_PROXY, DEVICE_ID.
 class PlayerProcess : IDisposable
 {
     readonly Process process;
@@ -34,7 +34,7 @@ class PlayerProcess : IDisposable
         start.ArgumentList.Add("--prefs");
         start.ArgumentList.Add(prefs);
         start.Environment["PHOTON_SERVER"] = roomServer;
-        start.Environment["HTTP_PROXY"] = gameServer;
+        start.Environment["HTTPS_PROXY"] = gameServer;
         start.Environment["DEVICE_ID"] = Guid.NewGuid().ToString();
         process = Process.Start(start);
         process.ErrorDataReceived += (sender, e) => { lock (log) log.AppendLine(e.Data); };

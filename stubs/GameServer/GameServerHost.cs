@@ -1,12 +1,19 @@
 // Stand-in for the game's HTTP server (not rebuilt): the endpoints under /MJ13/rest/ that the services in src/
-// call, served on 127.0.0.1 only. The game reaches it as an HTTP proxy (HTTP_PROXY=http://127.0.0.1:PORT), so
-// requests carry absolute URLs on the game's hosts; routing is by path only, the host is ignored.
+// call, served on 127.0.0.1 only, and over TLS only (its own test certificate, server.crt). The game reaches it
+// as an HTTPS proxy (HTTPS_PROXY=http://127.0.0.1:PORT): each CONNECT to one of the game's hosts is tunnelled to
+// the TLS port; routing is by path only, the host is ignored.
 //   dotnet run --project stubs/GameServer -- --port 8090     (or the port as the sole argument)
 // Tests start it in-process with GameServerHost.Start(port) and stop it with StopAsync. Each started app has its
 // own state (a GameStore), so parallel tests don't share accounts; app.MarkOrderPaid(orderId) marks an in-app
 // purchase paid in that app's state (no HTTP endpoint can).
+using System.Buffers;
+using System.IO.Pipelines;
 using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Text.Encodings.Web;
+using Microsoft.AspNetCore.Connections;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -36,7 +43,12 @@ public static class GameServerHost
     {
         WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
-        builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
+        int tlsPort = 0;
+        builder.WebHost.ConfigureKestrel(k =>
+        {
+            k.Listen(IPAddress.Loopback, port, o => o.Use(next => connection => Tunnel(connection, tlsPort)));
+            k.Listen(IPAddress.Loopback, 0, o => o.UseHttps(X509Certificate2.CreateFromPem(Resource("server.crt"), Resource("server.key"))));
+        });
         builder.Services.AddSingleton<GameStore>();
         WebApplication app = builder.Build();
         GameStore store = app.Services.GetRequiredService<GameStore>();
@@ -94,7 +106,54 @@ public static class GameServerHost
         });
 
         app.StartAsync().GetAwaiter().GetResult();
+        tlsPort = new Uri(app.Urls.First(url => url.StartsWith("https:"))).Port;
         return app;
+    }
+
+    // The proxy: a CONNECT is answered and its connection tunnelled to the TLS port; a request in plain HTTP is
+    // refused, as the game's server speaks only TLS.
+    static async Task Tunnel(ConnectionContext connection, int tlsPort)
+    {
+        PipeReader input = connection.Transport.Input;
+        string head = null;
+        while (head == null)
+        {
+            ReadResult read = await input.ReadAsync();
+            SequencePosition? end = HeadEnd(read.Buffer);
+            if (end != null)
+            {
+                head = Encoding.ASCII.GetString(read.Buffer.Slice(0, end.Value));
+                input.AdvanceTo(end.Value);
+            }
+            else if (read.IsCompleted)
+                return;
+            else
+                input.AdvanceTo(read.Buffer.Start, read.Buffer.End);
+        }
+        if (!head.StartsWith("CONNECT "))
+        {
+            await connection.Transport.Output.WriteAsync(Encoding.ASCII.GetBytes(
+                "HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
+            return;
+        }
+        await connection.Transport.Output.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
+        using TcpClient server = new TcpClient();
+        await server.ConnectAsync(IPAddress.Loopback, tlsPort);
+        NetworkStream stream = server.GetStream();
+        await Task.WhenAny(input.CopyToAsync(stream), stream.CopyToAsync(connection.Transport.Output));
+    }
+
+    // Where a request's head ends (after its blank line), if it has all come.
+    static SequencePosition? HeadEnd(ReadOnlySequence<byte> buffer)
+    {
+        SequenceReader<byte> reader = new SequenceReader<byte>(buffer);
+        return reader.TryReadTo(out ReadOnlySequence<byte> _, "\r\n\r\n"u8) ? reader.Position : null;
+    }
+
+    static string Resource(string name)
+    {
+        using StreamReader reader = new StreamReader(typeof(GameServerHost).Assembly.GetManifestResourceStream(name));
+        return reader.ReadToEnd();
     }
 
     // Marks an in-app purchase order paid in this app's state; the next iab request for it is then accepted.

@@ -51,7 +51,7 @@ sealed class Order
 
 sealed class GameStore
 {
-    const string ImageBase = "http://game.example:8080/MJ13/rest/images/";
+    const string ImageBase = "https://game.example:8080/MJ13/rest/images/";
     const int PointsPerProduct = 100;
     const int InitialOnlineScore = 1000; // HKMahjong.INITIAL_ONLINE_SCORE
 

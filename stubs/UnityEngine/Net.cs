@@ -1,15 +1,36 @@
 // Stand-in for the engine's web requests: WWW does the real HTTP request with HttpClient in the background
-// (so HTTP_PROXY points the game's hosts at a local server); a coroutine that yields it resumes when done.
+// (so HTTPS_PROXY points the game's hosts at a local server); a coroutine that yields it resumes when done.
+// The device trusts the game server stand-in's certificate (stubs/GameServer/server.crt) besides its own.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
     public class WWW
     {
-        static readonly HttpClient client = new HttpClient();
+        static readonly X509Certificate2 standIn = X509Certificate2.CreateFromPem(
+            new StreamReader(typeof(WWW).Assembly.GetManifestResourceStream("server.crt")).ReadToEnd());
+        static readonly HttpClient client = new HttpClient(new SocketsHttpHandler
+        {
+            SslOptions = new SslClientAuthenticationOptions { RemoteCertificateValidationCallback = Trusted },
+        });
+
+        // A certificate the system trusts, or one whose chain ends in the stand-in's, for the host asked.
+        static bool Trusted(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+        {
+            if (errors != SslPolicyErrors.RemoteCertificateChainErrors)
+                return errors == SslPolicyErrors.None;
+            using X509Chain own = new X509Chain();
+            own.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+            own.ChainPolicy.CustomTrustStore.Add(standIn);
+            own.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            return own.Build(new X509Certificate2(certificate));
+        }
 
         volatile bool done;
         string errorText;
