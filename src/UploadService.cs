@@ -38,6 +38,7 @@ public class UploadService : MonoBehaviour {
 		Texture2D texScaled = (Texture2D)Instantiate(texImage);
 		TextureScale.Bilinear(texScaled,width,height);
 		byte[] data = texScaled.EncodeToPNG();
+		Destroy(texScaled);
 		
 		WWWForm form = new WWWForm();
 		form.AddField("userid", userid);
