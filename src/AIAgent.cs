@@ -104,6 +104,7 @@ public class AIAgent : MonoBehaviour
         this.wind = wind;
         this.dealer = dealer;
         this.deck = deck;
+        cntPlayed = new int[34];
     }
 
     // Use this for initialization
@@ -664,16 +665,16 @@ public class AIAgent : MonoBehaviour
                                 vOptimized[i] = v;
                                 candidates[i] = testCard;
                             }
+                        }
 
-                            if (Card.IsWinHand(cardGroups[i]))
-                            {
-                                vOptimized[i] -= 100;
-                            }
-                            else
-                                if (Card.IsWaitingHand(cardGroups[i]))
-                            {
-                                vOptimized[i] -= 50;
-                            }
+                        if (Card.IsWinHand(cardGroups[i]))
+                        {
+                            vOptimized[i] -= 100;
+                        }
+                        else
+                            if (Card.IsWaitingHand(cardGroups[i]))
+                        {
+                            vOptimized[i] -= 50;
                         }
                     }
 
@@ -1885,9 +1886,9 @@ public class AIAgent : MonoBehaviour
 
     /// <summary>
     /// Counts the outs of a waiting hand by adding one probe tile per type and testing for a win.
-    /// Only winning types that match a concealed kong contribute. With skill_optimizeWaiting, each
-    /// contributes its unseen copies, 4 minus those in hand and played, with a penalty of 3 early
-    /// in the round when at most one copy has been seen.
+    /// Winning types held as a concealed kong, which can't be drawn, don't count. With
+    /// skill_optimizeWaiting, each other contributes its unseen copies, 4 minus those in hand and
+    /// played, with a penalty of 3 early in the round when at most one copy has been seen.
     /// </summary>
     private int MJ13_EvalWinningScore(List<Card> cards)
     {
@@ -1913,7 +1914,7 @@ public class AIAgent : MonoBehaviour
                         if (hideKong[0].GetCardType() == i)
                             kongCard = hideKong[0];
                     }
-                    if (kongCard != null)
+                    if (kongCard == null)
                     {
                         if (aiPlayer.skill_optimizeWaiting == true)
                         {
@@ -2481,8 +2482,8 @@ public class AIAgent : MonoBehaviour
                     {
                         Card c = Card.FindCardFromList(cards, k);
                         cards.Remove(c);
-                        cnt[i] -= 3;
                     }
+                    cnt[i] -= 3;
                 }
             }
             RemoveAllTricks2(cards, cnt);
@@ -2625,12 +2626,12 @@ public class AIAgent : MonoBehaviour
         if (aiPlayer.skill_makeBigDeals == 5)
             evalEat = true;
 
-        if (!evalEat)
+        if (!evalEat || strategies.Count == 0)
         {
             return false;
         }
         // At this point evalEat is true, which means the pattern check found a strategy or skill
-        // is 5. With an empty strategies list, the lines below index strategies[0].
+        // is 5, and there is a lead strategy, strategies[0].
         bool readyWait = Card.IsWaitingHand(this.aiHand.myCards);
 
         bool forceEat = false;
@@ -2943,7 +2944,6 @@ public class AIAgent : MonoBehaviour
 
         for (int i = 0; i < 3; i++)
         {
-            vOriginal1[i] = OptimizeSuit(cardGroups[i], true);
             vOptimized1[i] = -10000;
             Card lastCard = null;
 
@@ -2954,6 +2954,7 @@ public class AIAgent : MonoBehaviour
                 removeCard = Card.FindCardFromList(cardGroups[i], softcolor);
                 if (removeCard != null) cardGroups[i].Remove(removeCard);
             }
+            vOriginal1[i] = OptimizeSuit(cardGroups[i], true);
 
             for (int j = 0; j < cardGroups[i].Count; j++)
             {
@@ -3123,11 +3124,12 @@ public class AIAgent : MonoBehaviour
     /// <summary>
     /// Claims a kong on a discard only when three copies are already in hand and the lead pattern
     /// is all pongs, one colour with pongs, or, for an honor tile not from the previous player, one
-    /// colour. Reads strategies[0], so it relies on the Evaluate done inside CheckForPong.
+    /// colour. Reads strategies[0], so it relies on the Evaluate done inside CheckForPong, and claims
+    /// none when that found no strategy.
     /// </summary>
     private bool CheckForKong()
     {
-        if (minWinScore >= 3)
+        if (minWinScore >= 3 && strategies.Count > 0)
         {
             if (
                 (discarded.card.IsWord() &&

@@ -100,10 +100,10 @@ public class AIPlayer : PlayerEntity {
     //------------------------------------------------------------------
 
     public AIPlayer() {
-        // ResetScore runs here, while aiId and initialScore are still 0. So it archives under
-        // "ai_0" with score 0, whatever the object's real id turns out to be.
+        // aiId is not known yet, so the empty record is not stored here; the caller restores or
+        // resets it once the id is set.
         provisioningStatus = ProvisioningStatus.PROVISION_HIDE;
-        ResetScore();
+        currentRecord = record = new Record();
     }
 
     public AIPlayer Clone() {
