@@ -285,17 +285,20 @@ public class Card
 			33
 		};
 		
+		// Each of the thirteen once or twice, and no other tile.
 		bool ret = true;
+		int count = 0;
 		for (int i = 0; i < specials.Length; i ++)
 		{
-			if (cntHands[specials[i]] == 0 || cntHands[cntHands[i]] > 2)
+			if (cntHands[specials[i]] == 0 || cntHands[specials[i]] > 2)
 			{
 				ret = false;
 				break;
 			}
+			count += cntHands[specials[i]];
 		}
 		
-		return ret;
+		return ret && count == 14;
 	}
 	
 	public static bool Is7Pairs(List<Card> cards)

@@ -576,6 +576,7 @@ public class HKMahjongGame : MonoBehaviour {
 					whosTurn = l_targetSeat;
 					PromptPlay(l_targetSeat);
 					ClearActions();
+					discarded = null;
 					return;
 				}
 				//PRIORITY 4.5: CHOW PENDING
@@ -1092,6 +1093,9 @@ public class HKMahjongGame : MonoBehaviour {
 		}
 		foreach (List<Card> l_hkGung in hand.hideKongs) {
 			l_byTrios.Add (l_hkGung.First());
+		}
+		foreach (List<Card> l_kong in hand.kongs) {
+			l_byTrios.Add (l_kong.First());
 		}
 		l_byTrios.AddRange (hand.mTrios);
 		l_byTrios.AddRange (hand.mTrios2);

@@ -69,8 +69,8 @@ public class Player : PlayerEntity
 		    scoringRecord = new Record();
 			scoringRecord.score = HKMahjong.INITIAL_SCORING_SCORE;
 			scoringRecord.ArchiveRecordEncrypted(headerName+"_s");
-			currentRecord = scoringRecord;
 		}
+		currentRecord = scoringRecord;
 		
 		if (battleRecord == null){
 		    battleRecord = new Record();

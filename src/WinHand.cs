@@ -49,6 +49,8 @@ public class WinHand
 			Root.WriteInt(header + "winCard", winCard.index);
 
 		}
+		else
+			PlayerPrefs.DeleteKey(header + "winCard");
 	}
 
 	public static WinHand Load(string header)
@@ -75,7 +77,7 @@ public class WinHand
 		}
 		hand.cards = Card.LoadList(header + "cards");
 		hand.flowers = Card.LoadList(header + "flowers");
-		hand.winCard = new Card(Root.ReadInt(header + "winCard"));
+		hand.winCard = Root.HasKey(header + "winCard") ? new Card(Root.ReadInt(header + "winCard")) : null;
 
 		return hand;
 	}
