@@ -136,6 +136,18 @@ public class OnlineTests
         Assert.DoesNotMatch(@"(?m)^System\.\S*Exception", a.Log + b.Log);
     }
 
+    // A room server that can't be reached: the lobby says so and offers another try.
+    [Fact]
+    public void ALobbyThatCannotReachTheRoomServerOffersToTryAgain()
+    {
+        Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1:" + FreePort());
+        AccountTests.LoginWithANewDevice(Driver.NewPrefs());
+        Driver.Run("key Escape", "frames 2", "click menu_online_en");
+        Driver.Until(() => Driver.Drawn("Disconnected! Try again?"), 600);
+        Assert.False(Driver.Drawn("Connecting..."));
+        Driver.NoExceptions();
+    }
+
     // Tiles named by suit and number (a1..c9), wind (E S W N) or dragon (Rd Gd Wd); each name takes the
     // next tile of its type.
     static List<Card> Tiles(string names, int[] taken = null)
@@ -184,6 +196,16 @@ public class OnlineTests
         Fans(player, 2, 0);
         player.currentHand.myCards = Tiles("a1 a2 a3 a4 a5 a6 a7 a8 a9 a5 a5 E E E");
         Assert.Contains(HKMahjongScoring.MIXED_ONE_COLOR, Fans(player, 2, 0));
+    }
+
+    // Thirteen orphans won on a discard: the thirteen in hand and the discard, the fourteenth.
+    [Fact]
+    public void ThirteenOrphansWonOnADiscardScoresThirteenWonders()
+    {
+        MJ13Game game = new MJ13Game { gameDeck = Tiles("a9"), discardCounter = 8 };
+        game.discarded = new TransferedCard(Holding("a2"), Tiles("Wd")[0]);
+        HKMahjongScoring[] fans = game.Scoring(Holding("a1 a9 b1 b9 c1 c9 E S W N Rd Gd Wd"), 2, 0).Select(e => e.id).ToArray();
+        Assert.Equal(new[] { HKMahjongScoring.THIRTEEN_1 }, fans);
     }
 
     // A client of the room server, brought online as the lobby brings the player's.

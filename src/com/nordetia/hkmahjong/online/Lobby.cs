@@ -226,11 +226,11 @@ namespace com.nordetia.hkmahjong.online
                         Debug.Log("connecting=" + connecting);
                         Debug.Log("dialog=" + dialog);
                         // A disconnect triggered by backing out sets quitting, so no retry prompt
-                        // is shown. Otherwise a prompt appears if the first connection failed or
-                        // if the previous state was JoinedLobby.
+                        // is shown. Otherwise a prompt appears, in place of the connecting dialog,
+                        // if the first connection failed or if the previous state was JoinedLobby.
                         if (!quitting)
                         {
-                            if (connecting && dialog == null)
+                            if (connecting && (dialog == null || dialog.tag.Equals("connecting")))
                             {
                                 gameClient.Booted();
                                 string msg = ((Root.language == 1) ? ("連線失敗，重新嘗試?") : ("Disconnected! Try again?"));
@@ -612,10 +612,15 @@ namespace com.nordetia.hkmahjong.online
 
         /// <summary>
         /// Button 0 returns to the title scene and button 1 reloads the Lobby to retry. The dialog
-        /// is dismissed in both cases.
+        /// is dismissed, and the banner removed, in both cases.
         /// </summary>
         void DialogCallback(DialogView dialog, int button)
         {
+            if (bannerView != null)
+            {
+                bannerView.Destroy();
+                bannerView = null;
+            }
             if (button == 0)
             {
                 Application.LoadLevel("nordeTiaHK13Mahjong");

@@ -241,7 +241,7 @@ namespace com.nordetia.hkmahjong.online
 				scores.Add (HKMahjongGame.HKMJScores [HKMahjongScoring.EARTH]);
 			} 
 			// check 13 幺
-			if (Card.Is13Ones (mjHand.myCards)) {
+			if (Card.Is13Ones (cards)) {
 				scores.Add (HKMahjongGame.HKMJScores [HKMahjongScoring.THIRTEEN_1]);
 				return scores;
 			}

@@ -826,7 +826,7 @@ namespace com.nordetia.hkmahjong.online
 	    			int rule = numGames/4%4 + 1;
 	    			foreach(KeyValuePair<AIAgent, AIPlayer> kv in agentToAIPlayer){
 	    				AIAgent agent = kv.Key;
-	    				agent.StartAgent(kv.Value, aiSeat++, rule, GetLocalSeat(dealer), gameClient.mj13Game.gameDeck, PrevPlayer(p), ProcessCommand);
+	    				agent.StartAgent(kv.Value, aiSeat++, rule, GetLocalSeat(dealer), gameClient.mj13Game.gameDeck, PrevPlayer(aiMap[kv.Value]), ProcessCommand);
 						agent.enabled = true;
 	    			}
 	    			
@@ -869,6 +869,7 @@ namespace com.nordetia.hkmahjong.online
 					Card c = gameClient.mj13Game.MJPlay(encoderPlayer, cards[0]);
 					if(c==null){
 						Card.Print(encoderPlayer.currentHand.myCards);
+						return;
 					}
 					c.Print();
 					c.player = GetLocalSeat(encoderPlayer)-1;
@@ -1195,7 +1196,6 @@ namespace com.nordetia.hkmahjong.online
 	        	gameClient.mj13Game.gameScores[pp] = gameScores[i];
 	        	pp.currentRecord.score = totalScores[i];
 	        	pp.sessionRecord.score += gameScores[i];
-				pp.sessionRecord.matches++;
 				if(gameScores[i] > 0){
 			        pp.currentRecord.wins++;
 			        pp.currentRecord.selfDraws++;
@@ -1364,7 +1364,7 @@ namespace com.nordetia.hkmahjong.online
 		   		if(!ready){
 		   			System.DateTime now = System.DateTime.Now;
 		   			System.TimeSpan ts = now.Subtract(waitTime);
-		   			if(ts.Seconds < 10)
+		   			if(ts.TotalSeconds < 10)
 		   				return;
 		   		}
 		   		waitForGameData = false;
