@@ -29,6 +29,7 @@ public class BattleStartupView : MonoBehaviour {
 	Dictionary<Rect, AIPlayer> rectNPCs = new Dictionary<Rect, AIPlayer>();
 	Rect[] rectOpponents = new Rect[8];
 	Rect[] rectOpponentSelected = new Rect[3];
+	float rowTop;
 	
 	#region screen position
 	static Vector2 Pos_Exit = new Vector2( 67f, 538f );
@@ -169,6 +170,7 @@ public class BattleStartupView : MonoBehaviour {
 		}
 		float dx = (bgTexture.width - totalW)/(count+1);
 		float posx = x+dx;
+		rowTop = y+104;
 		candidates.Clear();
 		rectNPCs.Clear();
 		for( int i=page*8; i < (page+1)*8 && i < aiProfiles.Count; ++i ) {
@@ -338,6 +340,8 @@ public class BattleStartupView : MonoBehaviour {
 		// Ignore releases after the view was disabled in the same frame, e.g. by Escape.
 		if( !this.enabled )
 			return;
+		// The player whose info (and record button) is shown.
+		AIPlayer aiInfo = selecting ?? selectingNPC;
 		
 		selectingNPC = null;
 		foreach( Rect rect in rectNPCs.Keys ) {
@@ -346,8 +350,8 @@ public class BattleStartupView : MonoBehaviour {
 				return;
 			}
 		}
-		// Dropping onto a different seat moves the player; releasing above the row line (first
-		// slot top + 30) while seated unseats them.
+		// Dropping onto a different seat moves the player; releasing above the row line (the row's
+		// top + 30) while seated unseats them.
 		if( opponentDragging ) {
 			for( int i=0; i < 3; ++i ) {
 				if( rectOpponentSelected[i].Contains( position ) ) {
@@ -364,7 +368,7 @@ public class BattleStartupView : MonoBehaviour {
 						return;
 					}
 					break;
-				} else if( selecting == selected[i] && position.y < rectOpponents[0].y+30 ) {
+				} else if( selecting == selected[i] && position.y < rowTop+30 ) {
 					// leave selection
 					selected[i] = null;
 				}
@@ -443,29 +447,29 @@ public class BattleStartupView : MonoBehaviour {
 				}
 			}
 			
-			// Assumes enough shown players remain to fill three seats; with an empty pool the
-			// modulo divides by zero. A new Random per pick is time-seeded, so picks in one frame
-			// can repeat indexes, but each pick is removed so none is seated twice.
+			// Shown players fill the empty seats, then the NPCs not seated (a seated NPC may have
+			// been replaced). A new Random per pick is time-seeded, so picks in one frame can repeat
+			// indexes, but each pick is removed so none is seated twice.
 			while( result.Count < 3 ) {
 				System.Random random = new System.Random();
-				AIPlayer ai = available[random.Next()%available.Count];
+				AIPlayer ai = available.Count > 0 ? available[random.Next()%available.Count] : npc.Find( n => !result.Contains( n ) );
 				result.Add( ai );
 				available.Remove( ai );
 			}
 			launchDelegate.Invoke( result );
 		}
-		else if( rectRecord.Contains( position ) ) {
+		else if( aiInfo != null && rectRecord.Contains( position ) ) {
 			Root.ClickSound();
 			// The info view takes over input; this view is re-enabled only by ExitFromInfoView.
 			infoView = this.gameObject.AddComponent<PlayerInfoView>();
-			infoView.SetInfo( selecting, 3, new PlayerInfoView.ProcessExitDelegate( ExitFromInfoView ) );
+			infoView.SetInfo( aiInfo, 3, new PlayerInfoView.ProcessExitDelegate( ExitFromInfoView ) );
 			infoView.enabled = true;
 			this.enabled = false;
 		}
 	}
 	
 	void ExitFromInfoView() {
-		infoView.enabled = false;
+		Destroy( infoView );
 		infoView = null;
 		this.enabled = true;
 	}

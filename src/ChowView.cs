@@ -63,9 +63,8 @@ public class ChowView
 			
 			CardView.DrawAsSouthLaid(action.actionCards[1], new Vector2(PosX, PosY + sideHeight));
 			
-			// The extra 10 on top of groupSpace keeps the advance in step with the +15 inset of
-			// the first tile.
-			PosX += cardWidth + groupSpace + 10;
+			// The rest of the group, its width less the cardWidth + 5 above, then groupSpace.
+			PosX += cardWidth + groupSpace + 20;
 		}
 	}
 	

@@ -172,9 +172,7 @@ public class GameReportView : MonoBehaviour
 		rectNext = Root.DrawImage (new Vector2 (left, top), tNext);
 		if( gameMode==GameMode.GAME_MODE_ONLINE)
 		{
-			// TimeSpan.Seconds is only the seconds part (0 to 59), not the total elapsed time, so
-			// the countdown starts again after each full minute.
-			int seconds = FORCENEXT_TIMEOUT - DateTime.Now.Subtract( forceNextTimer).Seconds;
+			int seconds = FORCENEXT_TIMEOUT - (int)DateTime.Now.Subtract( forceNextTimer).TotalSeconds;
 			if( seconds<=0)
 			{
 				seconds = 0;
@@ -244,6 +242,7 @@ public class GameReportView : MonoBehaviour
 			UpdatePointService updatePointService = gameObject.AddComponent<UpdatePointService>();
 			updatePointService.StartUpdatePoint( players[0].userid, -3,UpdatePointResult);
 			((Player)players[0]).point = ((Player)players[0]).point -3;
+			isQuited = true;
 			processNextDelegate(0);
 		}
 		this.dialog = null;

@@ -261,8 +261,8 @@ public class PlayerInfoView : MonoBehaviour {
 		if(rectFanTable.Contains(position))
 		{
 			Root.ClickSound();
-			// Adds a new component each time it opens; this page is disabled until the fan table
-			// calls back.
+			// Adds a new component each time it opens, removed when it calls back; this page is
+			// disabled until then.
 			fanTable = gameObject.AddComponent<FanTableView>();
 			fanTable.SetInfo(player, record, ExitFromFanTable);
 			fanTable.enabled = true;
@@ -273,9 +273,7 @@ public class PlayerInfoView : MonoBehaviour {
 	private void ExitFromFanTable()
 	{
 		this.enabled = true;
-		// The component is only disabled, not removed, so repeat openings leave earlier instances
-		// on the object.
-		fanTable.enabled = false;
+		Destroy(fanTable);
 		fanTable = null;
 	}
 	

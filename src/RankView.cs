@@ -238,7 +238,10 @@ public class RankView : UnityEngine.MonoBehaviour
 					Root.ClickSound();
 					this.rankPage = 0;
 					this.rankType = i;
-					this.rankService.GetMyRank(this.rankType, this.player.userid);
+					if (this.player != null && this.player.userid != null)
+					{
+						this.rankService.GetMyRank(this.rankType, this.player.userid);
+					}
 					this.rankService.GetRanks(this.rankType, 0);
 					return;
 				}
@@ -265,7 +268,7 @@ public class RankView : UnityEngine.MonoBehaviour
 	private void ExitFromInfoView()
 	{
 		base.enabled = true;
-		this.recordView.enabled = false;
+		UnityEngine.Object.Destroy(this.recordView);
 		this.recordView = null;
 	}
 }

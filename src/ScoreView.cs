@@ -173,9 +173,8 @@ public class ScoreView
         rectNext = Root.DrawImage( new Vector2(xi,yi),ti );
 
         if(HKMahjong.Instance.game==null) {
-            // TimeSpan.Seconds is only the seconds part of the span, 0 to 59, not the whole
-            // elapsed time. After 30 seconds it reads 30, and the label shows 0.
-            int seconds = FORCENEXT_TIMEOUT - DateTime.Now.Subtract(forceNextTimer).Seconds;
+            // After 30 seconds the label shows 0.
+            int seconds = FORCENEXT_TIMEOUT - (int)DateTime.Now.Subtract(forceNextTimer).TotalSeconds;
             if(seconds <= 0 ) {
                 seconds = 0;
                 // Once past the timeout, each later frame still lands here. The flag that

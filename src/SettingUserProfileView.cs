@@ -176,6 +176,12 @@ public class SettingUserProfileView : SettingItemView {
 		
 	}
 
+	// The picker's events are left when the view is, so only an open view takes a picked image.
+	void OnDisable() {
+		AndroidPickerEventListener.onImageLoad -= OnImageLoad;
+		AndroidPickerEventListener.onImageBrowse -= OnImageBrowse;
+	}
+
 	private void OnImageBrowse(string imgPath)
 	{
 		print("HK13MJ:OnImageBrowse:"+imgPath);
@@ -231,9 +237,10 @@ public class SettingUserProfileView : SettingItemView {
 		WWW www = new WWW(player.imageFile);
         yield return www;
 		
-		// The texture is assigned before the error check, so a failed load still replaces the
-		// photo.
-		player.photo = www.texture;
+		// Only a loaded picture replaces the photo.
+		if(String.IsNullOrEmpty(www.error)) {
+			player.photo = www.texture;
+		}
 		
 		if(!String.IsNullOrEmpty(www.error)) {
 			print("GetPhoto error:"+www.error);

@@ -288,6 +288,7 @@ public class SettingsView : MonoBehaviour {
 			break;
 		case 0:
 			//登入頁面
+			Destroy(loginView);
 			loginView = gameObject.AddComponent<LoginView>();						
 			loginView.StartSwitch(new LoginView.LoginViewDelegate(LoginViewCallback));
 			Destroy(nordetiaLoginView);
@@ -317,9 +318,8 @@ public class SettingsView : MonoBehaviour {
 		if(nordetiaLoginView !=null) {
 			nordetiaLoginView.debugMsg = "LoginCallback,resultCode="+resultCode+",errString="+errString;
 		}
-		// Codes 0 and 1 refresh the player list in the login view; loginView is dereferenced
-		// without a null check here.
-		if(resultCode == 0 || resultCode == 1) {	//success login ,0:device,1:fb
+		// Codes 0 and 1 refresh the player list in the login view, if it is still open.
+		if((resultCode == 0 || resultCode == 1) && loginView != null) {	//success login ,0:device,1:fb
 			loginView.devicePlayer = Account.devicePlayer;
 			loginView.fbPlayer = Account.fbPlayer;
 			loginView.nordeTiaPlayer = Account.nordetiaPlayer;

@@ -5,7 +5,7 @@ using GoogleMobileAds.Api;
 
 /// <summary>
 /// Draws the local player's seat; every layout Y is shifted up by adSize.y so a banner fits below,
-/// and adSize stays zero when play is ad-free.
+/// and adSize is zero when play is ad-free.
 /// </summary>
 public class SouthSiteView
 {
@@ -46,6 +46,8 @@ public class SouthSiteView
 			adSize = new Vector2 (AdSize.Banner.Width, AdSize.Banner.Height) * Root.androidDensity;
 			cardPosY -= adSize.y;
 		}
+		else
+			adSize = new Vector2(0, 0);
 	}
 
 	public void ShowCalling(MJCommand action)

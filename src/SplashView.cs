@@ -111,10 +111,11 @@ public class SplashView : MonoBehaviour
 			Root.ClickSound();
 		}
 		
-		// A tap skips the remaining delay; splashTick stays above 0 while counting, so it also
-		// triggers SplashDone only while the auto-start is still pending.
+		// A tap skips the remaining delay, and ends the countdown; splashTick stays above 0 while
+		// counting, so it triggers SplashDone only while the auto-start is still pending.
 		if(splashTick > 0)
 		{
+			splashTick = 0;
 			SplashDone();	
 		}	
 	}

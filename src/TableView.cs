@@ -213,10 +213,7 @@ public class TableView: UnityEngine.MonoBehaviour {
         			UnityEngine.Texture2D arrow = Root.LoadImage("arrow_1");
         			UnityEngine.Texture2D time = Root.LoadImage("timeout");
         			Root.DrawImage(new UnityEngine.Vector2(pos.x + arrow.width + 10, pos.y + 4), time);
-        			// TimeSpan.Seconds is only the seconds part (0-59), not the total, so after 68
-        			// seconds the countdown would read 8 - 8 = 0 and after 60 it would read 8
-        			// again; the check relies on OnGUI running often enough to hit zero first.
-        			int countdown = TURN_TIMEOUT - (DateTime.Now.Subtract(turnTimer)).Seconds;
+        			int countdown = TURN_TIMEOUT - (int)(DateTime.Now.Subtract(turnTimer)).TotalSeconds;
         			// OnGUI can run several times per frame; the pass is sent once because
         			// myActions is cleared here and the whole block is guarded by myActions being
         			// non-empty.
@@ -296,10 +293,9 @@ public class TableView: UnityEngine.MonoBehaviour {
 					Root.DrawImage(pos2, arrow);
         			UnityEngine.Texture2D time = Root.LoadImage("timeout");
         			Root.DrawImage(new UnityEngine.Vector2(pos2.x + arrow.width + 4, pos2.y), time);
-					// Same seconds-part countdown as the claim timer; when it runs out the
-					// selected tile is played if it is still in the hand, else the last tile of
-					// the hand.
-					int countdown = TURN_TIMEOUT - (DateTime.Now.Subtract(turnTimer)).Seconds;
+					// Same countdown as the claim timer; when it runs out the selected tile is
+					// played if it is still in the hand, else the last tile of the hand.
+					int countdown = TURN_TIMEOUT - (int)(DateTime.Now.Subtract(turnTimer)).TotalSeconds;
         			if (countdown <= 0) {
         				countdown = 0;
         				// discard sets myTurn to false, which stops this block from discarding
@@ -371,6 +367,12 @@ public class TableView: UnityEngine.MonoBehaviour {
         // 当enabled由true转为false时的逻辑
         HideAd();
        
+    }
+
+    void OnDestroy() {
+    	if (bannerView != null) {
+    		bannerView.Destroy();
+    	}
     }
     
     public void MJPlay(TransferedCard discarded) {

@@ -158,6 +158,13 @@ public class AccountTests
         Driver.Run("click menu_settings_en", "frames 10", "click 770 502", "frames 2");
         LogIn(email, "Lin");
         Assert.Equal(lin, Account.currentPlayer.userid);
+
+        // The e-mail page and the account list closed before the answer comes: the settings tell it.
+        Driver.Run("click ask_exit_ok", "frames 2");
+        EnterEmail(email);
+        Wait("login_forget");
+        Driver.Run("click 700 570", "type secret", "click login_btn_ok", "click talk_btn4", "frames 1", "click talk_btn4");
+        Wait("Switch account to : Lin");
         Driver.NoExceptions();
     }
 
@@ -259,6 +266,16 @@ public class AccountTests
             string record = "{\"score\":" + (900000 + i) + ",\"matches\":1,\"wins\":1,\"selfDraws\":0,\"losses\":0,\"fan\":[]}";
             Server.Post("records/" + (string)account["accountid"], "gameMode", "0", "record", record, "token", (string)account["token"]);
         }
+        // A guest has no rank of its own, on either tab.
+        Driver.Start(Driver.NewPrefs());
+        Driver.Run("click button_en_1", "frames 2", "click menu_rank_en");
+        Driver.Until(() => Driver.Drawn("Pager10"), 3000);
+        Driver.Run("click 419 34", "frames 2");
+        System.Threading.Thread.Sleep(500);
+        Driver.Run("frames 2");
+        Assert.DoesNotContain(GUI.LastFrame, d => d.Text != null && d.Text.StartsWith("Update:"));
+        Driver.NoExceptions();
+
         LoginWithANewDevice(Driver.NewPrefs());
         Driver.Run("key Escape", "frames 2", "click menu_rank_en");
         Driver.Until(() => Driver.Drawn("Pager10"), 3000);

@@ -210,6 +210,8 @@ namespace UnityEngine
                 return;
             if (component is Behaviour behaviour && behaviour.enabled)
                 Send(behaviour, "OnDisable");
+            if (component is MonoBehaviour)
+                Send(component, "OnDestroy");
             component.destroyed = true;
             component.gameObject.components.Remove(component);
         }

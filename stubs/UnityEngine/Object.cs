@@ -1,5 +1,5 @@
 // Stand-in for the game engine's scripting API (the engine itself is not rebuilt): objects, components,
-// messages (Start, Update, OnGUI, OnEnable, OnDisable), coroutines and scenes, run frame by frame by
+// messages (Start, Update, OnGUI, OnEnable, OnDisable, OnDestroy), coroutines and scenes, run frame by frame by
 // Host (Host.cs) for the host program in stubs/UnityPlayer or a test. Only what the game calls.
 using System;
 using System.Collections;
