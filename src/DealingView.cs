@@ -198,6 +198,9 @@ public class DealingView : MonoBehaviour
 			if(isFinal){				
 				finalDealingSiteIndex = siteIndex;
 				finalSiteStandIndex = standLength - 1 - standIndex;
+				
+				// On the final frame the dealer receives one extra tile.
+				dealtCards [dealer - 1] ++;
 			}
 		}
 		
