@@ -77,7 +77,7 @@ public class LoginService : MonoBehaviour {
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			print("LoginToGameServer error:" + www.error);
-			resultDelegate(-1, null, false, false);
+			resultDelegate(LOGIN_FAIL, null, false, false);
 		}
 		else
 		{
@@ -188,7 +188,7 @@ public class LoginService : MonoBehaviour {
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			print("HK13MJ:LoginToServerAndroid error:" + www.error);
-			resultDelegate(-1, null, false, false);
+			resultDelegate(LOGIN_FAIL, null, false, false);
 		}
 		else
 		{   
@@ -290,7 +290,7 @@ public class LoginService : MonoBehaviour {
 		{
 			print("LoginToServerNordeTiaMJ error:" + www.error);
 			Root.debug1 = "LoginToServerNordeTiaMJ error:" + www.error;
-			resultDelegate(-1, null, false, false);
+			resultDelegate(LOGIN_FAIL, null, false, false);
 		}
 		else
 		{
@@ -379,11 +379,11 @@ public class LoginService : MonoBehaviour {
 				Root.WriteString("email", email);
 				Root.WriteStringEncrypted("password", password);
 
-			}else if(resultCode == 2){
+			}else if(resultCode == LOGIN_ASKFOR_PASSWORD){
 				userid = (string)account["accountid"];
 				print("userid:" + userid);
 				Root.WriteString("userid", userid);
-			}else if(resultCode == 3){
+			}else if(resultCode == LOGIN_ASKFOR_REGISTER){
 				string nickname = (string)account["username"];
 				Root.WriteString("nickname", nickname);
 			}
