@@ -47,8 +47,8 @@ public class LoginService : MonoBehaviour {
 	public void LoginAndroidRequest(LoginService.LoginResultDelegate _delegate)
 	{
 		this.resultDelegate = _delegate;
-		string devieId = SystemInfo.deviceUniqueIdentifier;
-		StartCoroutine(LoginToServerAndroid(devieId));
+		string deviceId = SystemInfo.deviceUniqueIdentifier;
+		StartCoroutine(LoginToServerAndroid(deviceId));
 	}
 
 	public void LoginNordeTiaMJRequest(string email, string password, LoginService.LoginResultDelegate _delegate)
