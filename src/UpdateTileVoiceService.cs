@@ -5,7 +5,7 @@ using SimpleJSON;
 public class UpdateTileVoiceService : MonoBehaviour
 {
 	
-	public delegate void UpdateDelegate(int resultCode,bool mute);	
+	public delegate void UpdateDelegate(int resultCode,bool tileVoice);	
 	private UpdateDelegate updateDelegate;	
 	private static readonly string url= "https://game.example:8080/MJ13/rest/updateTileVoice";	
 
