@@ -48,13 +48,13 @@ public class EditNicknameService : MonoBehaviour {
 		else
 		{			
 			print("updateNickname result:" + www.text);
-			JSONNode loginResult = JSON.Parse(www.text);
-			print("result:" + loginResult["resultCode"]);
-			int resultCode = int.Parse(loginResult["resultCode"]);
+			JSONNode updateResult = JSON.Parse(www.text);
+			print("result:" + updateResult["resultCode"]);
+			int resultCode = int.Parse(updateResult["resultCode"]);
 
 			if (resultCode == 0)
 			{
-				JSONNode account = loginResult["account"];
+				JSONNode account = updateResult["account"];
 				updateDelegate(0, account["username"]);
 			}
 			else

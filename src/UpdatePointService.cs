@@ -38,9 +38,9 @@ public class UpdatePointService : MonoBehaviour
 		else
 		{
 			print("updatePoint result:"+www.text);
-			var loginResult = JSON.Parse(www.text);
-			print("result:"+loginResult["resultCode"]);
-			int resultCode = int.Parse(loginResult["resultCode"]);
+			var updateResult = JSON.Parse(www.text);
+			print("result:"+updateResult["resultCode"]);
+			int resultCode = int.Parse(updateResult["resultCode"]);
 			if(resultCode == 0)
 			{
 				updateDelegate(0,point);

@@ -36,9 +36,9 @@ public class UpdateTileVoiceService : MonoBehaviour
 		else
 		{
 			print("updateTileVoice result:"+www.text);
-			var loginResult = JSON.Parse(www.text);
-			print("result:"+loginResult["resultCode"]);
-			int resultCode = int.Parse(loginResult["resultCode"]);
+			var updateResult = JSON.Parse(www.text);
+			print("result:"+updateResult["resultCode"]);
+			int resultCode = int.Parse(updateResult["resultCode"]);
 			if(resultCode == 0)
 			{
 				updateDelegate(0,tileVoice);				
