@@ -140,8 +140,7 @@ public class RankService : MonoBehaviour {
 	public DateTime ConvertJavaMiliSecondToDateTime(long javaMS)
 	{
 	    DateTime refTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-	    DateTime greg = refTime.Add(new TimeSpan(javaMS * TimeSpan.TicksPerMillisecond)).ToLocalTime();
-		return greg;
+	    return refTime.Add(new TimeSpan(javaMS * TimeSpan.TicksPerMillisecond)).ToLocalTime();
 	}
 	
 
