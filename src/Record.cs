@@ -16,7 +16,7 @@ public class Record {
 	public int topFanScore;
 	public WinHand topScoreWinHand;
 		
-	public int[] fanCounter = new int[32];
+	public int[] fanCounter = new int[(int)HKMahjongScoring.NUM_SCORE_TYPE];
 	
 	public Record()
 	{
