@@ -53,16 +53,16 @@ public class PlayerEntity
 		var result = new List<MJCommand>();		
 		
 		//碰(Pong),開(Kong)		
-		List<Card> onlyHasCards2 = Card.FindSameTypeCards(this.currentHand.myCards, card);
+		List<Card> sameTypeCards = Card.FindSameTypeCards(this.currentHand.myCards, card);
 				
-		if (onlyHasCards2.Count == 3){
-			result.Add(new MJCommand(MJAction.MJ_KONG, onlyHasCards2));			
+		if (sameTypeCards.Count == 3){
+			result.Add(new MJCommand(MJAction.MJ_KONG, sameTypeCards));			
 		}	
 				
-		if (onlyHasCards2.Count >= 2){
+		if (sameTypeCards.Count >= 2){
 			 List<Card> cards = new List<Card>(); 			 
-			 cards.Add(onlyHasCards2[0]);
-			 cards.Add(onlyHasCards2[1]);
+			 cards.Add(sameTypeCards[0]);
+			 cards.Add(sameTypeCards[1]);
 			 result.Add(new MJCommand(MJAction.MJ_PONG, cards));			 			
 		}
 		
