@@ -7,19 +7,19 @@ public class CommandEntity
 	public void Encode(string header)
 	{
 		// Decode must build this same prefix, or the issuer and command keys will not be found.
-		string header2 = header + "_CommandEntity";
-		Root.WriteInt(header2 + "_issuer", issuerSeat);
+		string prefix = header + "_CommandEntity";
+		Root.WriteInt(prefix + "_issuer", issuerSeat);
 		// Throws if command is null.
-		command.Encode(header2);
+		command.Encode(prefix);
 	}
 
 	public static CommandEntity Decode(string header)
 	{
-		string header2 = header + "_CommandEntity";
+		string prefix = header + "_CommandEntity";
 		return new CommandEntity
 		{
-			issuerSeat = Root.ReadInt(header2 + "_issuer"),
-			command = MJCommand.Decode(header2)
+			issuerSeat = Root.ReadInt(prefix + "_issuer"),
+			command = MJCommand.Decode(prefix)
 		};
 	}
 }

@@ -19,24 +19,24 @@ public class MJCommand
 	public void Encode(string header)
 	{
 		// Keys nest under the caller's header, e.g. "p1" gives "p1_MJCommand_code".
-		string text = header + "_MJCommand";
-		Root.WriteInt(text + "_code", (int)this.actionCode);
+		string prefix = header + "_MJCommand";
+		Root.WriteInt(prefix + "_code", (int)this.actionCode);
 		if (this.actionCards != null)
 		{
-			Card.SaveList(this.actionCards, text);
+			Card.SaveList(this.actionCards, prefix);
 		}
 	}
 
 	public static MJCommand Decode(string header)
 	{
-		string text = header + "_MJCommand";
+		string prefix = header + "_MJCommand";
 		MJCommand mJCommand = new MJCommand();
-		mJCommand.actionCode = (MJAction)Root.ReadInt(text + "_code");
+		mJCommand.actionCode = (MJAction)Root.ReadInt(prefix + "_code");
 		// A missing count key means no card list was saved, so actionCards stays null, matching
 		// the null skip in Encode.
-		if (Root.HasKey(text + "_count"))
+		if (Root.HasKey(prefix + "_count"))
 		{
-			mJCommand.actionCards = Card.LoadList(text);
+			mJCommand.actionCards = Card.LoadList(prefix);
 		}
 		return mJCommand;
 	}
