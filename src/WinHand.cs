@@ -87,10 +87,10 @@ public class WinHand
 	{
 		Debug.Log ("ParseWinHand,json="+json);
 		WinHand hand = new WinHand ();
-		JSONNode cards = JSON.Parse (json);
-		hand.score = int.Parse ((string)cards ["score"]);
+		JSONNode node = JSON.Parse (json);
+		hand.score = int.Parse ((string)node ["score"]);
 		hand.scoreElements = new List<ScoreElement>();
-		JSONArray scoreElements = cards ["scoreElements"].AsArray;
+		JSONArray scoreElements = node ["scoreElements"].AsArray;
 		foreach(JSONNode e in scoreElements){
 			ScoreElement element = new ScoreElement ();
 			element.id = (HKMahjongScoring)e["id"].AsInt;
@@ -98,7 +98,7 @@ public class WinHand
 			hand.scoreElements.Add (element);
 		}
 		hand.tricks = new List<List<Card>>();
-		JSONArray tricks = cards ["tricks"].AsArray;
+		JSONArray tricks = node ["tricks"].AsArray;
 		foreach(JSONArray t in tricks){
 			List<Card> trickCards = new List<Card> ();
 			foreach (JSONNode c in t) {
@@ -107,16 +107,16 @@ public class WinHand
 			hand.tricks.Add (trickCards);
 		}
 		hand.cards = new List<Card>();
-		JSONArray c0 = cards ["cards"].AsArray;
-		foreach(JSONNode c in c0){
+		JSONArray cards = node ["cards"].AsArray;
+		foreach(JSONNode c in cards){
 			hand.cards.Add (new Card (c.AsInt));
 		}
 		hand.flowers = new List<Card> ();
-		JSONArray flowers = cards ["flowers"].AsArray;
+		JSONArray flowers = node ["flowers"].AsArray;
 		foreach(JSONNode f in flowers){
 			hand.flowers.Add (new Card (f.AsInt));
 		}
-		hand.winCard = new Card (cards["winCard"].AsInt);
+		hand.winCard = new Card (node["winCard"].AsInt);
 		return hand;
 	}
 
