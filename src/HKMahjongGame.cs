@@ -855,12 +855,12 @@ public class HKMahjongGame : MonoBehaviour {
 		if (gameDeck.Count == 0)
 			l_scores.Add(HKMJScores [HKMahjongScoring.BOTTOM]);
 		//score 8 MIXED ONE COLOR, 9 ONE COLOR
-		int l_M = 0;
+		int l_suitCount = 0;
 		for (int i = 0; i < 3; i++) {
 			if (l_hand.hasSuite[i])
-				l_M++;
+				l_suitCount++;
 		}
-		if (l_M == 1) {
+		if (l_suitCount == 1) {
 			if (l_hand.hasSuite[3])
 				l_scores.Add(HKMJScores [HKMahjongScoring.MIXED_ONE_COLOR]);
 			else
@@ -906,15 +906,15 @@ public class HKMahjongGame : MonoBehaviour {
 		//get position
 		int l_positionWind = 0;
 		int l_winnerSeat = players.IndexOf (winner) + 1;
-		int l_temp = 0;
+		int l_step = 0;
 		// Steps back from the dealer until the winner's seat is reached. The step count is the
 		// winner's seat wind, with 0 for the dealer.
-		int l_temp2 = dealer;
-		while (l_temp < 4) {
-			if (l_temp2 == l_winnerSeat)
+		int l_seat = dealer;
+		while (l_step < 4) {
+			if (l_seat == l_winnerSeat)
 				break;
-			l_temp++;
-			l_temp2 = PrevSeat (l_temp2);
+			l_step++;
+			l_seat = PrevSeat (l_seat);
 			l_positionWind++;
 		}
 		// When seat wind and round wind match, a double wind scores instead of two single winds.
