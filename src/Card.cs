@@ -419,42 +419,34 @@ public class Card
 	
 	public static Card FindCardFromList(List<Card> cards, int type)
 	{
-		Card ret = cards.Find(delegate(Card toFind)
+		return cards.Find(delegate(Card toFind)
 		{
 			return toFind.GetCardType() == type;
 		});
-		
-		return ret;
 	}
 	
 	public static List<Card> FindAllCardsWithTypeFromList(List<Card> cards, int type)
 	{
-		List<Card> ret = cards.FindAll(delegate(Card toFind)
+		return cards.FindAll(delegate(Card toFind)
 		{
 			return toFind.GetCardType() == type;
 		});
-		
-		return ret;
 	}
 	
 	public static List<Card> FindGroupWithTypeFromList(List<Card> cards, int group)
 	{
-		List<Card> ret = cards.FindAll(delegate(Card toFind)
+		return cards.FindAll(delegate(Card toFind)
 		{
 			return toFind.GetGroup() == group;
 		});
-		
-		return ret;
 	}
 	
 	public static Card FindFlowerFromList(List<Card> cards, int index)
 	{
-		Card ret = cards.Find(delegate(Card toFind)
+		return cards.Find(delegate(Card toFind)
 		{
 			return toFind.GetFlowerIndex() == index;
 		});
-		
-		return ret;
 	}
 	
 	public static bool IsTriple(List<Card> trick)

@@ -207,12 +207,10 @@ public class HKMahjongGame : MonoBehaviour {
 
 		int index = players.IndexOf (sender);
 
-		MJCommand l_command = command;
-
 		switch (command.actionCode) {
 		case MJAction.MJ_PLAY:
 
-			commandsLog.Add(new CommandEntity(){command = l_command, issuerSeat = index});
+			commandsLog.Add(new CommandEntity(){command = command, issuerSeat = index});
 
 			command.actionCards [0].player = index;
 			discarded = new TransferedCard (sender, command.actionCards [0]);
@@ -258,7 +256,7 @@ public class HKMahjongGame : MonoBehaviour {
 				actions[index] = command;
 				break;
 			}else{
-				commandsLog.Add(new CommandEntity(){command = l_command, issuerSeat = index});
+				commandsLog.Add(new CommandEntity(){command = command, issuerSeat = index});
 				tableView.CallAction (sender, command);
 				sender.currentHand.onKonging = true;
 				foreach (Card l_card in command.actionCards)
@@ -285,7 +283,7 @@ public class HKMahjongGame : MonoBehaviour {
 			break;
 		case MJAction.MJ_SELFDRAW:
 
-			commandsLog.Add(new CommandEntity(){command = l_command, issuerSeat = index});
+			commandsLog.Add(new CommandEntity(){command = command, issuerSeat = index});
 
 			if (picked == null)
 				picked = new TransferedCard(sender,sender.currentHand.myCards.Last());
@@ -1260,8 +1258,7 @@ public class HKMahjongGame : MonoBehaviour {
 		commandsLoaded = new List<CommandEntity>();
 		int l_limit = Root.ReadInt (l_tag + "numCommands");
 		for (int i = 0; i < l_limit; i++) {
-			CommandEntity l_tempCommand = CommandEntity.Decode(l_tag+i+"_");
-			commandsLoaded.Add (l_tempCommand);
+			commandsLoaded.Add (CommandEntity.Decode(l_tag+i+"_"));
 		}
 		// Scores exist only if the hand had ended before the save. Otherwise gameScores keeps its
 		// current values.
