@@ -797,7 +797,7 @@ public class DicingView : MonoBehaviour
             if (onlineMode && matches + 1 < 4)
             {
                 dialog = new DialogView(Root.language == 1 ? "中途離開懲罰3威幣，並且影響其他玩家，確定離開？" : "Quit now will be punished with 3 ZenviNo, do you really want to quit?",
-                            DialogCallback_1, true, true);
+                            QuitDialogCallback, true, true);
             }
             else
             {
@@ -826,7 +826,7 @@ public class DicingView : MonoBehaviour
         this.dialog = null;
     }
 
-    private void DialogCallback_1(DialogView dialog, int button)
+    private void QuitDialogCallback(DialogView dialog, int button)
     {
         // Button index follows list order: 0 is cancel, 1 is confirm when both buttons are shown.
         if (button == 1)
