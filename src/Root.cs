@@ -829,7 +829,7 @@ public class DicingView : MonoBehaviour
     private void QuitDialogCallback(DialogView dialog, int button)
     {
         // Button index follows list order: 0 is cancel, 1 is confirm when both buttons are shown.
-        if (button == 1)
+        if (button == (int)DialogView.DIALOG_RESULT.BUTTON_YES)
         {
             dicingCompleteDelegate(-1, null);
         }
