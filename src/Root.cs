@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using GalleryAndContactBrowser;
 using GoogleMobileAds.Api;
+using com.nordetia.hkmahjong.online;
 
 /// <summary>
 /// Shared helpers of every view: the 1024x768 reference layout and its scaling to the screen, drawing,
@@ -794,7 +795,7 @@ public class DicingView : MonoBehaviour
             Root.ClickSound();
             // The penalty prompt appears only online before the fourth match; otherwise quitting
             // reports exit code -1 with null dice right away.
-            if (onlineMode && matches + 1 < 4)
+            if (onlineMode && matches + 1 < Room.MATCH_GAMES)
             {
                 dialog = new DialogView(Root.language == 1 ? "中途離開懲罰3威幣，並且影響其他玩家，確定離開？" : "Quit now will be punished with 3 ZenviNo, do you really want to quit?",
                             QuitDialogCallback, true, true);
