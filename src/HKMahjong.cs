@@ -140,14 +140,14 @@ public class HKMahjong : MonoBehaviour {
 		if (player.photo != null)
 			Root.DrawImage(new Rect(20, 20, 100, 100), player.photo);
 		Root.DrawLabel(new Rect(130, 30, 400, 40), player.username, Color.white, 28, TextAnchor.UpperLeft);
-		Root.DrawLabel(new Rect(130, 74, 400, 40), (Root.language == 1 ? "積分:" : "Score:") + player.scoringRecord.score,
+		Root.DrawLabel(new Rect(130, 74, 400, 40), (Root.language == Root.LANGUAGE_ZH_CHT ? "積分:" : "Score:") + player.scoringRecord.score,
 			Color.white, 24, TextAnchor.UpperLeft);
 
 		Texture2D logo = Root.LoadImage("logo");
 		Root.DrawImage(new Vector2((Root.REF_SCREEN_WIDTH - Root.ConvertSizeAspect(logo).x) / 2, 120), logo);
 		float y = 260;
 		for (int i = 0; i < menuItems.Length; i++) {
-			Texture2D item = Root.LoadImage(menuItems[i] + (Root.language == 1 ? "" : "_en"));
+			Texture2D item = Root.LoadImage(menuItems[i] + (Root.language == Root.LANGUAGE_ZH_CHT ? "" : "_en"));
 			Vector2 size = Root.ConvertSizeAspect(item);
 			rectItems[i] = Root.DrawImage(new Vector2((Root.REF_SCREEN_WIDTH - size.x) / 2, y), item);
 			y += size.y + 30;

@@ -310,13 +310,13 @@ public class DialogView
 	}
 
     public DialogView(int msgId, ProcessExitDelegate _delegate)
-        :this( Root.language == 1? msgs[msgId] : msgs_en[msgId], _delegate)
+        :this( Root.language == Root.LANGUAGE_ZH_CHT ? msgs[msgId] : msgs_en[msgId], _delegate)
     {
         
     }
 
     public DialogView(int msgId,string msg, ProcessExitDelegate _delegate)
-        : this((Root.language == 1 ? msgs[msgId] : msgs_en[msgId]) + msg, _delegate)
+        : this((Root.language == Root.LANGUAGE_ZH_CHT ? msgs[msgId] : msgs_en[msgId]) + msg, _delegate)
     {
 
     }
@@ -339,7 +339,7 @@ public class DialogView
 
     public DialogView(int msgId, ProcessExitDelegate _delegate,
                         bool cancelButton, bool confirmButton)
-        :this(Root.language == 1 ? msgs[msgId] : msgs_en[msgId], _delegate,
+        :this(Root.language == Root.LANGUAGE_ZH_CHT ? msgs[msgId] : msgs_en[msgId], _delegate,
                 cancelButton, confirmButton)
     {
         
@@ -347,7 +347,7 @@ public class DialogView
 
     public DialogView(int msgId, string msg, ProcessExitDelegate _delegate,
                         bool cancelButton, bool confirmButton)
-        : this(Root.language == 1 ? msgs[msgId] + msg : msgs_en[msgId] + msg, _delegate,
+        : this(Root.language == Root.LANGUAGE_ZH_CHT ? msgs[msgId] + msg : msgs_en[msgId] + msg, _delegate,
                 cancelButton, confirmButton)
     {
 
@@ -361,7 +361,7 @@ public class DialogView
 	}
 
     public DialogView(int msgId, List<Texture2D> buttons, ProcessExitDelegate _delegate)
-        :this( Root.language == 1? msgs[msgId] : msgs_en[msgId], buttons, _delegate)
+        :this( Root.language == Root.LANGUAGE_ZH_CHT ? msgs[msgId] : msgs_en[msgId], buttons, _delegate)
     {
 		
 	}
@@ -376,7 +376,7 @@ public class DialogView
         // size used to check whether the message fits.
         Vector2 boardSize2 = Root.GetDrawSizeRatainAspect(imgBoard);
 
-        int fontSize = Root.language == 1 ? 24 : 20;
+        int fontSize = Root.language == Root.LANGUAGE_ZH_CHT ? 24 : 20;
         GUIStyle style = new GUIStyle();        
         style.fontSize = Root.ConvertedFontSize(fontSize);
 
@@ -752,7 +752,7 @@ public class DicingView : MonoBehaviour
 
                 if (onlineMode)
                 {
-                    string msg = Root.language == 1 ? "等待其它玩家..." : "Waiting for a moment...";
+                    string msg = Root.language == Root.LANGUAGE_ZH_CHT ? "等待其它玩家..." : "Waiting for a moment...";
                     Rect r = new Rect(0, Root.REF_SCREEN_HEIGHT / 2, Root.REF_SCREEN_WIDTH, 30f);
                     Root.DrawLabel(r, msg, new Color(0.7f, 0.7f, 0.7f),24, TextAnchor.MiddleCenter);
                 }
@@ -797,7 +797,7 @@ public class DicingView : MonoBehaviour
             // reports exit code -1 with null dice right away.
             if (onlineMode && matches + 1 < Room.MATCH_GAMES)
             {
-                dialog = new DialogView(Root.language == 1 ? "中途離開懲罰3威幣，並且影響其他玩家，確定離開？" : "Quit now will be punished with 3 ZenviNo, do you really want to quit?",
+                dialog = new DialogView(Root.language == Root.LANGUAGE_ZH_CHT ? "中途離開懲罰3威幣，並且影響其他玩家，確定離開？" : "Quit now will be punished with 3 ZenviNo, do you really want to quit?",
                             QuitDialogCallback, true, true);
             }
             else
