@@ -420,18 +420,15 @@ public class DialogView
         if (buttons.Count == 2)
         {
             float x2 = (x + 40);
-            Rect tmp = Root.DrawImageRetainAspectRatio(new Vector2(x2, y2), buttons[0]);
-            rectButtons.Add(tmp);
+            rectButtons.Add(Root.DrawImageRetainAspectRatio(new Vector2(x2, y2), buttons[0]));
             x2 = (x + boardSize.x - imgButton.width - 40);
-            tmp = Root.DrawImageRetainAspectRatio(new Vector2(x2, y2), buttons[1]);
-            rectButtons.Add(tmp);
+            rectButtons.Add(Root.DrawImageRetainAspectRatio(new Vector2(x2, y2), buttons[1]));
 
         }
         else if (buttons.Count == 1)
         {
             float x2 = (x + (boardSize.x - imgButton.width) / 2);
-            Rect tmp = Root.DrawImageRetainAspectRatio(new Vector2(x2, y2), buttons[0]);
-            rectButtons.Add(tmp);
+            rectButtons.Add(Root.DrawImageRetainAspectRatio(new Vector2(x2, y2), buttons[0]));
 
         }
     }
@@ -700,8 +697,7 @@ public class DicingView : MonoBehaviour
                 Rect rect = new Rect(moveTarget[i].x - w / 2, moveTarget[i].y - h / 2, w, h);
                 if (aiPlayer0 != null)
                 {
-                    Rect rect2 = new Rect(0f, 0f, 1f, 1f);
-                    Root.DrawImage(rect, aiPlayer0, rect2, true);
+                    Root.DrawImage(rect, aiPlayer0, new Rect(0f, 0f, 1f, 1f), true);
                 }
                 Root.DrawLabel(new Rect(rect.x, rect.y + rect.height + 2f, rect.width, 60f), players[i].username);
             }
@@ -719,8 +715,7 @@ public class DicingView : MonoBehaviour
                     Rect rect = new Rect(movingPos[i].x - w / 2, movingPos[i].y - h / 2, w, h);
                     if (aiPlayer0 != null)
                     {
-                        Rect rect2 = new Rect(0f, 0f, 1f, 1f);
-                        Root.DrawImage(rect, aiPlayer0, rect2, true);
+                        Root.DrawImage(rect, aiPlayer0, new Rect(0f, 0f, 1f, 1f), true);
                         Root.DrawLabel(new Rect(rect.x, rect.y + rect.height + 2f, rect.width, 60f), players[i].username);
                     }
 
