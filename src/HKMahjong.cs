@@ -25,7 +25,7 @@ public class HKMahjong : MonoBehaviour {
 	List<AIPlayer> battleAIProfiles;
 
 	static string[] menuItems = {"menu_start", "menu_online", "menu_rank", "menu_settings", "menu_help"};
-	Rect[] rectItems = new Rect[5];
+	Rect[] rectItems = new Rect[menuItems.Length];
 	Vector2 originTouchPos;
 	bool menuOn;
 	MonoBehaviour view;
