@@ -160,7 +160,7 @@ public class AIAgent : MonoBehaviour
         // allow the win before it is declared.
         if (HKMahjong.Instance.game != null)
         {
-            if (Card.IsWinHand(this.aiHand.myCards) && HKMahjong.Instance.game.Winnable((PlayerEntity)this.aiPlayer))
+            if (Card.IsWinHand(this.aiHand.myCards) && HKMahjong.Instance.game.Winnable(this.aiPlayer))
             {
                 var actionWin = new MJCommand(MJAction.MJ_SELFDRAW, null);
                 aiAgentDelegate(aiPlayer, actionWin);
@@ -169,7 +169,7 @@ public class AIAgent : MonoBehaviour
         }
         else
         {
-            if (Card.IsWinHand(this.aiHand.myCards) && com.nordetia.hkmahjong.online.Room.instance.Winnable((PlayerEntity)this.aiPlayer))
+            if (Card.IsWinHand(this.aiHand.myCards) && com.nordetia.hkmahjong.online.Room.instance.Winnable(this.aiPlayer))
             {
                 var actionWin = new MJCommand(MJAction.MJ_SELFDRAW, null);
                 aiAgentDelegate(aiPlayer, actionWin);
