@@ -27,7 +27,7 @@ public class AIAgent : MonoBehaviour
     /// Per-pattern closeness score, indexed by (int)Strategy. Values start near 0..1, but bonus
     /// multipliers can push them above 1.
     /// </summary>
-    float[] ability = new float[8];
+    float[] ability = new float[(int)Strategy.NUM_BIG_DEAL_TYPES];
     /// <summary>
     /// For each card in hand, marks which patterns that card helps. A card marked for no pattern
     /// counts as useless. Evaluate rebuilds this, so entries exist only for cards currently held.
@@ -36,7 +36,7 @@ public class AIAgent : MonoBehaviour
     /// <summary>
     /// Per-pattern weight used when ranking strategies. Each Evaluate* sets it from GetGameElapsed.
     /// </summary>
-    float[] probability = new float[8];
+    float[] probability = new float[(int)Strategy.NUM_BIG_DEAL_TYPES];
     /// <summary>
     /// How many tiles of each of the 34 types this agent has seen discarded. The simulations in
     /// CheckForPong and CheckForChow raise it temporarily and must undo every change.
@@ -788,7 +788,7 @@ public class AIAgent : MonoBehaviour
         this.abilities.Clear();
         foreach (Card card in this.aiHand.myCards)
         {
-            this.abilities[card] = new bool[8];
+            this.abilities[card] = new bool[(int)Strategy.NUM_BIG_DEAL_TYPES];
         }
 
         cntHands = Card.GetCardTypes(this.aiHand.myCards);
@@ -816,7 +816,7 @@ public class AIAgent : MonoBehaviour
         }
 
         float maxAbility = 0;
-        for (int k = 0; k < 8; k++)
+        for (int k = 0; k < (int)Strategy.NUM_BIG_DEAL_TYPES; k++)
         {
             if (ability[k] > maxAbility)
                 maxAbility = ability[k];
@@ -832,7 +832,7 @@ public class AIAgent : MonoBehaviour
         {
             if (elapsed > 0.75)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)Strategy.NUM_BIG_DEAL_TYPES; i++)
                 {
                     if (SCORE13_FAN_SCORE[i] <= 06)
                     {
@@ -862,7 +862,7 @@ public class AIAgent : MonoBehaviour
             else
                 if (elapsed > 0.5)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)Strategy.NUM_BIG_DEAL_TYPES; i++)
                 {
                     if (SCORE13_FAN_SCORE[i] <= 06)
                     {
@@ -892,7 +892,7 @@ public class AIAgent : MonoBehaviour
             else
                     if (elapsed > 0.2)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)Strategy.NUM_BIG_DEAL_TYPES; i++)
                 {
                     if (SCORE13_FAN_SCORE[i] <= 24)
                     {
@@ -913,7 +913,7 @@ public class AIAgent : MonoBehaviour
             {
                 if (elapsed > 0.75f)
                 {
-                    for (int i = 0; i < 8; i++)
+                    for (int i = 0; i < (int)Strategy.NUM_BIG_DEAL_TYPES; i++)
                     {
                         if (SCORE13_FAN_SCORE[i] <= 06)
                         {
@@ -934,7 +934,7 @@ public class AIAgent : MonoBehaviour
                 else
                     if (elapsed > 0.5f)
                 {
-                    for (int i = 0; i < 8; i++)
+                    for (int i = 0; i < (int)Strategy.NUM_BIG_DEAL_TYPES; i++)
                     {
                         if (SCORE13_FAN_SCORE[i] <= 06)
                         {
@@ -959,7 +959,7 @@ public class AIAgent : MonoBehaviour
         // Insertion sort in descending order of ability times probability. On a tie, the pattern
         // with the higher fan goes first. Patterns with ability 0 or less are left out.
         strategies.Clear();
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < (int)Strategy.NUM_BIG_DEAL_TYPES; i++)
         {
             if (ability[i] > 0)
             {
@@ -2898,7 +2898,7 @@ public class AIAgent : MonoBehaviour
     /// </summary>
     bool IsUseless(Card card)
     {
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < (int)Strategy.NUM_BIG_DEAL_TYPES; i++)
         {
             if (this.abilities[card][i]) return false;
         }
