@@ -526,7 +526,7 @@ public class AIAgent : MonoBehaviour
                         {
                             int st = (int)strategies[0];
                             float ab1 = ability[st];
-                            if (ab1 >= 1 && st == 0)
+                            if (ab1 >= 1 && st == (int)Strategy.MAKE_ALL_PONGS)
                             {
 
                             }
@@ -1113,7 +1113,7 @@ public class AIAgent : MonoBehaviour
     {
         if (this.aiHand.chows.Count > 0)
         {
-            this.ability[0] = 0;
+            this.ability[(int)Strategy.MAKE_ALL_PONGS] = 0;
             return 0;
         }
         {
