@@ -2924,8 +2924,8 @@ public class AIAgent : MonoBehaviour
             cardGroups[card.GetGroup()].Add(card);
         }
 
-        int softcolor = 0;
-        int softcutoff = 0;
+        int pongCardType = 0;
+        int pongCardsCount = 0;
 
         int[] cntHands1 = Card.GetCardTypes(v);
 
@@ -2933,8 +2933,8 @@ public class AIAgent : MonoBehaviour
         {
             if (cntHands1[i] >= 2)
             {
-                softcutoff++;
-                softcolor = i;
+                pongCardsCount++;
+                pongCardType = i;
             }
         }
 
@@ -2947,11 +2947,11 @@ public class AIAgent : MonoBehaviour
             vOptimized1[i] = -10000;
             Card lastCard = null;
 
-            if (softcutoff == 1 && i == softcolor / 9)
+            if (pongCardsCount == 1 && i == pongCardType / 9)
             {
-                Card removeCard = Card.FindCardFromList(cardGroups[i], softcolor);
+                Card removeCard = Card.FindCardFromList(cardGroups[i], pongCardType);
                 if (removeCard != null) cardGroups[i].Remove(removeCard);
-                removeCard = Card.FindCardFromList(cardGroups[i], softcolor);
+                removeCard = Card.FindCardFromList(cardGroups[i], pongCardType);
                 if (removeCard != null) cardGroups[i].Remove(removeCard);
             }
             vOriginal1[i] = OptimizeSuit(cardGroups[i], true);
