@@ -1162,7 +1162,7 @@ public class AIAgent : MonoBehaviour
     /// </summary>
     private float EvaluateOneColor()
     {
-        int check2 = this.aiHand.myCards.Count % 3 == 2 ? 14 : 13;
+        int handSize = this.aiHand.myCards.Count % 3 == 2 ? 14 : 13;
 
         int[] temp = new int[10];
         // Each exposed set adds 3 to its group. Exposed sets in two different suits rule the
@@ -1257,7 +1257,7 @@ public class AIAgent : MonoBehaviour
         // and CheckForChow read the final value.
         ability_OneColor_color = color;
 
-        this.ability[(int)Strategy.MAKE_ONE_COLOR] = point / check2;
+        this.ability[(int)Strategy.MAKE_ONE_COLOR] = point / handSize;
         this.probability[(int)Strategy.MAKE_ONE_COLOR] = GetGameElapsed();
 
         if (this.ability[(int)Strategy.MAKE_ONE_COLOR] < aiPlayer.tend_OneColor)
@@ -1710,7 +1710,7 @@ public class AIAgent : MonoBehaviour
         // check how many suits left
         // check how many pongs
 
-        int check2 = this.aiHand.myCards.Count % 3 == 2 ? 14 : 13;
+        int handSize = this.aiHand.myCards.Count % 3 == 2 ? 14 : 13;
 
         int[] temp = new int[4];
         foreach (List<Card> pong in this.aiHand.pongs)
@@ -1842,7 +1842,7 @@ public class AIAgent : MonoBehaviour
 
         ability_OneColor_AllPong_color = color;
 
-        this.ability[(int)Strategy.MAKE_ONE_COLOR_AND_PONG] = point / check2;
+        this.ability[(int)Strategy.MAKE_ONE_COLOR_AND_PONG] = point / handSize;
         this.probability[(int)Strategy.MAKE_ONE_COLOR_AND_PONG] = GetGameElapsed();
 
         if (mySeat == 4)
