@@ -2382,7 +2382,7 @@ public class AIAgent : MonoBehaviour
         if (v.Count == 0) return;
 
         int[] cnt = new int[9];
-        bool[] neverMind = new bool[9];
+        bool[] removePong = new bool[9];
 
         bool changed = false;
 
@@ -2392,7 +2392,7 @@ public class AIAgent : MonoBehaviour
         for (int i = 0; i < 9; i++)
         {
             cnt[i] = this.valueCnt[i];
-            neverMind[i] = false;
+            removePong[i] = false;
         }
 
         List<Card> cards = new List<Card>(v);
@@ -2422,7 +2422,7 @@ public class AIAgent : MonoBehaviour
                 RemoveAllTricks2(cards, cnt);
                 if (cards.Count < tmpGroup1.Count)
                 {
-                    neverMind[i] = true;
+                    removePong[i] = true;
                     changed = true;
                 }
             }
@@ -2455,8 +2455,8 @@ public class AIAgent : MonoBehaviour
                         RemoveAllTricks2(cards, cnt);
                         if (cards.Count < tmpGroup1.Count)
                         {
-                            neverMind[i] = true;
-                            neverMind[j] = true;
+                            removePong[i] = true;
+                            removePong[j] = true;
                             changed = true;
                         }
                         // Pairs of pongs are tried only with the next later triple, and the scan
@@ -2476,7 +2476,7 @@ public class AIAgent : MonoBehaviour
             for (int i = 0, k = shift; i < 9; i++, k++)
             {
                 cnt[i] = this.valueCnt[i];
-                if (neverMind[i])
+                if (removePong[i])
                 {
                     for (int j = 0; j < 3; j++)
                     {
