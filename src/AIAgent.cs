@@ -66,7 +66,7 @@ public class AIAgent : MonoBehaviour
     /// changed[].
     /// </summary>
     Card[] candidates = new Card[3];
-    private Card cardToPlay;
+    private Card eatCard;
 
     /// <summary>
     /// Fan value of each Strategy index, in the same order as score13Names_HK. It is used to prefer
@@ -2844,7 +2844,7 @@ public class AIAgent : MonoBehaviour
     private bool GetEatCards(Card[,] eats, Card c)
     {
         bool result = false;
-        cardToPlay = c;
+        eatCard = c;
         if (c.IsWord())
             return false;
 
