@@ -184,7 +184,7 @@ public class BattleStartupView : MonoBehaviour {
 			else if( aiProfiles[i] != selecting ) {
 				rectOpponents[i%8] = new Rect( posx, y+104, scaledWidth, scaledHeight );
 				Rect account = rectOpponents[i%8];
-				if( (int) aiProfiles[i].provisioningStatus == 0 ) {
+				if( aiProfiles[i].provisioningStatus == ProvisioningStatus.PROVISION_HIDE ) {
 					// draw (+)
 					Texture2D texNPC = Root.LoadImage( "start_big" );
 					Root.DrawImage( account, texNPC );
