@@ -38,7 +38,7 @@ public class RankView : UnityEngine.MonoBehaviour
 		int y = 4;
 		while (i < 2)
 		{
-			UnityEngine.Rect rectButton = new UnityEngine.Rect((float)x, (float)y, 168f, 60f);
+			UnityEngine.Rect rectButton = new UnityEngine.Rect(x, y, 168f, 60f);
 			this.rectRankType[i] = Root.ConvertRectAspect(rectButton);
 			i++;
 			x += 168;
@@ -49,7 +49,7 @@ public class RankView : UnityEngine.MonoBehaviour
 	{
 		// Unity reports the mouse with y growing upward, while GUI rects grow downward, so y is
 		// flipped before being mapped into reference coordinates.
-		this.originTouchPos = new UnityEngine.Vector2(UnityEngine.Input.mousePosition.x, (float)UnityEngine.Screen.height - UnityEngine.Input.mousePosition.y);
+		this.originTouchPos = new UnityEngine.Vector2(UnityEngine.Input.mousePosition.x, UnityEngine.Screen.height - UnityEngine.Input.mousePosition.y);
 		UnityEngine.Vector2 pos = Root.AdjustedScreenPos(this.originTouchPos);
 		// Down, up and held are exclusive within one frame, so a click only reaches Released on
 		// the frame the button comes up.
@@ -96,23 +96,23 @@ public class RankView : UnityEngine.MonoBehaviour
 	private void OnGUI()
 	{
 		UnityEngine.Texture2D background = Root.LoadImage("setting_bg");
-		UnityEngine.GUI.DrawTexture(new UnityEngine.Rect(0f, 0f, (float)UnityEngine.Screen.width, (float)UnityEngine.Screen.height), background);
+		UnityEngine.GUI.DrawTexture(new UnityEngine.Rect(0f, 0f, UnityEngine.Screen.width, UnityEngine.Screen.height), background);
 		// The tab index is offset by 5 to choose the title image, so tab 0 loads rank2_title5.
 		UnityEngine.Texture2D titleTexture = Root.LoadImage("rank2_title" + (this.rankType + 5));
 		Root.DrawImageRetainAspectRatio(new UnityEngine.Vector2(167f, 3f), titleTexture);
 		UnityEngine.Texture2D panelTexture = Root.LoadImage("rank2_bg");
 		// Centers the panel horizontally in reference width. The panel rect is then widened by 25
 		// and shifted left by 15.
-		float left = (Root.REF_SCREEN_WIDTH - (float)panelTexture.width) / 2f;
+		float left = (Root.REF_SCREEN_WIDTH - panelTexture.width) / 2f;
 		float top = 60f;
-		UnityEngine.Rect panelRect = new UnityEngine.Rect(left - 15f, top, (float)(panelTexture.width + 25), (float)(panelTexture.height + 10));
+		UnityEngine.Rect panelRect = new UnityEngine.Rect(left - 15f, top, panelTexture.width + 25, panelTexture.height + 10);
 		Root.DrawImageRetainAspectRatio(panelRect, panelTexture);
 		UnityEngine.Texture2D backTexture = Root.LoadImage("settingsCont_back");
 		UnityEngine.Vector2 backSize = Root.ConvertSizeAspect(backTexture);
 		float rightX = Root.REF_SCREEN_WIDTH - backSize.x - 8f;
 		this.rectExit = Root.DrawImage(new UnityEngine.Vector2(rightX, 8f), backTexture);
 		UnityEngine.Texture2D recordTexture = Root.LoadImage("rank_bt5");
-		this.rectRecord = Root.DrawImage(new UnityEngine.Rect(Root.REF_SCREEN_WIDTH - backSize.x - 8f, (float)(backTexture.height + 28), (float)backTexture.width, (float)backTexture.height), recordTexture);
+		this.rectRecord = Root.DrawImage(new UnityEngine.Rect(Root.REF_SCREEN_WIDTH - backSize.x - 8f, backTexture.height + 28, backTexture.width, backTexture.height), recordTexture);
 		// Language 1 selects the Chinese strings and a larger font throughout this screen.
 		int fontSize = (Root.language == 1) ? 20 : 16;
 		UnityEngine.Color headerColor = new UnityEngine.Color(0.99f, 0.96f, 0.89f, 1f);
@@ -126,12 +126,12 @@ public class RankView : UnityEngine.MonoBehaviour
 		int[] columns = new int[] { 26, 92, 272, 402, 522, 596, 670 };
 		int[] forceColumns = new int[] { 26, 92, 340, 445, 526, 598, 670 };
 		float headerY = top + 70f;
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[0] - 6f, headerY, (float)(columns[1] - columns[0]), 30f), (Root.language == 1) ? nameHeadersZh[0] : nameHeadersEn[0], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[1], headerY, (float)(columns[2] - columns[1]), 30f), (Root.language == 1) ? nameHeadersZh[1] : nameHeadersEn[1], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[2], headerY, (float)(columns[3] - columns[2]), 30f), (Root.language == 1) ? statHeadersZh[0] : statHeadersEn[0], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[3], headerY, (float)(columns[4] - columns[3]), 30f), (Root.language == 1) ? statHeadersZh[1] : statHeadersEn[1], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[4], headerY, (float)(columns[5] - columns[4]), 30f), (Root.language == 1) ? statHeadersZh[2] : statHeadersEn[2], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[5], headerY, (float)(columns[6] - columns[5]), 30f), (Root.language == 1) ? statHeadersZh[3] : statHeadersEn[3], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[0] - 6f, headerY, columns[1] - columns[0], 30f), (Root.language == 1) ? nameHeadersZh[0] : nameHeadersEn[0], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[1], headerY, columns[2] - columns[1], 30f), (Root.language == 1) ? nameHeadersZh[1] : nameHeadersEn[1], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[2], headerY, columns[3] - columns[2], 30f), (Root.language == 1) ? statHeadersZh[0] : statHeadersEn[0], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[3], headerY, columns[4] - columns[3], 30f), (Root.language == 1) ? statHeadersZh[1] : statHeadersEn[1], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[4], headerY, columns[5] - columns[4], 30f), (Root.language == 1) ? statHeadersZh[2] : statHeadersEn[2], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[5], headerY, columns[6] - columns[5], 30f), (Root.language == 1) ? statHeadersZh[3] : statHeadersEn[3], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 		Root.DrawLabel(new UnityEngine.Rect(left + columns[6], headerY, left + backSize.x - columns[6], 30f), (Root.language == 1) ? statHeadersZh[4] : statHeadersEn[4], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 		// The player's own row sits above the header. A rank of -1 is shown as "*", and the stat
 		// cells then fall back to the player's local scoring record.
@@ -139,7 +139,7 @@ public class RankView : UnityEngine.MonoBehaviour
 		{
 			Rank myRank = this.rankService.myRanks[this.rankType];
 			float myY = top + 30f;
-			Root.DrawLabel(new UnityEngine.Rect(left + columns[0], myY, (float)(columns[1] - columns[0]), 30f), (myRank.rank == -1) ? "*" : (string.Empty + myRank.rank), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+			Root.DrawLabel(new UnityEngine.Rect(left + columns[0], myY, columns[1] - columns[0], 30f), (myRank.rank == -1) ? "*" : (string.Empty + myRank.rank), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 			// On tab 0 the nickname spans up to the score column. On other tabs it stops at 240 so
 			// a force value fits between 240 and 340.
 			float nameWidth = (this.rankType == 0) ? (columns[2] - columns[1]) : (240 - columns[1]);
@@ -148,12 +148,12 @@ public class RankView : UnityEngine.MonoBehaviour
 			{
 				// Force index is rankType - 1, so tab 1 shows scoringForce and tab 2 winForce.
 				double[] forces = new double[] { myRank.scoringForce, myRank.winForce, myRank.selfdrawForce };
-				Root.DrawLabel(new UnityEngine.Rect(left + 240f, myY, (float)(forceColumns[2] - 240), 30f), (myRank.rank == -1) ? "*" : (string.Empty + forces[this.rankType - 1]), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+				Root.DrawLabel(new UnityEngine.Rect(left + 240f, myY, forceColumns[2] - 240, 30f), (myRank.rank == -1) ? "*" : (string.Empty + forces[this.rankType - 1]), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 			}
-			Root.DrawLabel(new UnityEngine.Rect(left + columns[2], myY, (float)(columns[3] - columns[2]), 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.score : myRank.score), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-			Root.DrawLabel(new UnityEngine.Rect(left + columns[3], myY, (float)(columns[4] - columns[3]), 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.matches : myRank.matches), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-			Root.DrawLabel(new UnityEngine.Rect(left + columns[4], myY, (float)(columns[5] - columns[4]), 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.wins : myRank.wins), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-			Root.DrawLabel(new UnityEngine.Rect(left + columns[5], myY, (float)(columns[6] - columns[5]), 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.selfDraws : myRank.selfDraws), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+			Root.DrawLabel(new UnityEngine.Rect(left + columns[2], myY, columns[3] - columns[2], 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.score : myRank.score), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+			Root.DrawLabel(new UnityEngine.Rect(left + columns[3], myY, columns[4] - columns[3], 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.matches : myRank.matches), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+			Root.DrawLabel(new UnityEngine.Rect(left + columns[4], myY, columns[5] - columns[4], 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.wins : myRank.wins), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+			Root.DrawLabel(new UnityEngine.Rect(left + columns[5], myY, columns[6] - columns[5], 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.selfDraws : myRank.selfDraws), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 			Root.DrawLabel(new UnityEngine.Rect(left + columns[6], myY, left + backSize.x - columns[5], 30f), string.Empty + ((myRank.rank == -1) ? this.player.scoringRecord.losses : myRank.losses), textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 		}
 		if (this.rankService.ranks[this.rankType] != null)
@@ -173,12 +173,12 @@ public class RankView : UnityEngine.MonoBehaviour
 				if (this.rankType != 0)
 				{
 					double[] forces = new double[] { rank.scoringForce, rank.winForce, rank.selfdrawForce };
-					Root.DrawLabel(new UnityEngine.Rect(left + 240f, rowY, (float)(forceColumns[2] - 240), 58f), string.Empty + forces[this.rankType - 1], textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+					Root.DrawLabel(new UnityEngine.Rect(left + 240f, rowY, forceColumns[2] - 240, 58f), string.Empty + forces[this.rankType - 1], textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 				}
-				Root.DrawLabel(new UnityEngine.Rect(left + columns[2], rowY, (float)(columns[3] - columns[2]), 58f), string.Empty + rank.score, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-				Root.DrawLabel(new UnityEngine.Rect(left + columns[3], rowY, (float)(columns[4] - columns[3]), 58f), string.Empty + rank.matches, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-				Root.DrawLabel(new UnityEngine.Rect(left + columns[4], rowY, (float)(columns[5] - columns[4]), 58f), string.Empty + rank.wins, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-				Root.DrawLabel(new UnityEngine.Rect(left + columns[5], rowY, (float)(columns[6] - columns[5]), 58f), string.Empty + rank.selfDraws, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+				Root.DrawLabel(new UnityEngine.Rect(left + columns[2], rowY, columns[3] - columns[2], 58f), string.Empty + rank.score, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+				Root.DrawLabel(new UnityEngine.Rect(left + columns[3], rowY, columns[4] - columns[3], 58f), string.Empty + rank.matches, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+				Root.DrawLabel(new UnityEngine.Rect(left + columns[4], rowY, columns[5] - columns[4], 58f), string.Empty + rank.wins, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+				Root.DrawLabel(new UnityEngine.Rect(left + columns[5], rowY, columns[6] - columns[5], 58f), string.Empty + rank.selfDraws, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 				Root.DrawLabel(new UnityEngine.Rect(left + columns[6], rowY, left + backSize.x - columns[5], 58f), string.Empty + rank.losses, textColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 				rowY += 60f;
 			}

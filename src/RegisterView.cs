@@ -100,13 +100,13 @@ public class RegisterView : MonoBehaviour
 		// Dims the whole screen at 60 percent black before the panel is drawn.
 		Root.DrawQuad(new Rect(0f, 0f, Root.REF_SCREEN_WIDTH, Root.REF_SCREEN_HEIGHT), new Color(0f, 0f, 0f, 0.6f));
 		Texture2D texture = Root.LoadImage("bg_setting");
-		float x = (Root.REF_SCREEN_WIDTH - (float)texture.width) / 2f;
-		float y = (Root.REF_SCREEN_HEIGHT - (float)texture.height) / 2f;
+		float x = (Root.REF_SCREEN_WIDTH - texture.width) / 2f;
+		float y = (Root.REF_SCREEN_HEIGHT - texture.height) / 2f;
 		Root.DrawImageRetainAspectRatio(new Vector2(x, y), texture);
 		Texture2D texture2 = Root.LoadImage("bg_setting2");
 		Root.DrawImageRetainAspectRatio(new Vector2(x, y + 84f), texture2);
 		Texture2D texture3 = Root.LoadImage("login_title_nordetia");
-		float titleX = (Root.REF_SCREEN_WIDTH - (float)texture3.width) / 2f;
+		float titleX = (Root.REF_SCREEN_WIDTH - texture3.width) / 2f;
 		Root.DrawImageRetainAspectRatio(new Vector2(titleX, y), texture3);
 		Texture2D texture4 = Root.LoadImage("login_email");
 		x = x + 115f;
@@ -140,7 +140,7 @@ public class RegisterView : MonoBehaviour
 			{
 				Texture2D texture7 = Root.LoadImage("login_error2");
 				Root.DrawImageRetainAspectRatio(new Vector2(x + 22f, y - 45f), texture7);
-				Rect position2 = new Rect(x + 23f, y - 45f, (float)texture7.width, (float)texture7.height);
+				Rect position2 = new Rect(x + 23f, y - 45f, texture7.width, texture7.height);
 				Root.DrawLabel(position2, (Root.language != 1) ? "empty password!" : "密碼不可空白", Color.white, num - 4, TextAnchor.MiddleCenter);
 				Rect rectButton = new Rect(position2.x + 322f, position2.y, 60f, 60f);
 				this.rectCloseErrMsg = Root.ConvertRectAspect(rectButton);
@@ -175,7 +175,7 @@ public class RegisterView : MonoBehaviour
 			{
 				Texture2D texture9 = Root.LoadImage("login_error2");
 				Root.DrawImageRetainAspectRatio(new Vector2(x + 22f, y - 45f), texture9);
-				Rect position3 = new Rect(x + 23f, y - 45f, (float)texture9.width, (float)texture9.height);
+				Rect position3 = new Rect(x + 23f, y - 45f, texture9.width, texture9.height);
 				Root.DrawLabel(position3, (Root.language != 1) ? "password mismatch" : "密碼不一致", Color.white, num - 4, TextAnchor.MiddleCenter);
 				Rect rectButton2 = new Rect(position3.x + 322f, position3.y, 60f, 60f);
 				this.rectCloseErrMsg = Root.ConvertRectAspect(rectButton2);

@@ -161,7 +161,7 @@ public class SettingUserProfileView : SettingItemView {
 			AndroidPicker.BrowseGallery.BrowseImage();
 		} else if(rectEditName.Contains(position)) {
 			Root.ClickSound();
-			editNameView = gameObject.AddComponent<EditNicknameView>() as EditNicknameView;		
+			editNameView = gameObject.AddComponent<EditNicknameView>();		
 			editNameView.StartEdit(player.username, new EditNicknameView.NicknameViewDelegate(nicknameCallback));				
 		}
 	}
