@@ -10,12 +10,9 @@ public class RegisterView : MonoBehaviour
 {
 	public delegate void RegisterViewDelegate(int exitCode);
 
-	/// <summary>
-	/// 0x19 is 25, the same limit passed literally to the text fields in Draw.
-	/// </summary>
-	private const int MAX_PASSWORD_LENGTH = 0x19;
+	private const int MAX_PASSWORD_LENGTH = 25;
 
-	private const int MAX_NICKNAME_LENGTH = 0x19;
+	private const int MAX_NICKNAME_LENGTH = 25;
 
 	private Rect rectPassword1;
 
@@ -129,7 +126,7 @@ public class RegisterView : MonoBehaviour
 		// one asterisk per character.
 		if (this.registerState == RegisterView.RegisterState.STATE_EDITING)
 		{
-			this.editPassword1 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword1, 25, gUIStyle);
+			this.editPassword1 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword1, MAX_PASSWORD_LENGTH, gUIStyle);
 			if (this.editPassword1.Length <= 0)
 			{
 				Root.DrawLabel(position, (Root.language != 1) ? " password" : " 請輸入密碼", new Color(0.625f, 0.527343762f, 0.371093750f), num, TextAnchor.MiddleLeft);
@@ -166,7 +163,7 @@ public class RegisterView : MonoBehaviour
 		position = new Rect(x + 4f, y + 4f, 254f, 60f);
 		if (this.registerState == RegisterView.RegisterState.STATE_EDITING)
 		{
-			this.editPassword2 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword2, 25, gUIStyle);
+			this.editPassword2 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword2, MAX_PASSWORD_LENGTH, gUIStyle);
 			if (this.editPassword2.Length <= 0)
 			{
 				Root.DrawLabel(position, (Root.language != 1) ? " re-type password" : " 確認密碼", new Color(0.625f, 0.527343762f, 0.371093750f), num, TextAnchor.MiddleLeft);
@@ -204,7 +201,7 @@ public class RegisterView : MonoBehaviour
 		position = new Rect(x + 84f, y + 4f, 490f, 60f);
 		if (this.registerState == RegisterView.RegisterState.STATE_EDITING)
 		{
-			this.editNickname = Root.DrawTextFieldRetainAspectRatio(position, this.editNickname, 25, gUIStyle);
+			this.editNickname = Root.DrawTextFieldRetainAspectRatio(position, this.editNickname, MAX_NICKNAME_LENGTH, gUIStyle);
 			if (this.editNickname.Length <= 0)
 			{
 				Root.DrawLabel(position, (Root.language != 1) ? " type nickname here (default:" + this.nickname + ")" : " 請設定暱稱 (預設為：" + this.nickname + ")", new Color(0.625f, 0.527343762f, 0.371093750f), num, TextAnchor.MiddleLeft);
