@@ -96,50 +96,50 @@ public class RegisterView : MonoBehaviour
 	{
 		// Dims the whole screen at 60 percent black before the panel is drawn.
 		Root.DrawQuad(new Rect(0f, 0f, Root.REF_SCREEN_WIDTH, Root.REF_SCREEN_HEIGHT), new Color(0f, 0f, 0f, 0.6f));
-		Texture2D texture = Root.LoadImage("bg_setting");
-		float x = (Root.REF_SCREEN_WIDTH - texture.width) / 2f;
-		float y = (Root.REF_SCREEN_HEIGHT - texture.height) / 2f;
-		Root.DrawImageRetainAspectRatio(new Vector2(x, y), texture);
-		Texture2D texture2 = Root.LoadImage("bg_setting2");
-		Root.DrawImageRetainAspectRatio(new Vector2(x, y + 84f), texture2);
-		Texture2D texture3 = Root.LoadImage("login_title_nordetia");
-		float titleX = (Root.REF_SCREEN_WIDTH - texture3.width) / 2f;
-		Root.DrawImageRetainAspectRatio(new Vector2(titleX, y), texture3);
-		Texture2D texture4 = Root.LoadImage("login_email");
+		Texture2D bgTexture = Root.LoadImage("bg_setting");
+		float x = (Root.REF_SCREEN_WIDTH - bgTexture.width) / 2f;
+		float y = (Root.REF_SCREEN_HEIGHT - bgTexture.height) / 2f;
+		Root.DrawImageRetainAspectRatio(new Vector2(x, y), bgTexture);
+		Texture2D bg2Texture = Root.LoadImage("bg_setting2");
+		Root.DrawImageRetainAspectRatio(new Vector2(x, y + 84f), bg2Texture);
+		Texture2D titleTexture = Root.LoadImage("login_title_nordetia");
+		float titleX = (Root.REF_SCREEN_WIDTH - titleTexture.width) / 2f;
+		Root.DrawImageRetainAspectRatio(new Vector2(titleX, y), titleTexture);
+		Texture2D emailTexture = Root.LoadImage("login_email");
 		x = x + 115f;
 		y = y + 100f;
-		Root.DrawImageRetainAspectRatio(new Vector2(x, y), texture4);
+		Root.DrawImageRetainAspectRatio(new Vector2(x, y), emailTexture);
 		// This changes the shared skin's TextField style, so the font size carries over to other
 		// text fields that use the skin.
-		GUIStyle gUIStyle = GUI.skin.GetStyle("TextField");
-		int num = (Root.language != 1) ? 28 : 32;
-		gUIStyle.fontSize = num;
+		GUIStyle style = GUI.skin.GetStyle("TextField");
+		int fontSize = (Root.language != 1) ? 28 : 32;
+		style.fontSize = fontSize;
 		Rect position = new Rect(x + 84f, y + 4f, 490f, 60f);
-		Root.DrawLabel(position, this.email, Color.black, num, TextAnchor.MiddleLeft);
-		Texture2D texture5 = Root.LoadImage("login_checked");
-		Root.DrawImage(new Vector2(position.x + position.width + 10f, position.y), texture5);
-		Texture2D texture6 = Root.LoadImage("login_pwd2");
+		Root.DrawLabel(position, this.email, Color.black, fontSize, TextAnchor.MiddleLeft);
+		Texture2D checkedTexture = Root.LoadImage("login_checked");
+		Root.DrawImage(new Vector2(position.x + position.width + 10f, position.y), checkedTexture);
+		Texture2D password1Texture = Root.LoadImage("login_pwd2");
 		y = y + 90f;
-		this.rectPassword1 = Root.DrawImageRetainAspectRatio(new Vector2(x, y), texture6);
+		this.rectPassword1 = Root.DrawImageRetainAspectRatio(new Vector2(x, y), password1Texture);
 		position = new Rect(x + 84f, y + 4f, 206f, 60f);
 		// While a request is in flight the fields become read-only labels. Passwords are masked as
 		// one asterisk per character.
 		if (this.registerState == RegisterView.RegisterState.STATE_EDITING)
 		{
-			this.editPassword1 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword1, MAX_PASSWORD_LENGTH, gUIStyle);
+			this.editPassword1 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword1, MAX_PASSWORD_LENGTH, style);
 			if (this.editPassword1.Length <= 0)
 			{
-				Root.DrawLabel(position, (Root.language != 1) ? " password" : " 請輸入密碼", new Color(0.625f, 0.527343762f, 0.371093750f), num, TextAnchor.MiddleLeft);
+				Root.DrawLabel(position, (Root.language != 1) ? " password" : " 請輸入密碼", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
 			}
 			// Error 4 (empty password) clears itself as soon as any text is typed. Moving the
 			// close rect to x = -1 with zero size makes it unhittable.
 			if (this.errCode == 4)
 			{
-				Texture2D texture7 = Root.LoadImage("login_error2");
-				Root.DrawImageRetainAspectRatio(new Vector2(x + 22f, y - 45f), texture7);
-				Rect position2 = new Rect(x + 23f, y - 45f, texture7.width, texture7.height);
-				Root.DrawLabel(position2, (Root.language != 1) ? "empty password!" : "密碼不可空白", Color.white, num - 4, TextAnchor.MiddleCenter);
-				Rect rectButton = new Rect(position2.x + 322f, position2.y, 60f, 60f);
+				Texture2D errorTexture = Root.LoadImage("login_error2");
+				Root.DrawImageRetainAspectRatio(new Vector2(x + 22f, y - 45f), errorTexture);
+				Rect errorRect = new Rect(x + 23f, y - 45f, errorTexture.width, errorTexture.height);
+				Root.DrawLabel(errorRect, (Root.language != 1) ? "empty password!" : "密碼不可空白", Color.white, fontSize - 4, TextAnchor.MiddleCenter);
+				Rect rectButton = new Rect(errorRect.x + 322f, errorRect.y, 60f, 60f);
 				this.rectCloseErrMsg = Root.ConvertRectAspect(rectButton);
 				if (!string.IsNullOrEmpty(this.editPassword1))
 				{
@@ -155,27 +155,27 @@ public class RegisterView : MonoBehaviour
 			{
 				text += "*";
 			}
-			Root.DrawLabel(position, text, Color.black, num, TextAnchor.MiddleLeft);
+			Root.DrawLabel(position, text, Color.black, fontSize, TextAnchor.MiddleLeft);
 		}
 		x = x + 315f;
-		Texture2D texture8 = Root.LoadImage("login_pwd3");
-		this.rectPassword2 = Root.DrawImageRetainAspectRatio(new Vector2(x, y), texture8);
+		Texture2D password2Texture = Root.LoadImage("login_pwd3");
+		this.rectPassword2 = Root.DrawImageRetainAspectRatio(new Vector2(x, y), password2Texture);
 		position = new Rect(x + 4f, y + 4f, 254f, 60f);
 		if (this.registerState == RegisterView.RegisterState.STATE_EDITING)
 		{
-			this.editPassword2 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword2, MAX_PASSWORD_LENGTH, gUIStyle);
+			this.editPassword2 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword2, MAX_PASSWORD_LENGTH, style);
 			if (this.editPassword2.Length <= 0)
 			{
-				Root.DrawLabel(position, (Root.language != 1) ? " re-type password" : " 確認密碼", new Color(0.625f, 0.527343762f, 0.371093750f), num, TextAnchor.MiddleLeft);
+				Root.DrawLabel(position, (Root.language != 1) ? " re-type password" : " 確認密碼", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
 			}
 			if (this.errCode == 1)
 			{
-				Texture2D texture9 = Root.LoadImage("login_error2");
-				Root.DrawImageRetainAspectRatio(new Vector2(x + 22f, y - 45f), texture9);
-				Rect position3 = new Rect(x + 23f, y - 45f, texture9.width, texture9.height);
-				Root.DrawLabel(position3, (Root.language != 1) ? "password mismatch" : "密碼不一致", Color.white, num - 4, TextAnchor.MiddleCenter);
-				Rect rectButton2 = new Rect(position3.x + 322f, position3.y, 60f, 60f);
-				this.rectCloseErrMsg = Root.ConvertRectAspect(rectButton2);
+				Texture2D errorTexture = Root.LoadImage("login_error2");
+				Root.DrawImageRetainAspectRatio(new Vector2(x + 22f, y - 45f), errorTexture);
+				Rect errorRect = new Rect(x + 23f, y - 45f, errorTexture.width, errorTexture.height);
+				Root.DrawLabel(errorRect, (Root.language != 1) ? "password mismatch" : "密碼不一致", Color.white, fontSize - 4, TextAnchor.MiddleCenter);
+				Rect rectButton = new Rect(errorRect.x + 322f, errorRect.y, 60f, 60f);
+				this.rectCloseErrMsg = Root.ConvertRectAspect(rectButton);
 				// The mismatch error stays until either field differs from the values that were
 				// rejected.
 				if (!this.editPassword1.Equals(this.errorPassword1) || !this.editPassword2.Equals(this.errorPassword2))
@@ -187,37 +187,37 @@ public class RegisterView : MonoBehaviour
 		}
 		else
 		{
-			string text2 = string.Empty;
+			string text = string.Empty;
 			for (int j = 0; j < this.editPassword2.Length; j++)
 			{
-				text2 += "*";
+				text += "*";
 			}
-			Root.DrawLabel(position, text2, Color.black, num, TextAnchor.MiddleLeft);
+			Root.DrawLabel(position, text, Color.black, fontSize, TextAnchor.MiddleLeft);
 		}
-		Texture2D texture10 = Root.LoadImage("login_nickname");
+		Texture2D nicknameTexture = Root.LoadImage("login_nickname");
 		x = x - 315f;
 		y = y + 90f;
-		this.rectNickname = Root.DrawImageRetainAspectRatio(new Vector2(x, y), texture10);
+		this.rectNickname = Root.DrawImageRetainAspectRatio(new Vector2(x, y), nicknameTexture);
 		position = new Rect(x + 84f, y + 4f, 490f, 60f);
 		if (this.registerState == RegisterView.RegisterState.STATE_EDITING)
 		{
-			this.editNickname = Root.DrawTextFieldRetainAspectRatio(position, this.editNickname, MAX_NICKNAME_LENGTH, gUIStyle);
+			this.editNickname = Root.DrawTextFieldRetainAspectRatio(position, this.editNickname, MAX_NICKNAME_LENGTH, style);
 			if (this.editNickname.Length <= 0)
 			{
-				Root.DrawLabel(position, (Root.language != 1) ? " type nickname here (default:" + this.nickname + ")" : " 請設定暱稱 (預設為：" + this.nickname + ")", new Color(0.625f, 0.527343762f, 0.371093750f), num, TextAnchor.MiddleLeft);
+				Root.DrawLabel(position, (Root.language != 1) ? " type nickname here (default:" + this.nickname + ")" : " 請設定暱稱 (預設為：" + this.nickname + ")", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
 			}
 		}
 		else
 		{
-			Root.DrawLabel(position, this.editNickname, Color.black, num, TextAnchor.MiddleLeft);
+			Root.DrawLabel(position, this.editNickname, Color.black, fontSize, TextAnchor.MiddleLeft);
 		}
-		Texture2D texture11 = Root.LoadImage("login_btn_back");
+		Texture2D backTexture = Root.LoadImage("login_btn_back");
 		x = x - 13f;
 		y = y + 105f;
-		this.rectBack = Root.DrawImageRetainAspectRatio(new Vector2(x, y), texture11);
-		Texture2D texture12 = Root.LoadImage("login_btn_register");
+		this.rectBack = Root.DrawImageRetainAspectRatio(new Vector2(x, y), backTexture);
+		Texture2D registerTexture = Root.LoadImage("login_btn_register");
 		x = x + 420f;
-		this.rectConfirm = Root.DrawImageRetainAspectRatio(new Vector2(x, y), texture12);
+		this.rectConfirm = Root.DrawImageRetainAspectRatio(new Vector2(x, y), registerTexture);
 		if (this.dialog != null)
 		{
 			this.dialog.Draw();
