@@ -75,9 +75,9 @@ public class LoginView : MonoBehaviour
 		float x = (Root.REF_SCREEN_WIDTH - bgTexture.width)/2f;
 		float y = (Root.REF_SCREEN_HEIGHT - bgTexture.height)/2f;
 		Root.DrawImageRetainAspectRatio (new Vector2(x,y), bgTexture);
-		Texture2D texture = Root.LoadImage ("bg_setting2");
+		Texture2D bg2Texture = Root.LoadImage ("bg_setting2");
 		
-		Root.DrawImageRetainAspectRatio (new Vector2(x,y+84), texture);
+		Root.DrawImageRetainAspectRatio (new Vector2(x,y+84), bg2Texture);
 		
 		
 		
@@ -88,7 +88,7 @@ public class LoginView : MonoBehaviour
 		
 
 
-		Texture2D texture2 = Root.LoadImage ("login_btn_local");
+		Texture2D deviceTexture = Root.LoadImage ("login_btn_local");
 		float bgX = x;
 		float bgY = y;
 		// Buttons start 136 right and 98 below the panel's top-left corner, then step down 115 per
@@ -99,36 +99,36 @@ public class LoginView : MonoBehaviour
 		int headerLabelSize = Root.language == 1 ? 22 : 18;
 		int infoLabelSize = Root.language == 1 ? 20 : 16;
 		string scoreLabel = Root.language == 1 ? "積分:" : "Score:";
-		rectDeviceAccount = Root.DrawImageRetainAspectRatio (new Vector2 (x, y), texture2);
+		rectDeviceAccount = Root.DrawImageRetainAspectRatio (new Vector2 (x, y), deviceTexture);
 		string headerLabel1 = Root.language == 1 ? "使用綁定裝置的本機帳號登入(毋需註冊)" : "Login with device account";
 
-		Root.DrawLabel (new Rect (x,y+77,texture2.width,60), headerLabel1, textColor, headerLabelSize, TextAnchor.MiddleCenter);
+		Root.DrawLabel (new Rect (x,y+77,deviceTexture.width,60), headerLabel1, textColor, headerLabelSize, TextAnchor.MiddleCenter);
 		if(devicePlayer!=null){
-			Root.DrawLabel (new Rect (x,y+8,texture2.width-20,60), devicePlayer.username, Color.white, infoLabelSize, TextAnchor.MiddleRight);
-			Root.DrawLabel (new Rect (x,y+37,texture2.width-20,60), scoreLabel + devicePlayer.scoringRecord.score, Color.white, infoLabelSize, TextAnchor.MiddleRight);
+			Root.DrawLabel (new Rect (x,y+8,deviceTexture.width-20,60), devicePlayer.username, Color.white, infoLabelSize, TextAnchor.MiddleRight);
+			Root.DrawLabel (new Rect (x,y+37,deviceTexture.width-20,60), scoreLabel + devicePlayer.scoringRecord.score, Color.white, infoLabelSize, TextAnchor.MiddleRight);
 		}
 
-		Texture2D texture3 = Root.LoadImage ("login_btn_fb");
+		Texture2D fbTexture = Root.LoadImage ("login_btn_fb");
 		y += 115;
-		rectFBAccount = Root.DrawImageRetainAspectRatio (new Vector2(x,y), texture3);
+		rectFBAccount = Root.DrawImageRetainAspectRatio (new Vector2(x,y), fbTexture);
 		string headerLabel2 = Root.language == 1 ? "使用FB帳號，可在不同裝置登入遊戲" : "Login with your Facebook account";
 		// Label width uses the device button's texture for all three rows, so the buttons are
 		// assumed to share its width.
-		Root.DrawLabel (new Rect (x,y+77,texture2.width,60), headerLabel2, textColor, headerLabelSize, TextAnchor.MiddleCenter);
+		Root.DrawLabel (new Rect (x,y+77,deviceTexture.width,60), headerLabel2, textColor, headerLabelSize, TextAnchor.MiddleCenter);
 		if(fbPlayer!=null){
-			Root.DrawLabel (new Rect (x,y+8,texture2.width-20,60), fbPlayer.username, Color.white, infoLabelSize, TextAnchor.MiddleRight);
-			Root.DrawLabel (new Rect (x,y+37,texture2.width-20,60), scoreLabel + fbPlayer.scoringRecord.score, Color.white, infoLabelSize, TextAnchor.MiddleRight);
+			Root.DrawLabel (new Rect (x,y+8,deviceTexture.width-20,60), fbPlayer.username, Color.white, infoLabelSize, TextAnchor.MiddleRight);
+			Root.DrawLabel (new Rect (x,y+37,deviceTexture.width-20,60), scoreLabel + fbPlayer.scoringRecord.score, Color.white, infoLabelSize, TextAnchor.MiddleRight);
 		}
 			
-		Texture2D texture4 = Root.LoadImage ("login_btn_nordetia");
+		Texture2D nordeTiaTexture = Root.LoadImage ("login_btn_nordetia");
 		y += 115;
-		rectNordeTiaAccount = Root.DrawImageRetainAspectRatio (new Vector2(x,y), texture4);
+		rectNordeTiaAccount = Root.DrawImageRetainAspectRatio (new Vector2(x,y), nordeTiaTexture);
 		string headerLabel3 = Root.language == 1 ? "註冊i.Game帳號，可在不同裝置登入遊戲。" : "Easily register and play anywhere";
-		Root.DrawLabel (new Rect (x,y+77,texture2.width,60), headerLabel3, textColor, headerLabelSize, TextAnchor.MiddleCenter);
+		Root.DrawLabel (new Rect (x,y+77,deviceTexture.width,60), headerLabel3, textColor, headerLabelSize, TextAnchor.MiddleCenter);
 
 		if(nordeTiaPlayer!=null){
-			Root.DrawLabel (new Rect (x,y+8,texture2.width-20,60), nordeTiaPlayer.username, Color.white, infoLabelSize, TextAnchor.MiddleRight);
-			Root.DrawLabel (new Rect (x,y+37,texture2.width-20,60), scoreLabel + nordeTiaPlayer.scoringRecord.score, Color.white, infoLabelSize, TextAnchor.MiddleRight);
+			Root.DrawLabel (new Rect (x,y+8,deviceTexture.width-20,60), nordeTiaPlayer.username, Color.white, infoLabelSize, TextAnchor.MiddleRight);
+			Root.DrawLabel (new Rect (x,y+37,deviceTexture.width-20,60), scoreLabel + nordeTiaPlayer.scoringRecord.score, Color.white, infoLabelSize, TextAnchor.MiddleRight);
 		}
 		
 		// currentAccount indexes the height table below, so it must stay in 0..3 or be -1; any
@@ -146,9 +146,9 @@ public class LoginView : MonoBehaviour
 		}
 		
 		
-		texture2 = Root.LoadImage ("talk_btn4");
+		Texture2D closeTexture = Root.LoadImage ("talk_btn4");
 
-		rectClose  = Root.DrawImage (new Vector2(bgX + bgTexture.width - texture2.width, bgY),texture2); //Close button
+		rectClose  = Root.DrawImage (new Vector2(bgX + bgTexture.width - closeTexture.width, bgY),closeTexture); //Close button
 		
 				
 	}
