@@ -100,8 +100,8 @@ public class EditNicknameView : MonoBehaviour
 		float buttonTop = top + 385;
 		rectBack = Root.DrawImageRetainAspectRatio (new Vector2 (left + 102, buttonTop), texBack);
 		
-		Texture2D texPurchase = Root.LoadImage ("login_btn_ok");
-		rectConfirm = Root.DrawImageRetainAspectRatio (new Vector2 (left + 522, buttonTop), texPurchase);
+		Texture2D texConfirm = Root.LoadImage ("login_btn_ok");
+		rectConfirm = Root.DrawImageRetainAspectRatio (new Vector2 (left + 522, buttonTop), texConfirm);
 		
 		if (dialog != null) {
 			dialog.Draw ();

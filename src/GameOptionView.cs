@@ -81,8 +81,8 @@ public class GameOptionView : MonoBehaviour
 		useFlower = Root.ReadInt ("useFlower");
 		gameMode = Root.ReadInt ("gameMode");
 		Texture2D tex = Root.LoadImage ("start");
-		Vector2 v1 = Root.ConvertSizeAspect (tex);
-		posPanel = new Vector2 ((Root.REF_SCREEN_WIDTH - v1.x) / 2, (Root.REF_SCREEN_HEIGHT - v1.y) / 2);
+		Vector2 size = Root.ConvertSizeAspect (tex);
+		posPanel = new Vector2 ((Root.REF_SCREEN_WIDTH - size.x) / 2, (Root.REF_SCREEN_HEIGHT - size.y) / 2);
 		
 		enabled = true;
 	}
@@ -153,20 +153,20 @@ public class GameOptionView : MonoBehaviour
 		rectBackButton = Root.DrawImage (origTopLeft, Root.LoadImage ("settingsCont_back"));
 		
 		
-		Vector2 v1;
+		Vector2 topLeft;
 		// The tap rects are rebuilt from the panel origin every OnGUI, so Released always tests
 		// against the layout last drawn.
-		v1 = Root.ConvertSizeAspect (new Vector2 (RECT3Fan.x, RECT3Fan.y)) + posPanel;
-		rect3Fan = Root.ConvertRectAspect (new Rect (v1.x, v1.y, RECT3Fan.width, RECT3Fan.height));
-		v1 = Root.ConvertSizeAspect (new Vector2 (RECT8Fan.x, RECT8Fan.y)) + posPanel;
-		rect8Fan = Root.ConvertRectAspect (new Rect (v1.x, v1.y, RECT8Fan.width, RECT8Fan.height));
+		topLeft = Root.ConvertSizeAspect (new Vector2 (RECT3Fan.x, RECT3Fan.y)) + posPanel;
+		rect3Fan = Root.ConvertRectAspect (new Rect (topLeft.x, topLeft.y, RECT3Fan.width, RECT3Fan.height));
+		topLeft = Root.ConvertSizeAspect (new Vector2 (RECT8Fan.x, RECT8Fan.y)) + posPanel;
+		rect8Fan = Root.ConvertRectAspect (new Rect (topLeft.x, topLeft.y, RECT8Fan.width, RECT8Fan.height));
 		
-		v1 = Root.ConvertSizeAspect (new Vector2 (RECTUseFlower.x, RECTUseFlower.y)) + posPanel;
-		rectUseFlower = Root.ConvertRectAspect (new Rect (v1.x, v1.y, RECTUseFlower.width, RECTUseFlower.height));
-		v1 = Root.ConvertSizeAspect (new Vector2 (RECTScoringMode.x, RECTScoringMode.y)) + posPanel;
-		rectScoringMode = Root.ConvertRectAspect (new Rect (v1.x, v1.y, RECTScoringMode.width, RECTScoringMode.height));
-		v1 = Root.ConvertSizeAspect (new Vector2 (RECTBattleMode.x, RECTBattleMode.y)) + posPanel;
-		rectBattleMode = Root.ConvertRectAspect (new Rect (v1.x, v1.y, RECTBattleMode.width, RECTBattleMode.height));
+		topLeft = Root.ConvertSizeAspect (new Vector2 (RECTUseFlower.x, RECTUseFlower.y)) + posPanel;
+		rectUseFlower = Root.ConvertRectAspect (new Rect (topLeft.x, topLeft.y, RECTUseFlower.width, RECTUseFlower.height));
+		topLeft = Root.ConvertSizeAspect (new Vector2 (RECTScoringMode.x, RECTScoringMode.y)) + posPanel;
+		rectScoringMode = Root.ConvertRectAspect (new Rect (topLeft.x, topLeft.y, RECTScoringMode.width, RECTScoringMode.height));
+		topLeft = Root.ConvertSizeAspect (new Vector2 (RECTBattleMode.x, RECTBattleMode.y)) + posPanel;
+		rectBattleMode = Root.ConvertRectAspect (new Rect (topLeft.x, topLeft.y, RECTBattleMode.width, RECTBattleMode.height));
 	}
 	
 	void Pressed (Vector2 position)

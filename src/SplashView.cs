@@ -81,18 +81,18 @@ public class SplashView : MonoBehaviour
 			return;
 		}
 		
-		Texture2D texture_1 = Root.LoadImage("button_zh_1");
-		Texture2D texture_2 = Root.LoadImage("button_zh_2");
-		Texture2D texture_3 = Root.LoadImage("button_en_1");
-		Texture2D texture_4 = Root.LoadImage("button_en_2");
+		Texture2D texture_zh = Root.LoadImage("button_zh_1");
+		Texture2D texture_zh_touched = Root.LoadImage("button_zh_2");
+		Texture2D texture_en = Root.LoadImage("button_en_1");
+		Texture2D texture_en_touched = Root.LoadImage("button_en_2");
 		
-		Vector2 buttonVec = Root.ConvertSizeAspect(texture_1);
+		Vector2 buttonVec = Root.ConvertSizeAspect(texture_zh);
 		float _buttonWidth = buttonVec.x;
 		float _buttonHeight = buttonVec.y;
 		// Button rects are refreshed every OnGUI pass, so they stay empty until the first GUI
 		// frame.
-		rectChinese = Root.DrawImage(new Vector2(10, Root.REF_SCREEN_HEIGHT - _buttonHeight - 15), (chineseTouched)?(texture_2):(texture_1));
-		rectEnglish = Root.DrawImage(new Vector2(Root.REF_SCREEN_WIDTH - _buttonWidth - 10, Root.REF_SCREEN_HEIGHT - _buttonHeight - 15), (englishTouched)?(texture_4):(texture_3));
+		rectChinese = Root.DrawImage(new Vector2(10, Root.REF_SCREEN_HEIGHT - _buttonHeight - 15), (chineseTouched)?(texture_zh_touched):(texture_zh));
+		rectEnglish = Root.DrawImage(new Vector2(Root.REF_SCREEN_WIDTH - _buttonWidth - 10, Root.REF_SCREEN_HEIGHT - _buttonHeight - 15), (englishTouched)?(texture_en_touched):(texture_en));
 		
 	}
 	
