@@ -21,8 +21,7 @@ public class SettingThemeView : SettingItemView
 		// The base call sets posPanel, and the item positions below depend on it.
 		base.OnGUI ();
 
-		Texture2D b = Root.LoadImage("settingsCont_2");
-        Root.DrawImage(b);
+        Root.DrawImage(Root.LoadImage("settingsCont_2"));
 
 		int localIndex = Root.ReadInt ("theme");
 		Texture2D others = Root.LoadImage ("settingsCont_2b");
