@@ -540,7 +540,7 @@ namespace com.nordetia.hkmahjong.online
                         // 0000 to 0999, e.g. "Amy-0042". Two rooms can still end up with the same
                         // name.
                         string roomName = string.Format("{0}-{1}", gameClient.PlayerName, UnityEngine.Random.Range(0, 1000).ToString("D4"));
-                        gameClient.OpCreateRoom(roomName, new RoomOptions() { MaxPlayers = (byte)4 }, TypedLobby.Default);
+                        gameClient.OpCreateRoom(roomName, new RoomOptions() { MaxPlayers = 4 }, TypedLobby.Default);
                     }
                     else if (rectRandomJoin.Contains(position))
                     { //random join

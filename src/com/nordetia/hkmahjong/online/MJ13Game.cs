@@ -320,14 +320,14 @@ namespace com.nordetia.hkmahjong.online
 			}
 			if (pos == wind) {
 				if (honorGroups [pos] == 3) {
-					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.HONOR_DOUBLE_EAST + pos)]);
+					scores.Add (HKMahjongGame.HKMJScores[HKMahjongScoring.HONOR_DOUBLE_EAST + pos]);
 				}
 			} else {
 				if (honorGroups [pos] == 3) {
-					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.HONOR_EAST + pos)]);
+					scores.Add (HKMahjongGame.HKMJScores[HKMahjongScoring.HONOR_EAST + pos]);
 				}
 				if (honorGroups [wind] == 3) { // 入场风
-					scores.Add (HKMahjongGame.HKMJScores[(HKMahjongScoring)(HKMahjongScoring.HONOR_EAST + wind)]);
+					scores.Add (HKMahjongGame.HKMJScores[HKMahjongScoring.HONOR_EAST + wind]);
 				}
 			}
 			if (useFlower) { // 计花牌

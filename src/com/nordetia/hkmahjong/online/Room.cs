@@ -127,7 +127,7 @@ namespace com.nordetia.hkmahjong.online
 					p.userid = "ai_" + aiPlayer.aiId;
 					p.gender = aiPlayer.gender;
 					aiPlayer.userid = p.userid;
-					aiMap[(PlayerEntity)aiPlayer] = (PlayerEntity)p;
+					aiMap[aiPlayer] = p;
 								
 		    		AIAgent aiAgent = gameObject.AddComponent<AIAgent>();
 					aiPlayer.aiAgent = aiAgent;
@@ -719,7 +719,7 @@ namespace com.nordetia.hkmahjong.online
 				aiPlayer.userid = encoderPlayer.userid;
 				aiPlayer.username = aiPlayer.username + "-agentFor_" + encoderPlayer.username;
 				aiPlayer.currentHand = encoderPlayer.currentHand;
-				aiMap[(PlayerEntity)aiPlayer] = encoderPlayer;
+				aiMap[aiPlayer] = encoderPlayer;
 				
 	    		AIAgent aiAgent = gameObject.AddComponent<AIAgent>();
 				aiPlayer.aiAgent = aiAgent;
@@ -792,7 +792,7 @@ namespace com.nordetia.hkmahjong.online
 				p.userid = "ai_" + aiPlayer.aiId;
 				p.gender = aiPlayer.gender;
 				aiPlayer.userid = p.userid;
-				aiMap[(PlayerEntity)aiPlayer] = (PlayerEntity)p;
+				aiMap[aiPlayer] = p;
 							
 		    	AIAgent aiAgent = gameObject.AddComponent<AIAgent>();
 				aiPlayer.aiAgent = aiAgent;
@@ -897,7 +897,7 @@ namespace com.nordetia.hkmahjong.online
 				waitForAction = false;
 				
 				byte[] index = (byte[])content[(byte)MJ13ParameterCode.ActionCards];
-				Card cardPicked = gameClient.mj13Game.MJPick(encoderPlayer, (int)index[0]);
+				Card cardPicked = gameClient.mj13Game.MJPick(encoderPlayer, index[0]);
 				encoderPlayer.currentHand.picked = cardPicked;
 				
 				if(!gameClient.LocalPlayer.IsMasterClient)
@@ -917,7 +917,7 @@ namespace com.nordetia.hkmahjong.online
 			case 7:
 			case 9:
 			{
-				MJCommand command = new MJCommand((MJAction)(int)photonEvent.Code, passedCards);
+				MJCommand command = new MJCommand((MJAction)photonEvent.Code, passedCards);
 				actions[encoderPlayer] = command;
 				break;
 			}
@@ -925,7 +925,7 @@ namespace com.nordetia.hkmahjong.online
 			case 4:
 			{
 				if(gameClient.LocalPlayer.IsMasterClient){
-					MJCommand command = new MJCommand((MJAction)(int)photonEvent.Code, passedCards);
+					MJCommand command = new MJCommand((MJAction)photonEvent.Code, passedCards);
 					
 					if(passedCards.Count==3){
 						actions.Add(encoderPlayer, command);
@@ -968,7 +968,7 @@ namespace com.nordetia.hkmahjong.online
 					}
 				}else{
 					if(passedCards.Count==3){
-						MJCommand command = new MJCommand((MJAction)(int)photonEvent.Code, passedCards);
+						MJCommand command = new MJCommand((MJAction)photonEvent.Code, passedCards);
 						actions[encoderPlayer] = command;
 					}
 				}
@@ -979,7 +979,7 @@ namespace com.nordetia.hkmahjong.online
 			case 6:
 			{
 				if(gameClient.LocalPlayer.IsMasterClient){
-					MJCommand command = new MJCommand((MJAction)(int)photonEvent.Code, passedCards);
+					MJCommand command = new MJCommand((MJAction)photonEvent.Code, passedCards);
 					SelfDraw(encoderPlayer, command);
 				}
 				break;
@@ -1218,7 +1218,7 @@ namespace com.nordetia.hkmahjong.online
 			{
 				Debug.Log("waitForNext=" + waitForNext);
 				if(gameClient.LocalPlayer.IsMasterClient && waitForNext){
-					MJCommand endCommand = new MJCommand((MJAction)(int)photonEvent.Code, null);
+					MJCommand endCommand = new MJCommand((MJAction)photonEvent.Code, null);
 					nextActions.Add(encoderPlayer, endCommand);
 					Debug.Log("nextActions.Count=" + nextActions.Count);
 				}
@@ -1229,7 +1229,7 @@ namespace com.nordetia.hkmahjong.online
 			{
 				Debug.Log("waitForStart=" + waitForStart);
 				if(gameClient.LocalPlayer.IsMasterClient && waitForStart){
-					MJCommand startCommand = new MJCommand((MJAction)(int)photonEvent.Code, null);
+					MJCommand startCommand = new MJCommand((MJAction)photonEvent.Code, null);
 					startActions.Add(encoderPlayer, startCommand);
 			        Debug.Log("startActions.Count=" + startActions.Count);
 				}
@@ -1994,7 +1994,7 @@ namespace com.nordetia.hkmahjong.online
 				node["code"] = Root.StringToMD5("HK13MJ" + (winner.currentRecord.score + gameClient.mj13Game.gameScores[winner]) +  winner.userid);
 			}
 			Debug.Log("node=" + node.ToString());
-			gameReporter.GameReport((this.players as List<PlayerEntity>)[0].userid, node.ToString());
+			gameReporter.GameReport(this.players[0].userid, node.ToString());
 			return node;
 		}
 		
