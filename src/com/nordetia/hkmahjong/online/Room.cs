@@ -538,7 +538,7 @@ namespace com.nordetia.hkmahjong.online
 	        	((Player)winner).point += deltaPoint;
 	        }
 			
-			int score = 10 * HKMahjongGame.HK_POINTS_TABLE[scores, 1];
+			int score = MJ13Game.SCORE_UNIT * HKMahjongGame.HK_POINTS_TABLE[scores, 1];
 			for(int i=0;i<4;i++){
 				gameClient.mj13Game.gameScores[players[i]] = players[i]==winner? score * 3 : -score;
 			}
@@ -1572,7 +1572,7 @@ namespace com.nordetia.hkmahjong.online
 					winner.currentRecord.wins++;
 					winner.sessionRecord.wins++;
 					
-					int score = 10 * HKMahjongGame.HK_POINTS_TABLE[scores, 1];
+					int score = MJ13Game.SCORE_UNIT * HKMahjongGame.HK_POINTS_TABLE[scores, 1];
 					gameClient.mj13Game.gameScores[winner] = score;
 					winner.currentRecord.score += gameClient.mj13Game.gameScores[lookingFor];
 
