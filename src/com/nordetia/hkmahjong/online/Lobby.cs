@@ -436,13 +436,13 @@ namespace com.nordetia.hkmahjong.online
 
 				// Counts up, not down: the label shows seconds elapsed since the room was joined,
 				// e.g. 75 after one minute and fifteen seconds.
-				int timerLeft = (int)DateTime.Now.Subtract ((DateTime)launchTimer).TotalSeconds;
-				Root.DrawLabelX(new Rect(timeoutPos.x, timeoutPos.y + 4, timeoutImg.width, timeoutImg.height), "" + timerLeft, new Color(1f, 1f, 1f), 24, TextAnchor.MiddleCenter);
+				int secondsWaited = (int)DateTime.Now.Subtract ((DateTime)launchTimer).TotalSeconds;
+				Root.DrawLabelX(new Rect(timeoutPos.x, timeoutPos.y + 4, timeoutImg.width, timeoutImg.height), "" + secondsWaited, new Color(1f, 1f, 1f), 24, TextAnchor.MiddleCenter);
 
 				// The start button appears only for the master client, only once more than
 				// WAIT_TIME seconds have passed, and only with at least two players in the room,
 				// so a lone player can never launch.
-				if (timerLeft > WAIT_TIME && gameClient.CurrentRoom.Players.Count > 1)
+				if (secondsWaited > WAIT_TIME && gameClient.CurrentRoom.Players.Count > 1)
 				{
 					Texture2D goTex = Root.LoadImage("start_go");
 					rectLaunch = Root.DrawImage(new Vector2((Root.REF_SCREEN_WIDTH - goTex.width) / 2, timeoutPos.y + timeoutImg.height + 10), goTex);

@@ -335,16 +335,16 @@ namespace com.nordetia.hkmahjong.online
 					scores.Add (HKMahjongGame.HKMJScores [HKMahjongScoring.NO_FLOWER]);
 				} else {
 					List<Card> flowers = new List<Card> (mjHand.myFlowers);
-					bool count = Card.IsAllSeasons (flowers);
-					bool count2 = Card.IsAllFlowers(flowers);
-					if (count) {
+					bool allSeasons = Card.IsAllSeasons (flowers);
+					bool allFlowers = Card.IsAllFlowers(flowers);
+					if (allSeasons) {
 						scores.Add (HKMahjongGame.HKMJScores [HKMahjongScoring.ALL_FLOWERS]);
 						for (int k = 0; k < 4; k++) {
 							Card card = Card.FindFlowerFromList (flowers, k * 2);
 							flowers.Remove (card);
 						}
 					}
-					if (count2) {
+					if (allFlowers) {
 						scores.Add (HKMahjongGame.HKMJScores [HKMahjongScoring.ALL_FLOWERS]);
 						for (int k = 0; k < 4; k++) {
 							Card card = Card.FindFlowerFromList (flowers, k * 2 + 1);

@@ -106,20 +106,20 @@ namespace com.nordetia.hkmahjong.online
     		dealer = playerMap[p1];
     		
 			if(matchPlayers < 4 && IsMaster()){
-				List<AIPlayer> aiPoll = new List<AIPlayer>(HKMahjong.Instance.scoringAIProfiles);
+				List<AIPlayer> aiPool = new List<AIPlayer>(HKMahjong.Instance.scoringAIProfiles);
 				for(int i=matchPlayers; i<4; i++){
 					Player p = new Player(false);
 					p.currentHand = new MJHand();
 			    	p.currentHand.myCards = gameClient.mj13Game.cardsForPlayer[i];
 			    	p.currentHand.myFlowers = gameClient.mj13Game.flowersForPlayer[i];
 					
-					Debug.Log("aiPool.Count=" + aiPoll.Count);
-					int aiIndex = UnityEngine.Random.Range(0, aiPoll.Count);
+					Debug.Log("aiPool.Count=" + aiPool.Count);
+					int aiIndex = UnityEngine.Random.Range(0, aiPool.Count);
 					Debug.Log("aiIndex=" + aiIndex);
-					AIPlayer aiPlayer = aiPoll[aiIndex].Clone();
+					AIPlayer aiPlayer = aiPool[aiIndex].Clone();
 					Debug.Log("aiPlayer=" + aiPlayer.username);
-					aiPoll.RemoveAt(aiIndex);
-					Debug.Log("aiPool.Count=" + aiPoll.Count);
+					aiPool.RemoveAt(aiIndex);
+					Debug.Log("aiPool.Count=" + aiPool.Count);
 					aiPlayer.currentHand = p.currentHand;
 					p.imageFile = aiPlayer.imageFile;
 		    		p.photo = Root.LoadImage(p.imageFile);
