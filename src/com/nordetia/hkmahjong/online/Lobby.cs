@@ -18,7 +18,7 @@ namespace com.nordetia.hkmahjong.online
         private BannerView bannerView;
 
         public static string myRoomName = null;
-		public static int myRoomId = 0;
+		public static int myActorNumber = 0;
 
         bool roomLoaded = false;
         bool connecting = false;
@@ -557,11 +557,11 @@ namespace com.nordetia.hkmahjong.online
                             {
                                 ClickSound();
                                 RoomInfo room = rooms[rect];
-                                // The stored room id is passed only when rejoining the room
-                                // recorded in myRoomName, and only when that id is non-zero.
-                                if (room.Name.Equals(Lobby.myRoomName) && Lobby.myRoomId != 0)
+                                // The stored actor number is passed only when rejoining the room
+                                // recorded in myRoomName, and only when that number is non-zero.
+                                if (room.Name.Equals(Lobby.myRoomName) && Lobby.myActorNumber != 0)
                                 {
-                                    gameClient.OpJoinRoom(room.Name, Lobby.myRoomId);
+                                    gameClient.OpJoinRoom(room.Name, Lobby.myActorNumber);
                                 }
                                 else
                                 {

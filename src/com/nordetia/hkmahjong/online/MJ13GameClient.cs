@@ -104,7 +104,7 @@ namespace com.nordetia.hkmahjong.online
 				return;
 			}
 			Lobby.myRoomName = CurrentRoom.Name;
-			Lobby.myRoomId = LocalPlayer.ID;
+			Lobby.myActorNumber = LocalPlayer.ID;
 			GameCanStart = false;
 			PlayerIdToMakeThisTurn = CurrentRoom.MasterClientId;
 			mj13Game = new MJ13Game();
