@@ -1846,8 +1846,7 @@ namespace com.nordetia.hkmahjong.online
 		      }
 		      Hashtable content = new Hashtable();
 			  content[MJ13ParameterCode.Sender] = p.userid;
-			  byte[] has = new byte[1]{(byte)card.index};
-			  content[MJ13ParameterCode.ActionCards] = has;
+			  content[MJ13ParameterCode.ActionCards] = new byte[1]{(byte)card.index};
 			  print("Sending MJ_PICK");
 			  gameClient.loadBalancingPeer.OpRaiseEvent(8, content, true, new RaiseEventOptions() { CachingOption = EventCaching.AddToRoomCache });
 		    }		
