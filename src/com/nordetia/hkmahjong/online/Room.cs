@@ -98,7 +98,7 @@ namespace com.nordetia.hkmahjong.online
 					
 		    	if(gamePlayer == gameClient.LocalPlayer){
 		    		localPlayerSeat = i + 1;
-					(p.point) = Account.currentPlayer.point;
+					p.point = Account.currentPlayer.point;
 		    	}
 	    		gamePlayer = gamePlayer.GetNext();
 			}
@@ -571,7 +571,7 @@ namespace com.nordetia.hkmahjong.online
 			players[iwinner].sessionRecord.wins++;
 			
 			foreach(ScoreElement s in scoreElements){
-				(players[iwinner].currentRecord.fanCounter[(int)s.id])++;
+				players[iwinner].currentRecord.fanCounter[(int)s.id]++;
 			}
 			
 			scores = gameClient.mj13Game.CountPoints(scoreElements);
@@ -743,7 +743,7 @@ namespace com.nordetia.hkmahjong.online
 					}
 					if(!actions.ContainsKey(encoderPlayer))
 						actions[encoderPlayer] = new MJCommand(MJAction.MJ_PASS, null);
-					else if(actions[(encoderPlayer)].actionCode == MJAction.MJ_PENDING_CHOW){
+					else if(actions[encoderPlayer].actionCode == MJAction.MJ_PENDING_CHOW){
 						actions[encoderPlayer] = new MJCommand(MJAction.MJ_PASS, null);
 					}
 					return;
@@ -1593,7 +1593,7 @@ namespace com.nordetia.hkmahjong.online
 					loser.sessionRecord.score += gameClient.mj13Game.gameScores[loser];
 					
 					foreach(ScoreElement e in scoreElements){
-						(winner.currentRecord.fanCounter[(int)e.id])++;
+						winner.currentRecord.fanCounter[(int)e.id]++;
 					}
 					
 					WinHand wh = new WinHand();
