@@ -25,12 +25,12 @@ public class KongView {
 		Texture2D imgKong = Root.LoadImage("kong");
 		
 		int kongCount = kongs.Count;
-		float width = (float)cardBg.width;
+		float width = cardBg.width;
 		float padding = 20f;
 		// Total row width, used to centre the row; e.g. two kongs with 60-wide cards give
 		// (80*2)+20 = 180.
 		float allWidth = (width + padding) * kongCount + (kongCount - 1) * padding;
-		float height = (float)cardBg.height + 5;
+		float height = cardBg.height + 5;
 		float x = (Root.REF_SCREEN_WIDTH - allWidth) / 2;
 		
 		float y = 510 - SouthSiteView.adSize.y;

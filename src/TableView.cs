@@ -175,7 +175,7 @@ public class TableView: UnityEngine.MonoBehaviour {
 	        	UnityEngine.Texture2D actIcon = Root.LoadImage("action_1");
 	        	UnityEngine.Texture2D actIconOff = Root.LoadImage("action_2");
 	        	float actW = actIcon.width/5;
-				float actH = (float)actIcon.height;
+				float actH = actIcon.height;
 				
 				MJAction[] toMatch1 = new MJAction[] {MJAction.MJ_WIN, MJAction.MJ_KONG, MJAction.MJ_PONG, MJAction.MJ_CHOW};
 				MJAction[] toMatch2 = new MJAction[] {MJAction.MJ_SELFDRAW, MJAction.MJ_KONG, MJAction.MJ_PONG, MJAction.MJ_CHOW};
@@ -275,7 +275,7 @@ public class TableView: UnityEngine.MonoBehaviour {
 		Root.DrawImage(new UnityEngine.Vector2(1, 1), bottom);
 		UnityEngine.Texture2D bottomText = Root.LoadImage("bottom_text");
 		float tenbottomW = bottomText.width/4;
-		float tenbottomH = (float)bottomText.height;
+		float tenbottomH = bottomText.height;
 		UnityEngine.Rect bottom3D = new UnityEngine.Rect(1.0f*wind/4, 0, 1.0f/4, 1);
 		UnityEngine.Rect rectWind = new UnityEngine.Rect(13, 13, tenbottomW, tenbottomH);
 		Root.DrawImage(rectWind, bottomText, bottom3D, true);
