@@ -114,7 +114,7 @@ public class DealingView : MonoBehaviour
 		
 		int preDealingSteps = 5;
 		
-		int speed = 3;
+		int speed = dealingSpeed;
 
 		bool isFinal = false;
 		int finalSiteIndex = 0;

@@ -855,7 +855,7 @@ public class TableView: UnityEngine.MonoBehaviour {
 	}
 	
 	private void DialogCallback(DialogView dialog, int button) {
-		if (button == 1) {
+		if (button == (int)DialogView.DIALOG_RESULT.BUTTON_YES) {
 			if (scoreView != null) {
 				scoreView.DestroyBannerView();
 			}
