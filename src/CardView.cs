@@ -38,7 +38,7 @@ public class CardView
 	/// The fixed height of 28 goes through aspect conversion here, while the west getter returns it
 	/// raw, so the two steps can differ.
 	/// </summary>
-	public static Vector2 GetEestStandHideViewSize(){
+	public static Vector2 GetEastStandHideViewSize(){
 		Texture2D image = Root.LoadImage ("s2");
 		return Root.ConvertSizeAspect (new Vector2(image.width, 28));
 	}
@@ -335,7 +335,7 @@ public class CardView
 		return new Vector2 (image.width * 0.5f, image.height * 0.5f);
 	}
 	
-	public static Vector2 GetVerticslFlowerSize(){
+	public static Vector2 GetVerticalFlowerSize(){
 		Texture2D image = Root.LoadImage ("card0");
 		return new Vector2 (image.width * 0.5f, image.height * 0.5f);
 	}

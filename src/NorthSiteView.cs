@@ -178,7 +178,7 @@ public class NorthSiteView
 		{
 			Vector2 position = new Vector2(posX, 95);
 			CardView.DrawAsNorthFlower(parentObject, flower, position);
-			posX -= CardView.GetVerticslFlowerSize().x;
+			posX -= CardView.GetVerticalFlowerSize().x;
 		}
 		
 		//draw dealer

@@ -883,7 +883,7 @@ public class EastSiteView {
 
         if (count > 0) {
             
-            float wh = CardView.GetEestStandHideViewSize().y;
+            float wh = CardView.GetEastStandHideViewSize().y;
             int limit = Mathf.Min(count, myHand.myCards.Count);
             float ty = (Root.REF_SCREEN_HEIGHT - wh * limit - 52) / 2;
             for (int i = 0; i < limit; i++)
@@ -1010,7 +1010,7 @@ public class EastSiteView {
         //if animation not done, draw it
         if (!gameover)
         {
-            float wh = CardView.GetEestStandHideViewSize().y;
+            float wh = CardView.GetEastStandHideViewSize().y;
             float cardY = cardPosY;
             //if card is 2, 5 or 8, move down the stand view
             if (myHand.myCards.Count % 3 != 2)
