@@ -188,25 +188,25 @@ public class TableView: UnityEngine.MonoBehaviour {
 					});
 					// The action sheet is five equal frames side by side: frames 0-3 are win,
 					// kong, pong, chow and frame 4 (u = 0.8) is pass.
-					UnityEngine.Rect above3D = new UnityEngine.Rect(i/5f, 0, 1f/5, 1);
+					UnityEngine.Rect actFrame = new UnityEngine.Rect(i/5f, 0, 1f/5, 1);
 					UnityEngine.Rect actRect = new UnityEngine.Rect(actX, ACTION_POS.y, actW, actH);
 					if (matchAction != null) {
-						rectActions[i] = Root.DrawImage(actRect, actIcon, above3D, true);
+						rectActions[i] = Root.DrawImage(actRect, actIcon, actFrame, true);
 					}
 					else {
-						Root.DrawImage(actRect, actIconOff, above3D, true);
+						Root.DrawImage(actRect, actIconOff, actFrame, true);
 						rectActions[i] = new UnityEngine.Rect(-1, -1, 0, 0);
 					}
 					// This overwrites the rect set just above, so the hit area for each button is
 					// whatever DrawTransparentImage returns, enabled or not; Released still checks
 					// myActions before acting on a hit.
-					rectActions[i] = Root.DrawTransparentImage(actRect, (matchAction != null)? actIcon : actIconOff, above3D, (matchAction != null)? 0.5f : 0.1f);
+					rectActions[i] = Root.DrawTransparentImage(actRect, (matchAction != null)? actIcon : actIconOff, actFrame, (matchAction != null)? 0.5f : 0.1f);
 					actX += actW;
 				}
 				
-				UnityEngine.Rect cancel3D = new UnityEngine.Rect(0.8f, 0, 1f/5, 1);
+				UnityEngine.Rect cancelFrame = new UnityEngine.Rect(0.8f, 0, 1f/5, 1);
 				UnityEngine.Rect cancelRect = new UnityEngine.Rect(actX, ACTION_POS.y, actW, actH);
-				rectActions[4] = Root.DrawImage(cancelRect, actIcon, cancel3D, true);
+				rectActions[4] = Root.DrawImage(cancelRect, actIcon, cancelFrame, true);
 				
 				if (gameMode == GameMode.GAME_MODE_ONLINE && !gameover) {
 					UnityEngine.Vector2 pos = DISCARDED_POS[0] - new UnityEngine.Vector2(0, SouthSiteView.adSize.y);
@@ -254,9 +254,9 @@ public class TableView: UnityEngine.MonoBehaviour {
 		}
 
 		UnityEngine.Texture2D btn = Root.LoadImage("s4");
-    	UnityEngine.Vector2 adSize = Root.ConvertSizeAspect(btn);
-		float x = Root.REF_SCREEN_WIDTH - adSize.x - 4;
-		float y = Root.REF_SCREEN_HEIGHT - adSize.y - 4;
+    	UnityEngine.Vector2 iconSize = Root.ConvertSizeAspect(btn);
+		float x = Root.REF_SCREEN_WIDTH - iconSize.x - 4;
+		float y = Root.REF_SCREEN_HEIGHT - iconSize.y - 4;
 		Root.DrawImage(new UnityEngine.Vector2(x, y), btn);
 		int rest = deck.Count;
 		UnityEngine.Rect rectRest = new UnityEngine.Rect(x + (rest >= 10? 5 : 12), y+12, 80, 32);
@@ -274,15 +274,15 @@ public class TableView: UnityEngine.MonoBehaviour {
 		UnityEngine.Texture2D bottom = Root.LoadImage("bottom");
 		Root.DrawImage(new UnityEngine.Vector2(1, 1), bottom);
 		UnityEngine.Texture2D bottomText = Root.LoadImage("bottom_text");
-		float tenbottomW = bottomText.width/4;
-		float tenbottomH = bottomText.height;
-		UnityEngine.Rect bottom3D = new UnityEngine.Rect(1.0f*wind/4, 0, 1.0f/4, 1);
-		UnityEngine.Rect rectWind = new UnityEngine.Rect(13, 13, tenbottomW, tenbottomH);
-		Root.DrawImage(rectWind, bottomText, bottom3D, true);
+		float bottomTextW = bottomText.width/4;
+		float bottomTextH = bottomText.height;
+		UnityEngine.Rect bottomFrame = new UnityEngine.Rect(1.0f*wind/4, 0, 1.0f/4, 1);
+		UnityEngine.Rect rectWind = new UnityEngine.Rect(13, 13, bottomTextW, bottomTextH);
+		Root.DrawImage(rectWind, bottomText, bottomFrame, true);
 		
-		bottom3D = new UnityEngine.Rect(1.0f*(matches%4)/4, 0, 1.0f/4, 1);
-		rectWind = new UnityEngine.Rect(bottom.width+1, 13, tenbottomW, tenbottomH);
-		Root.DrawImage(rectWind, bottomText, bottom3D, true);
+		bottomFrame = new UnityEngine.Rect(1.0f*(matches%4)/4, 0, 1.0f/4, 1);
+		rectWind = new UnityEngine.Rect(bottom.width+1, 13, bottomTextW, bottomTextH);
+		Root.DrawImage(rectWind, bottomText, bottomFrame, true);
 		
 		if (gameMode == GameMode.GAME_MODE_ONLINE && discarded == null) {
 			UnityEngine.Texture2D arrow = Root.LoadImage("arrow_1");
@@ -332,8 +332,8 @@ public class TableView: UnityEngine.MonoBehaviour {
 		}
      	
      	UnityEngine.Texture2D exitIcon = Root.LoadImage("i_menu");
-		adSize = Root.ConvertSizeAspect(exitIcon);
-		x = Root.REF_SCREEN_WIDTH - adSize.x;
+		iconSize = Root.ConvertSizeAspect(exitIcon);
+		x = Root.REF_SCREEN_WIDTH - iconSize.x;
 		rectLeave = Root.DrawImage(new UnityEngine.Vector2(x, 0), exitIcon);
      	
      	
