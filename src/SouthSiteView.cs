@@ -118,7 +118,7 @@ public class SouthSiteView
 		{
 			// Remembers the second tile's x so a fourth tile of a quad is drawn raised above the
 			// middle.
-			var size = sx + cx;
+			var middleX = sx + cx;
 
 			for(int i = 0; i < 3; i++)
 			{
@@ -135,12 +135,12 @@ public class SouthSiteView
 			
 			if(trick.Count == 4)
 			{
-				CardView.DrawAsSouthLaid(trick[3],new Vector2(size,cardPosY - 19));
+				CardView.DrawAsSouthLaid(trick[3],new Vector2(middleX,cardPosY - 19));
 			}
 			
 			var img = Root.LoadImage("by_" + trick.Last().player);
-			var size2 = Root.ConvertSizeAspect(img);
-			Root.DrawImage(new Vector2(sx - cx*2 + (cx-size2.x)/2,cardPosY - (trick.Count==4?23:4)),img);
+			var imgSize = Root.ConvertSizeAspect(img);
+			Root.DrawImage(new Vector2(sx - cx*2 + (cx-imgSize.x)/2,cardPosY - (trick.Count==4?23:4)),img);
 
 			sx += 2;
 		}
