@@ -102,27 +102,27 @@ public class WestSiteView
 		float ry = 147 - SouthSiteView.adSize.y/2;
 
 		int m = 0;
-		foreach (List<Card> lots in myHand.tricks)
+		foreach (List<Card> trick in myHand.tricks)
 		{
 			// Only the first three tiles stack. Each meld must hold at least three cards.
 			for (int i = 0; i < 3; i++)
 			{
-				CardView.DrawAsWestLaid(parentObject, lots[i], new Vector2(colX, ry));
+				CardView.DrawAsWestLaid(parentObject, trick[i], new Vector2(colX, ry));
 
 				ry += rowGap;
 			}
 
-			if (lots.Count == 4)
+			if (trick.Count == 4)
 			{
 				// A fourth tile overlaps the middle tile, 16 units higher.
-				CardView.DrawAsWestLaid(parentObject, lots[3], new Vector2(colX, ry - rowGap*2 - 16));
+				CardView.DrawAsWestLaid(parentObject, trick[3], new Vector2(colX, ry - rowGap*2 - 16));
 			}
 			
-			Texture2D img = Root.LoadImage("by_"+lots.Last().player);
+			Texture2D img = Root.LoadImage("by_"+trick.Last().player);
 			Vector2 imgSize = img.ConvertSizeAspect();
 			// Centres the icon on the middle tile's row, moved up 16 units with the fourth tile.
 			float imgY = ry-rowGap*2+(rowGap-imgSize.y)/2;
-			if(lots.Count == 4)
+			if(trick.Count == 4)
 				imgY -= 16;
 			Root.DrawImage(new Vector2(colX+CardView.GetHorizontalLaidSize().x-imgSize.x+2, imgY), img);
 			ry+=4;
@@ -159,12 +159,12 @@ public class WestSiteView
 			int extra = myHand.myCards.Count - 9;
 			if(extra > 0)
 			{
-				float rowGap1 = 147+9*rowGap+4 - extra*rowGap;
-				float colGap1 = CardView.GetHorizontalLaidSize().x+2;
+				float extraY = 147+9*rowGap+4 - extra*rowGap;
+				float extraX = CardView.GetHorizontalLaidSize().x+2;
 				for (int i = 0; i < extra; i++)
 				{
-					CardView.DrawAsWestLaid(parentObject, myHand.myCards[i], new Vector2(colGap1, rowGap1));
-					rowGap1 += rowGap;
+					CardView.DrawAsWestLaid(parentObject, myHand.myCards[i], new Vector2(extraX, extraY));
+					extraY += rowGap;
 				}
 			}
 			else
@@ -172,37 +172,37 @@ public class WestSiteView
 				extra = 0;
 			}
 
-			float colGap11 = 0;
+			float restX = 0;
 			// Bottom-aligns the rest. With nine tiles left, drawing starts at 170.
-			float rowGap11 = 170 + (9-(myHand.myCards.Count-extra))*rowGap;
+			float restY = 170 + (9-(myHand.myCards.Count-extra))*rowGap;
 			for (int i = extra; i < myHand.myCards.Count; i++)
 			{
 				// The winning tile is shifted 8 units down and marked with an arrow. The shift is
 				// undone afterwards so later tiles keep their spacing.
 				if(myHand.myCards[i].win){
-					rowGap11 += 8;
+					restY += 8;
 				}
 				
-				CardView.DrawAsWestLaid(parentObject, myHand.myCards[i], new Vector2(colGap11, rowGap11));
+				CardView.DrawAsWestLaid(parentObject, myHand.myCards[i], new Vector2(restX, restY));
 					
 				if(myHand.myCards[i].win){
 					Texture2D dot = Root.LoadImage("arr_red_"+myHand.myCards[i].player);
 					Vector2 dotSize = dot.ConvertSizeAspect();
-					float dotY = rowGap11+(rowGap-dotSize.y)/2;
-					Root.DrawImage(new Vector2(colGap11+CardView.GetHorizontalLaidSize().x-dotSize.x+2, dotY), dot);
+					float dotY = restY+(rowGap-dotSize.y)/2;
+					Root.DrawImage(new Vector2(restX+CardView.GetHorizontalLaidSize().x-dotSize.x+2, dotY), dot);
 	
-					rowGap11 -= 8;
+					restY -= 8;
 				}
 					
-				rowGap11 += rowGap;
+				restY += rowGap;
 			}
 		}
 
-		float rowGap3 = 197;
+		float flowerY = 197;
 		foreach (Card card in myHand.myFlowers)
 		{
-			CardView.DrawAsWestFlower(parentObject, card, new Vector2(emptyX, rowGap3));
-			rowGap3 += 23;
+			CardView.DrawAsWestFlower(parentObject, card, new Vector2(emptyX, flowerY));
+			flowerY += 23;
 		}
 
 		DrawDealer(emptyX);
