@@ -202,10 +202,10 @@ public class NorthSiteView
 				{
 					// Each row is filled right-to-left, so within a row the index runs backwards
 					// from the seat's view.
-					int lastest = i*rowSize + rowSize - j - 1;
-					if(lastest < myHand.discardedPool.Count)//last row 
+					int discardIndex = i*rowSize + rowSize - j - 1;
+					if(discardIndex < myHand.discardedPool.Count)//last row 
 					{
-						CardView.DrawAsNorthSeaCard(parentObject, myHand.discardedPool[lastest], new Vector2(tempX2, startY));
+						CardView.DrawAsNorthSeaCard(parentObject, myHand.discardedPool[discardIndex], new Vector2(tempX2, startY));
 					}
 					tempX2 += width;
 				}
@@ -228,8 +228,8 @@ public class NorthSiteView
 	{
 		if(calling != null)
 		{
-			string actionCode = Root.imageFileDictionary[calling.actionCode];
-			Texture2D tex = Root.LoadImage(actionCode);
+			string fileName = Root.imageFileDictionary[calling.actionCode];
+			Texture2D tex = Root.LoadImage(fileName);
 			float times = 1;
 			if(callTick > 20)
 			{
@@ -239,7 +239,7 @@ public class NorthSiteView
 			}
 			// The star_1 sheet holds 3 tiles, the others 2; the tile index picks the slice via
 			// texCoords.
-			int tileCount = actionCode.Equals("star_1") ? 3 : 2;
+			int tileCount = fileName.Equals("star_1") ? 3 : 2;
 			float w = tex.width / tileCount * times;
 			float h = tex.height * times;
 			float x = (Root.REF_SCREEN_WIDTH - w) / 2;
