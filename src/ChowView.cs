@@ -26,11 +26,11 @@ public class ChowView
 	}
 	
 	public void Draw(){
-		Texture2D image = Root.LoadImage ("card0_b");
-		Texture2D image2 = Root.LoadImage ("chow");
+		Texture2D cardBg = Root.LoadImage ("card0_b");
+		Texture2D imgChow = Root.LoadImage ("chow");
 		
-		float cardWidth = image.width;
-		float cardHeight = image.height;
+		float cardWidth = cardBg.width;
+		float cardHeight = cardBg.height;
 		
 		float sideWidth = 25;
 		float sideHeight = 20;
@@ -49,15 +49,15 @@ public class ChowView
 		// in Released.
 		rectChow.Clear();
 		foreach(MJCommand action in chows){
-			Texture2D image3 = Root.LoadImage ("cards_bg");
-			Rect chowRect = Root.DrawImage(new Rect(PosX, PosY, cardWidth * 2 + sideWidth, cardHeight + sideHeight), image3);
+			Texture2D bgTex = Root.LoadImage ("cards_bg");
+			Rect chowRect = Root.DrawImage(new Rect(PosX, PosY, cardWidth * 2 + sideWidth, cardHeight + sideHeight), bgTex);
 			this.rectChow.Add(chowRect);			
 
 			// Only actionCards[0] and [1] are drawn. The claimed tile that completes the sequence
 			// is not shown.
 			CardView.DrawAsSouthLaid(action.actionCards[0], new Vector2(PosX + 15, PosY + sideHeight));
 			
-			Root.DrawImage(new Vector2(PosX - 4, PosY - 4), image2);
+			Root.DrawImage(new Vector2(PosX - 4, PosY - 4), imgChow);
 
 			PosX += (cardWidth + cardSpace);
 			
