@@ -83,7 +83,7 @@ public class SessionReportView : MonoBehaviour
 	}
 	
 	void OnGUI() {
-		int boardPad = 30;
+		int fontSize = 30;
 
         // The theme index is stored from 0, and the background asset names start from 1.
         Texture2D bg = Root.LoadImage("bg_w" + (theme+1));
@@ -93,7 +93,7 @@ public class SessionReportView : MonoBehaviour
 
 		Rect r = new Rect(0,111,  Root.REF_SCREEN_WIDTH, 40);
         Root.DrawLabel(r,title,
-		               new Color(0.98823529f, 1f, 0.08235294f),boardPad, TextAnchor.UpperCenter);
+		               new Color(0.98823529f, 1f, 0.08235294f),fontSize, TextAnchor.UpperCenter);
 
         float yp = 258;
         foreach(PlayerEntity player in players) {
@@ -111,23 +111,23 @@ public class SessionReportView : MonoBehaviour
 
             r = new Rect(264,yp + 15, 200, 40);
             Root.DrawLabel(r,string.Empty + player.currentRecord.score,
-                           Color.white,boardPad, TextAnchor.MiddleLeft);
+                           Color.white,fontSize, TextAnchor.MiddleLeft);
 
             r = new Rect(464,yp + 15, 200, 40);
             Root.DrawLabel(r,string.Empty + player.sessionRecord.score,
-                           Color.white,boardPad, TextAnchor.MiddleLeft);
+                           Color.white,fontSize, TextAnchor.MiddleLeft);
 
             r = new Rect(662,yp + 15, 200, 40);
             Root.DrawLabel(r,string.Empty + player.sessionRecord.selfDraws,
-                           Color.white,boardPad, TextAnchor.MiddleLeft);
+                           Color.white,fontSize, TextAnchor.MiddleLeft);
 
             r = new Rect(782,yp + 15, 200, 40);
             Root.DrawLabel(r,string.Empty + player.sessionRecord.wins,
-                           Color.white,boardPad, TextAnchor.MiddleLeft);
+                           Color.white,fontSize, TextAnchor.MiddleLeft);
 
             r = new Rect(912,yp + 15, 200, 40);
             Root.DrawLabel(r,string.Empty + player.sessionRecord.losses,
-                           Color.white,boardPad, TextAnchor.MiddleLeft);
+                           Color.white,fontSize, TextAnchor.MiddleLeft);
 
             // Fixed row pitch, so the layout fits only as many players as the screen height
             // allows.
