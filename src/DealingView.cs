@@ -121,7 +121,7 @@ public class DealingView : MonoBehaviour
 		int finalStandIndex = 0; 
 		int currentSiteIndex = dealer;
 		
-		int horizontalIndex = 4;
+		int tilesPerPick = 4;
 		
 		int finalDealingSiteIndex = 1;
 		int finalSiteStandIndex = 0;
@@ -154,7 +154,7 @@ public class DealingView : MonoBehaviour
 				// The first 12 picks take two whole stacks, which is 4 tiles. Later picks take one
 				// tile from the top of a stack.
 				if (i >= 12) {
-					horizontalIndex = 1;
+					tilesPerPick = 1;
 					wall [siteIndex - 1, standLength - 1 - standIndex]--;
 					if (wall [siteIndex - 1, standLength - 1 - standIndex] <= 0) {
                         if ((++standIndex) >= standLength)
@@ -325,7 +325,7 @@ public class DealingView : MonoBehaviour
 				Rect rect = new Rect (posX, posY, sizeWEH, hSizeWEH);
 				Root.DrawImage (rect, standWEHide, standWEHideRect, true);
 				
-				if(horizontalIndex == 4){
+				if(tilesPerPick == 4){
 					rect.y -= WALL_HEIGHT;
 					Root.DrawImage (rect, standWEHide, standWEHideRect, true);
 					
@@ -339,7 +339,7 @@ public class DealingView : MonoBehaviour
 				Rect rect = new Rect (posX, posY, sizeSH, hSizeSH);
 				Root.DrawImage (rect, standSHide, standSHideRect, true);
 				
-				if(horizontalIndex == 4){
+				if(tilesPerPick == 4){
 					rect.y -= WALL_HEIGHT;
 					Root.DrawImage (rect, standSHide, standSHideRect, true);
 					
