@@ -7,10 +7,10 @@ public class AIInfoView {
 	public AIPlayer player;
 	private static Vector2 posPhoto = new Vector2( 20f, 20f );
 	public void Draw() {
-		int fontSize_title = Root.language == 1 ? 34 : 30;
-		int fontSize_row1 = Root.language == 1 ? 30 : 26;
-		int fontSize_row2 = Root.language == 1 ? 26 : 22;
-		int fontSize_hisInfo = Root.language == 1 ? 28 : 24;
+		int fontSize_title = Root.language == Root.LANGUAGE_ZH_CHT ? 34 : 30;
+		int fontSize_row1 = Root.language == Root.LANGUAGE_ZH_CHT ? 30 : 26;
+		int fontSize_row2 = Root.language == Root.LANGUAGE_ZH_CHT ? 26 : 22;
+		int fontSize_hisInfo = Root.language == Root.LANGUAGE_ZH_CHT ? 28 : 24;
 		
 		Texture2D bg = Root.LoadImage("bg_intro");
 		// Centers the panel in reference-screen units; the same origin anchors every element
@@ -25,13 +25,13 @@ public class AIInfoView {
 		Vector2 posText = new Vector2( photo.width + 5, 10f );
 		// Root.language 1 picks the Chinese fields and larger fonts; any other value falls back to
 		// the English ones.
-		DrawText( Root.language == 1 ? player.username : player.username_en, posPhoto + posText + originPos, Color.black, fontSize_title );
+		DrawText( Root.language == Root.LANGUAGE_ZH_CHT ? player.username : player.username_en, posPhoto + posText + originPos, Color.black, fontSize_title );
 
 		posText = new Vector2(  photo.width + 320, 15f );
-		DrawText( (Root.language == 1 ? "分數:" : "Score:") + player.record.score, posPhoto + posText + originPos, Color.yellow, fontSize_row1 );
+		DrawText( (Root.language == Root.LANGUAGE_ZH_CHT ? "分數:" : "Score:") + player.record.score, posPhoto + posText + originPos, Color.yellow, fontSize_row1 );
 		
 		posText = new Vector2( photo.width + 5, 85f );
-		if( Root.language == 1 ) {
+		if( Root.language == Root.LANGUAGE_ZH_CHT ) {
 			DrawText( "局數:" + player.record.matches + " 胡牌:" + player.record.wins + " 自摸:" + player.record.selfDraws,
 					posPhoto + posText + originPos, Color.white, fontSize_row1 );
 		}
@@ -43,7 +43,7 @@ public class AIInfoView {
 		}
 		
 		Rect hisBox = new Rect( startX + 30f, startY + 240f, bg.width - 60, bg.height - 180 );
-		Root.DrawBox( hisBox, Root.language == 1 ? player.introduction : player.introduction_en, Color.black, fontSize_hisInfo );
+		Root.DrawBox( hisBox, Root.language == Root.LANGUAGE_ZH_CHT ? player.introduction : player.introduction_en, Color.black, fontSize_hisInfo );
 		
 		Texture2D contBack = Root.LoadImage( "settingsCont_back" );
 		// Back button sits in the panel's bottom-right corner with a 20-unit margin; its Rect is

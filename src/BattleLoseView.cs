@@ -53,10 +53,10 @@ public class BattleLoseView : MonoBehaviour {
 		// Message lines start at y 229 and advance 60 each, so three lines end before 409; longer
 		// arrays push text toward the buttons.
 		float offsetY = 229;
-		string[] chosenMsgs = Root.language == 1 ? arrayDefeatedMsg : arrayDefeatedMsg_en;
+		string[] chosenMsgs = Root.language == Root.LANGUAGE_ZH_CHT ? arrayDefeatedMsg : arrayDefeatedMsg_en;
 		foreach( string msg in chosenMsgs ) {
 			Rect label = new Rect( 0, offsetY, Root.REF_SCREEN_WIDTH, 60f );
-			Root.DrawLabel( label, msg, Color.white, Root.language==1 ? 32 : 28, TextAnchor.UpperCenter );
+			Root.DrawLabel( label, msg, Color.white, Root.language==Root.LANGUAGE_ZH_CHT ? 32 : 28, TextAnchor.UpperCenter );
 			offsetY += 60;
 		}
 		

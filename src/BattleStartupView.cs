@@ -294,7 +294,7 @@ public class BattleStartupView : MonoBehaviour {
 		if( selecting == null)
 			aiInfo = selectingNPC;
 		if( aiInfo != null ) {
-			if( Root.language == 1 ) {
+			if( Root.language == Root.LANGUAGE_ZH_CHT ) {
 				DrawText( aiInfo.username, bgPosition + Pos_Name, new Color( 0.2f, 0.2f, 0.2f), 36 );
 				DrawText( aiInfo.username, bgPosition + Pos_Name-new Vector2(2f,2f), Color.white, 36 );
 				DrawText( "本金:" + aiInfo.initialScore + " 等級:" + aiInfo.skillLevel, bgPosition + Pos_Money, Color.black, 24 );
@@ -308,7 +308,7 @@ public class BattleStartupView : MonoBehaviour {
 			}
 			Vector2 pos = bgPosition + Pos_Intro;
 			Rect rectIntro = new Rect( pos.x, pos.y, Size_Intro.x, Size_Intro.y );
-			Root.DrawBox( rectIntro, Root.language ==1 ? aiInfo.introduction : aiInfo.introduction_en, new Color( 0.8f, 0.8f, 0.8f), Root.language ==1 ? 24 : 20 );
+			Root.DrawBox( rectIntro, Root.language ==Root.LANGUAGE_ZH_CHT ? aiInfo.introduction : aiInfo.introduction_en, new Color( 0.8f, 0.8f, 0.8f), Root.language ==Root.LANGUAGE_ZH_CHT ? 24 : 20 );
 			Texture2D rankBt = Root.LoadImage( "rank_bt" );
 			pos = bgPosition + Pos_Record;
 			Rect recordPos = new Rect( pos.x, pos.y, Size_Record.x, Size_Record.y );

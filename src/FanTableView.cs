@@ -76,7 +76,7 @@ public class FanTableView : MonoBehaviour
 			int c= 0;
 			// Stops at the end of fanCounter, so the last page may hold fewer than 12 rows.
 			while( c<6 && i<record.fanCounter.Length){
-				if( Root.language == 1)
+				if( Root.language == Root.LANGUAGE_ZH_CHT)
 				{
 					DrawText( ScoreView.HKMJScores[(HKMahjongScoring)i], new Vector2(posLeft, posTop));
 					DrawText( ""+HKMahjongGame.HKMJScores[(HKMahjongScoring)i].point, new Vector2(posLeft+240, posTop));
@@ -144,7 +144,7 @@ public class FanTableView : MonoBehaviour
 	
 	void DrawText( string text , Vector2 position)
 	{
-		DrawText( text , position, ((Root.language == 1) ? 32 : 28));
+		DrawText( text , position, ((Root.language == Root.LANGUAGE_ZH_CHT) ? 32 : 28));
 	}
 	
 	void DrawText( string text , Vector2 position, int fontSize)

@@ -140,30 +140,30 @@ public class GameReportView : MonoBehaviour
 			yValue = origArr [i].y + 20;
 			rect = new Rect (xValue, yValue, 200, 48);
 			string name = players [i].username;
-			if (i != 0 && Root.language == 2 && players [i].GetType () == typeof(AIPlayer)) {
+			if (i != 0 && Root.language == LANGUAGE_LIST.LANG_ENGLISH && players [i].GetType () == typeof(AIPlayer)) {
 				name = ((AIPlayer)players [i]).username_en;
 			}
-			Root.DrawLabel (rect, name, new Color (1f, 1f, 0x05 / 255f), (Root.language == 1) ? 30 : 26, TextAnchor.UpperLeft);
+			Root.DrawLabel (rect, name, new Color (1f, 1f, 0x05 / 255f), (Root.language == Root.LANGUAGE_ZH_CHT) ? 30 : 26, TextAnchor.UpperLeft);
 			
 			// Score
 			xValue = origArr [i].x + 300;
 			yValue = origArr [i].y + 78;
 			rect = new Rect (xValue, yValue, 200, 48);
-			Root.DrawLabel (rect, "" + players [i].currentRecord.score, Color.white, (Root.language == 1) ? 30 : 26, TextAnchor.UpperLeft);
+			Root.DrawLabel (rect, "" + players [i].currentRecord.score, Color.white, (Root.language == Root.LANGUAGE_ZH_CHT) ? 30 : 26, TextAnchor.UpperLeft);
 			
 			// Total
 			xValue = origArr [i].x + 300;
 			yValue = origArr [i].y + 131;
 			rect = new Rect (xValue, yValue, 200, 48);
-			Root.DrawLabel (rect, "" + gameScores [i], Color.white, (Root.language == 1) ? 30 : 26, TextAnchor.UpperLeft);
+			Root.DrawLabel (rect, "" + gameScores [i], Color.white, (Root.language == Root.LANGUAGE_ZH_CHT) ? 30 : 26, TextAnchor.UpperLeft);
 			
 		}
 		
 		if( gameMode==GameMode.GAME_MODE_ONLINE){
-			Root.DrawLabel(new Rect(20, origArr[0].y, 200,48), (Root.language == 1 ? "本局獲得威幣：" : "ZalritraCoins earned:")+deltaPoint, 
-				new Color (1f, 1f, 0x05 / 255f), (Root.language == 1) ? 30 : 26, TextAnchor.UpperLeft);
-			Root.DrawLabel(new Rect(20, origArr[0].y+48, 200,48), (Root.language == 1 ? "累積威幣：" : "Total:")+((Player)players[0]).point, 
-				new Color (1f, 1f, 0x05 / 255f), (Root.language == 1) ? 30 : 26, TextAnchor.UpperLeft);
+			Root.DrawLabel(new Rect(20, origArr[0].y, 200,48), (Root.language == Root.LANGUAGE_ZH_CHT ? "本局獲得威幣：" : "ZalritraCoins earned:")+deltaPoint, 
+				new Color (1f, 1f, 0x05 / 255f), (Root.language == Root.LANGUAGE_ZH_CHT) ? 30 : 26, TextAnchor.UpperLeft);
+			Root.DrawLabel(new Rect(20, origArr[0].y+48, 200,48), (Root.language == Root.LANGUAGE_ZH_CHT ? "累積威幣：" : "Total:")+((Player)players[0]).point, 
+				new Color (1f, 1f, 0x05 / 255f), (Root.language == Root.LANGUAGE_ZH_CHT) ? 30 : 26, TextAnchor.UpperLeft);
 		}
 		
 		Texture2D tNext = Root.LoadImage ("i_next");

@@ -96,11 +96,11 @@ public class LoginView : MonoBehaviour
 		x = x + 136;
 		y = y + 98;
 		Color textColor = new Color (0.7421875f, 0.546875f, 0.21484375f);
-		int headerLabelSize = Root.language == 1 ? 22 : 18;
-		int infoLabelSize = Root.language == 1 ? 20 : 16;
-		string scoreLabel = Root.language == 1 ? "積分:" : "Score:";
+		int headerLabelSize = Root.language == Root.LANGUAGE_ZH_CHT ? 22 : 18;
+		int infoLabelSize = Root.language == Root.LANGUAGE_ZH_CHT ? 20 : 16;
+		string scoreLabel = Root.language == Root.LANGUAGE_ZH_CHT ? "積分:" : "Score:";
 		rectDeviceAccount = Root.DrawImageRetainAspectRatio (new Vector2 (x, y), deviceTexture);
-		string headerLabel1 = Root.language == 1 ? "使用綁定裝置的本機帳號登入(毋需註冊)" : "Login with device account";
+		string headerLabel1 = Root.language == Root.LANGUAGE_ZH_CHT ? "使用綁定裝置的本機帳號登入(毋需註冊)" : "Login with device account";
 
 		Root.DrawLabel (new Rect (x,y+77,deviceTexture.width,60), headerLabel1, textColor, headerLabelSize, TextAnchor.MiddleCenter);
 		if(devicePlayer!=null){
@@ -111,7 +111,7 @@ public class LoginView : MonoBehaviour
 		Texture2D fbTexture = Root.LoadImage ("login_btn_fb");
 		y += 115;
 		rectFBAccount = Root.DrawImageRetainAspectRatio (new Vector2(x,y), fbTexture);
-		string headerLabel2 = Root.language == 1 ? "使用FB帳號，可在不同裝置登入遊戲" : "Login with your Facebook account";
+		string headerLabel2 = Root.language == Root.LANGUAGE_ZH_CHT ? "使用FB帳號，可在不同裝置登入遊戲" : "Login with your Facebook account";
 		// Label width uses the device button's texture for all three rows, so the buttons are
 		// assumed to share its width.
 		Root.DrawLabel (new Rect (x,y+77,deviceTexture.width,60), headerLabel2, textColor, headerLabelSize, TextAnchor.MiddleCenter);
@@ -123,7 +123,7 @@ public class LoginView : MonoBehaviour
 		Texture2D nordeTiaTexture = Root.LoadImage ("login_btn_nordetia");
 		y += 115;
 		rectNordeTiaAccount = Root.DrawImageRetainAspectRatio (new Vector2(x,y), nordeTiaTexture);
-		string headerLabel3 = Root.language == 1 ? "註冊i.Game帳號，可在不同裝置登入遊戲。" : "Easily register and play anywhere";
+		string headerLabel3 = Root.language == Root.LANGUAGE_ZH_CHT ? "註冊i.Game帳號，可在不同裝置登入遊戲。" : "Easily register and play anywhere";
 		Root.DrawLabel (new Rect (x,y+77,deviceTexture.width,60), headerLabel3, textColor, headerLabelSize, TextAnchor.MiddleCenter);
 
 		if(nordeTiaPlayer!=null){

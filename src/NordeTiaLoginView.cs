@@ -52,7 +52,7 @@ public class NordeTiaLoginView : MonoBehaviour
 
 	public void SwitchComplete()
 	{
-		dialog = new DialogView((Root.language != 1) ? "Switch account to : " + Account.currentPlayer.username : "切換帳號成功！目前使用帳號：" + Account.currentPlayer.username,
+		dialog = new DialogView((Root.language != Root.LANGUAGE_ZH_CHT) ? "Switch account to : " + Account.currentPlayer.username : "切換帳號成功！目前使用帳號：" + Account.currentPlayer.username,
 			new DialogView.ProcessExitDelegate(ConfirmDialog), false, true);
 		dialog.tag = "SwitchComplete";
 	}
@@ -60,7 +60,7 @@ public class NordeTiaLoginView : MonoBehaviour
 	// A refused password can be typed again; any other failure goes back to the e-mail.
 	public void LoginFailed(int resultCode, string errString)
 	{
-		dialog = new DialogView((Root.language != 1) ? "Login failed, try again." : "登入失敗，請重新嘗試", new DialogView.ProcessExitDelegate(ConfirmDialog), false, true);
+		dialog = new DialogView((Root.language != Root.LANGUAGE_ZH_CHT) ? "Login failed, try again." : "登入失敗，請重新嘗試", new DialogView.ProcessExitDelegate(ConfirmDialog), false, true);
 		dialog.tag = "LoginFail";
 		state = (userid != null && resultCode > 0) ? LoginState.STATE_PASSWORD : LoginState.STATE_EMAIL;
 	}
@@ -79,7 +79,7 @@ public class NordeTiaLoginView : MonoBehaviour
 		rectClose = Root.DrawImage(new Vector2(x + background.width - close.width, y), close);
 
 		GUIStyle style = GUI.skin.GetStyle("TextField");
-		int fontSize = (Root.language != 1) ? 28 : 32;
+		int fontSize = (Root.language != Root.LANGUAGE_ZH_CHT) ? 28 : 32;
 		style.fontSize = fontSize;
 		x = x + 115f;
 		y = y + 100f;
@@ -90,7 +90,7 @@ public class NordeTiaLoginView : MonoBehaviour
 			editEmail = Root.DrawTextFieldRetainAspectRatio(position, editEmail, MAX_EMAIL_LENGTH, style);
 			if (editEmail.Length <= 0)
 			{
-				Root.DrawLabel(position, (Root.language != 1) ? " e-mail" : " 請輸入電郵", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
+				Root.DrawLabel(position, (Root.language != Root.LANGUAGE_ZH_CHT) ? " e-mail" : " 請輸入電郵", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
 			}
 		}
 		else
@@ -108,7 +108,7 @@ public class NordeTiaLoginView : MonoBehaviour
 				editPassword = Root.DrawPasswordFieldRetainAspectRatio(position, editPassword, MAX_PASSWORD_LENGTH, style);
 				if (editPassword.Length <= 0)
 				{
-					Root.DrawLabel(position, (Root.language != 1) ? " password" : " 請輸入密碼", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
+					Root.DrawLabel(position, (Root.language != Root.LANGUAGE_ZH_CHT) ? " password" : " 請輸入密碼", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
 				}
 				rectForget = Root.DrawImageRetainAspectRatio(new Vector2(x + 84f, y + 70f), Root.LoadImage("login_forget"));
 			}
@@ -170,8 +170,8 @@ public class NordeTiaLoginView : MonoBehaviour
 	private void ResetPasswordResult(int resultCode)
 	{
 		dialog = new DialogView(resultCode == 0
-			? ((Root.language != 1) ? "The password is sent to " + editEmail : "密碼已寄到 " + editEmail)
-			: ((Root.language != 1) ? "This e-mail can't be found." : "找不到此電郵"),
+			? ((Root.language != Root.LANGUAGE_ZH_CHT) ? "The password is sent to " + editEmail : "密碼已寄到 " + editEmail)
+			: ((Root.language != Root.LANGUAGE_ZH_CHT) ? "This e-mail can't be found." : "找不到此電郵"),
 			new DialogView.ProcessExitDelegate(ConfirmDialog), false, true);
 	}
 

@@ -75,23 +75,23 @@ public class OpponentDefeatedView : MonoBehaviour {
 		//1. title
 		float currentY = 229;
 		Rect rect = new Rect(0, currentY, Root.REF_SCREEN_WIDTH,60);
-		Root.DrawLabel(rect, Root.language == 1 ? arrayDefeatedMsg[0] : arrayDefeatedMsg_en[0], Color.yellow, 28, TextAnchor.UpperCenter);
+		Root.DrawLabel(rect, Root.language == Root.LANGUAGE_ZH_CHT ? arrayDefeatedMsg[0] : arrayDefeatedMsg_en[0], Color.yellow, 28, TextAnchor.UpperCenter);
 		
 		//2. user names
 		currentY += 60;
 		string usernames = string.Empty;
 		foreach(AIPlayer aiPlayer in opponents)
 		{
-			usernames += (Root.language == 1 ? aiPlayer.username : aiPlayer.username_en) + " ";
+			usernames += (Root.language == Root.LANGUAGE_ZH_CHT ? aiPlayer.username : aiPlayer.username_en) + " ";
 		}
 		rect = new Rect(0, currentY, Root.REF_SCREEN_WIDTH,60);
-		Root.DrawLabel(rect, usernames, Color.white, Root.language == 1 ? 34 : 30, TextAnchor.UpperCenter);
+		Root.DrawLabel(rect, usernames, Color.white, Root.language == Root.LANGUAGE_ZH_CHT ? 34 : 30, TextAnchor.UpperCenter);
 		
 		//3. to continue
 		currentY += 60;
 		rect = new Rect(0, currentY, Root.REF_SCREEN_WIDTH,60);
-		Root.DrawLabel(rect, Root.language == 1 ? arrayDefeatedMsg[1] : arrayDefeatedMsg_en[1], 
-			Color.yellow, Root.language == 1 ? 34 : 30, TextAnchor.UpperCenter);
+		Root.DrawLabel(rect, Root.language == Root.LANGUAGE_ZH_CHT ? arrayDefeatedMsg[1] : arrayDefeatedMsg_en[1], 
+			Color.yellow, Root.language == Root.LANGUAGE_ZH_CHT ? 34 : 30, TextAnchor.UpperCenter);
 		
 		// continue
 		Texture2D texCont = Root.LoadImage("fail_next");

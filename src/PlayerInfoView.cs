@@ -136,7 +136,7 @@ public class PlayerInfoView : MonoBehaviour {
 		{
 		}else if(rankType == 4)
 		{
-			DrawText(player.username, new Vector2(20, 25), Root.language == 1 ? 32 : 20);
+			DrawText(player.username, new Vector2(20, 25), Root.language == Root.LANGUAGE_ZH_CHT ? 32 : 20);
 		}
 		
 		DrawText("" + record.score, posScore);
@@ -283,12 +283,12 @@ public class PlayerInfoView : MonoBehaviour {
 	
 	private void DrawText(string text_zh, string text_en, Vector2 position)
 	{
-		DrawText(Root.language == 1 ? text_zh : text_en, position);
+		DrawText(Root.language == Root.LANGUAGE_ZH_CHT ? text_zh : text_en, position);
 	}
 	
 	private void DrawText(string text, Vector2 position)
 	{
-		DrawText(text, position, Root.language == 1 ? 32 : 28);
+		DrawText(text, position, Root.language == Root.LANGUAGE_ZH_CHT ? 32 : 28);
 	}
 	
 	private void DrawText(string text, Vector2 position, int fontSize)

@@ -114,7 +114,7 @@ public class RankView : UnityEngine.MonoBehaviour
 		UnityEngine.Texture2D recordTexture = Root.LoadImage("rank_bt5");
 		this.rectRecord = Root.DrawImage(new UnityEngine.Rect(Root.REF_SCREEN_WIDTH - backSize.x - 8f, backTexture.height + 28, backTexture.width, backTexture.height), recordTexture);
 		// Language 1 selects the Chinese strings and a larger font throughout this screen.
-		int fontSize = (Root.language == 1) ? 20 : 16;
+		int fontSize = (Root.language == Root.LANGUAGE_ZH_CHT) ? 20 : 16;
 		UnityEngine.Color headerColor = new UnityEngine.Color(0.99f, 0.96f, 0.89f, 1f);
 		UnityEngine.Color textColor = new UnityEngine.Color(0.99f, 0.96f, 0.89f, 1f);
 		string[] nameHeadersZh = new string[] { "名次", "暱稱" };
@@ -126,13 +126,13 @@ public class RankView : UnityEngine.MonoBehaviour
 		int[] columns = new int[] { 26, 92, 272, 402, 522, 596, 670 };
 		int[] forceColumns = new int[] { 26, 92, 340, 445, 526, 598, 670 };
 		float headerY = top + 70f;
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[0] - 6f, headerY, columns[1] - columns[0], 30f), (Root.language == 1) ? nameHeadersZh[0] : nameHeadersEn[0], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[1], headerY, columns[2] - columns[1], 30f), (Root.language == 1) ? nameHeadersZh[1] : nameHeadersEn[1], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[2], headerY, columns[3] - columns[2], 30f), (Root.language == 1) ? statHeadersZh[0] : statHeadersEn[0], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[3], headerY, columns[4] - columns[3], 30f), (Root.language == 1) ? statHeadersZh[1] : statHeadersEn[1], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[4], headerY, columns[5] - columns[4], 30f), (Root.language == 1) ? statHeadersZh[2] : statHeadersEn[2], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[5], headerY, columns[6] - columns[5], 30f), (Root.language == 1) ? statHeadersZh[3] : statHeadersEn[3], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
-		Root.DrawLabel(new UnityEngine.Rect(left + columns[6], headerY, left + backSize.x - columns[6], 30f), (Root.language == 1) ? statHeadersZh[4] : statHeadersEn[4], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[0] - 6f, headerY, columns[1] - columns[0], 30f), (Root.language == Root.LANGUAGE_ZH_CHT) ? nameHeadersZh[0] : nameHeadersEn[0], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[1], headerY, columns[2] - columns[1], 30f), (Root.language == Root.LANGUAGE_ZH_CHT) ? nameHeadersZh[1] : nameHeadersEn[1], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[2], headerY, columns[3] - columns[2], 30f), (Root.language == Root.LANGUAGE_ZH_CHT) ? statHeadersZh[0] : statHeadersEn[0], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[3], headerY, columns[4] - columns[3], 30f), (Root.language == Root.LANGUAGE_ZH_CHT) ? statHeadersZh[1] : statHeadersEn[1], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[4], headerY, columns[5] - columns[4], 30f), (Root.language == Root.LANGUAGE_ZH_CHT) ? statHeadersZh[2] : statHeadersEn[2], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[5], headerY, columns[6] - columns[5], 30f), (Root.language == Root.LANGUAGE_ZH_CHT) ? statHeadersZh[3] : statHeadersEn[3], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
+		Root.DrawLabel(new UnityEngine.Rect(left + columns[6], headerY, left + backSize.x - columns[6], 30f), (Root.language == Root.LANGUAGE_ZH_CHT) ? statHeadersZh[4] : statHeadersEn[4], headerColor, fontSize, UnityEngine.TextAnchor.UpperLeft);
 		// The player's own row sits above the header. A rank of -1 is shown as "*", and the stat
 		// cells then fall back to the player's local scoring record.
 		if (this.rankService.myRanks[this.rankType] != null)
@@ -185,12 +185,12 @@ public class RankView : UnityEngine.MonoBehaviour
 		}
 		else if (UnityEngine.Application.internetReachability == UnityEngine.NetworkReachability.NotReachable)
 		{
-			string message = (Root.language == 1) ? "此為全球線上排行榜，請在連線狀態下觀看。" : "Online ranking must have internet connection!";
+			string message = (Root.language == Root.LANGUAGE_ZH_CHT) ? "此為全球線上排行榜，請在連線狀態下觀看。" : "Online ranking must have internet connection!";
 			Root.DrawLabel(new UnityEngine.Rect(0f, Root.REF_SCREEN_HEIGHT / 2f, Root.REF_SCREEN_WIDTH, 58f), message, textColor, fontSize, UnityEngine.TextAnchor.MiddleCenter);
 		}
 		if (this.rankService.myRanks[this.rankType] != null)
 		{
-			Root.DrawLabel(new UnityEngine.Rect(0f, Root.REF_SCREEN_HEIGHT - 20f, Root.REF_SCREEN_WIDTH, 20f), ((Root.language == 1) ? "上次更新時間：" : "Update: ") + this.rankService.timestamps[this.rankType], UnityEngine.Color.yellow, 14, UnityEngine.TextAnchor.UpperCenter);
+			Root.DrawLabel(new UnityEngine.Rect(0f, Root.REF_SCREEN_HEIGHT - 20f, Root.REF_SCREEN_WIDTH, 20f), ((Root.language == Root.LANGUAGE_ZH_CHT) ? "上次更新時間：" : "Update: ") + this.rankService.timestamps[this.rankType], UnityEngine.Color.yellow, 14, UnityEngine.TextAnchor.UpperCenter);
 		}
 		// Next shows only when more pages remain. Released re-checks the same bounds before using
 		// rectNext, because the rect keeps its last drawn value.

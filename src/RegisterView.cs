@@ -78,7 +78,7 @@ public class RegisterView : MonoBehaviour
 
 	public void RegisterComplete()
 	{
-		this.dialog = new DialogView((Root.language != 1) ? "Register succeed!" : "註冊成功!", new DialogView.ProcessExitDelegate(this.ConfirmDialog), false, true);
+		this.dialog = new DialogView((Root.language != Root.LANGUAGE_ZH_CHT) ? "Register succeed!" : "註冊成功!", new DialogView.ProcessExitDelegate(this.ConfirmDialog), false, true);
 		this.dialog.tag = "RegisterComplete";
 	}
 
@@ -87,7 +87,7 @@ public class RegisterView : MonoBehaviour
 	/// </summary>
 	public void RegisterFailed()
 	{
-		this.dialog = new DialogView((Root.language != 1) ? "Register failed, try again." : "註冊失敗，請重新嘗試", new DialogView.ProcessExitDelegate(this.ConfirmDialog), false, true);
+		this.dialog = new DialogView((Root.language != Root.LANGUAGE_ZH_CHT) ? "Register failed, try again." : "註冊失敗，請重新嘗試", new DialogView.ProcessExitDelegate(this.ConfirmDialog), false, true);
 		this.dialog.tag = "RegisterFail";
 		this.registerState = RegisterView.RegisterState.STATE_EDITING;
 	}
@@ -112,7 +112,7 @@ public class RegisterView : MonoBehaviour
 		// This changes the shared skin's TextField style, so the font size carries over to other
 		// text fields that use the skin.
 		GUIStyle style = GUI.skin.GetStyle("TextField");
-		int fontSize = (Root.language != 1) ? 28 : 32;
+		int fontSize = (Root.language != Root.LANGUAGE_ZH_CHT) ? 28 : 32;
 		style.fontSize = fontSize;
 		Rect position = new Rect(x + 84f, y + 4f, 490f, 60f);
 		Root.DrawLabel(position, this.email, Color.black, fontSize, TextAnchor.MiddleLeft);
@@ -129,7 +129,7 @@ public class RegisterView : MonoBehaviour
 			this.editPassword1 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword1, MAX_PASSWORD_LENGTH, style);
 			if (this.editPassword1.Length <= 0)
 			{
-				Root.DrawLabel(position, (Root.language != 1) ? " password" : " 請輸入密碼", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
+				Root.DrawLabel(position, (Root.language != Root.LANGUAGE_ZH_CHT) ? " password" : " 請輸入密碼", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
 			}
 			// Error 4 (empty password) clears itself as soon as any text is typed. Moving the
 			// close rect to x = -1 with zero size makes it unhittable.
@@ -138,7 +138,7 @@ public class RegisterView : MonoBehaviour
 				Texture2D errorTexture = Root.LoadImage("login_error2");
 				Root.DrawImageRetainAspectRatio(new Vector2(x + 22f, y - 45f), errorTexture);
 				Rect errorRect = new Rect(x + 23f, y - 45f, errorTexture.width, errorTexture.height);
-				Root.DrawLabel(errorRect, (Root.language != 1) ? "empty password!" : "密碼不可空白", Color.white, fontSize - 4, TextAnchor.MiddleCenter);
+				Root.DrawLabel(errorRect, (Root.language != Root.LANGUAGE_ZH_CHT) ? "empty password!" : "密碼不可空白", Color.white, fontSize - 4, TextAnchor.MiddleCenter);
 				Rect rectButton = new Rect(errorRect.x + 322f, errorRect.y, 60f, 60f);
 				this.rectCloseErrMsg = Root.ConvertRectAspect(rectButton);
 				if (!string.IsNullOrEmpty(this.editPassword1))
@@ -166,14 +166,14 @@ public class RegisterView : MonoBehaviour
 			this.editPassword2 = Root.DrawPasswordFieldRetainAspectRatio(position, this.editPassword2, MAX_PASSWORD_LENGTH, style);
 			if (this.editPassword2.Length <= 0)
 			{
-				Root.DrawLabel(position, (Root.language != 1) ? " re-type password" : " 確認密碼", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
+				Root.DrawLabel(position, (Root.language != Root.LANGUAGE_ZH_CHT) ? " re-type password" : " 確認密碼", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
 			}
 			if (this.errCode == 1)
 			{
 				Texture2D errorTexture = Root.LoadImage("login_error2");
 				Root.DrawImageRetainAspectRatio(new Vector2(x + 22f, y - 45f), errorTexture);
 				Rect errorRect = new Rect(x + 23f, y - 45f, errorTexture.width, errorTexture.height);
-				Root.DrawLabel(errorRect, (Root.language != 1) ? "password mismatch" : "密碼不一致", Color.white, fontSize - 4, TextAnchor.MiddleCenter);
+				Root.DrawLabel(errorRect, (Root.language != Root.LANGUAGE_ZH_CHT) ? "password mismatch" : "密碼不一致", Color.white, fontSize - 4, TextAnchor.MiddleCenter);
 				Rect rectButton = new Rect(errorRect.x + 322f, errorRect.y, 60f, 60f);
 				this.rectCloseErrMsg = Root.ConvertRectAspect(rectButton);
 				// The mismatch error stays until either field differs from the values that were
@@ -204,7 +204,7 @@ public class RegisterView : MonoBehaviour
 			this.editNickname = Root.DrawTextFieldRetainAspectRatio(position, this.editNickname, MAX_NICKNAME_LENGTH, style);
 			if (this.editNickname.Length <= 0)
 			{
-				Root.DrawLabel(position, (Root.language != 1) ? " type nickname here (default:" + this.nickname + ")" : " 請設定暱稱 (預設為：" + this.nickname + ")", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
+				Root.DrawLabel(position, (Root.language != Root.LANGUAGE_ZH_CHT) ? " type nickname here (default:" + this.nickname + ")" : " 請設定暱稱 (預設為：" + this.nickname + ")", new Color(0.625f, 0.527343762f, 0.371093750f), fontSize, TextAnchor.MiddleLeft);
 			}
 		}
 		else
@@ -262,7 +262,7 @@ public class RegisterView : MonoBehaviour
 				// stays until RegisterComplete or RegisterFailed replaces it.
 				this.registerState = RegisterView.RegisterState.STATE_LOGGING;
 				this.registerViewDelegate(1);
-				this.dialog = new DialogView((Root.language != 1) ? "Registering.." : "註冊帳號中..", null, false, false);
+				this.dialog = new DialogView((Root.language != Root.LANGUAGE_ZH_CHT) ? "Registering.." : "註冊帳號中..", null, false, false);
 				return;
 			}
 		}

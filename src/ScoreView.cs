@@ -198,7 +198,7 @@ public class ScoreView
                 rectCloseAd = Root.DrawAdMobMidiumFrame();
             } else {
                 var r = new Rect(x,y,t.width,t.height);
-                Root.DrawLabel( r,Root.language==1?"荒莊":"TIE",Color.white,28,TextAnchor.MiddleCenter);
+                Root.DrawLabel( r,Root.language==Root.LANGUAGE_ZH_CHT?"荒莊":"TIE",Color.white,28,TextAnchor.MiddleCenter);
             }
             return;
         }
@@ -210,12 +210,12 @@ public class ScoreView
         int points = 0;
         foreach(var score in scores) {
             var r = new Rect(x+24,yi,t.width-80,height-4);
-            Root.DrawLabel( r,Root.language==1? HKMJScores[score.id] : HKMJScores_en[score.id],
-                           Color.white,Root.language==1?26:22,TextAnchor.MiddleLeft);
+            Root.DrawLabel( r,Root.language==Root.LANGUAGE_ZH_CHT? HKMJScores[score.id] : HKMJScores_en[score.id],
+                           Color.white,Root.language==Root.LANGUAGE_ZH_CHT?26:22,TextAnchor.MiddleLeft);
 
             r = new Rect(x+t.width-90,yi,80,height-4);
-            Root.DrawLabel( r,string.Empty + score.point +(Root.language==1 ?"番":"Pt"),
-                           Color.white,Root.language==1?26:22,TextAnchor.MiddleLeft);
+            Root.DrawLabel( r,string.Empty + score.point +(Root.language==Root.LANGUAGE_ZH_CHT ?"番":"Pt"),
+                           Color.white,Root.language==Root.LANGUAGE_ZH_CHT?26:22,TextAnchor.MiddleLeft);
             
             points += score.point;
             yi += height;
@@ -224,8 +224,8 @@ public class ScoreView
         // The total sits one row above the board's bottom edge, not straight after the last score
         // row.
         var rr = new Rect(x+24,y+t.height-height-10,t.width-80,height-4);//space for total
-        Root.DrawLabel( rr,(Root.language==1?"合計:":"Total:") + points + (Root.language==1 ?"番":"Pt"),
-                       Color.white,Root.language==1?26:22,TextAnchor.MiddleLeft);
+        Root.DrawLabel( rr,(Root.language==Root.LANGUAGE_ZH_CHT?"合計:":"Total:") + points + (Root.language==Root.LANGUAGE_ZH_CHT ?"番":"Pt"),
+                       Color.white,Root.language==Root.LANGUAGE_ZH_CHT?26:22,TextAnchor.MiddleLeft);
 	}
 
     /// <summary>

@@ -10,7 +10,7 @@ public class SessionReportView : MonoBehaviour
 	/// <summary>
 	/// The default title is for a four-round session. StartOnlineReport overrides it for one round.
 	/// </summary>
-	string title = Root.language==1 ? "本場比賽已完成四圈16局！" : "4-Rounds game completed!";
+	string title = Root.language==Root.LANGUAGE_ZH_CHT ? "本場比賽已完成四圈16局！" : "4-Rounds game completed!";
 	private List<PlayerEntity> players;
 	private int theme;
 	public delegate void ProcessExitDelegate();
@@ -25,7 +25,7 @@ public class SessionReportView : MonoBehaviour
 	private static Vector2 posExit = new Vector2(875f,9f);
 
     public void StartOnlineReport(List<PlayerEntity> players,ProcessExitDelegate _delegate) {
-        title = Root.language==1 ? "本場比賽已完成1圈4局！" : "1-Rounds game completed!";
+        title = Root.language==Root.LANGUAGE_ZH_CHT ? "本場比賽已完成1圈4局！" : "1-Rounds game completed!";
        StartReport(players,_delegate);
     }
 

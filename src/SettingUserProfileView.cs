@@ -41,8 +41,8 @@ public class SettingUserProfileView : SettingItemView {
 		
 		// Root.language 1 selects the Chinese label and font size; any other value falls back to
 		// English.
-		string nickname = (Root.language==1?"暱稱：":"Nickname: ")+player.username;
-		int fontSize = (Root.language==1?32:28);
+		string nickname = (Root.language==Root.LANGUAGE_ZH_CHT?"暱稱：":"Nickname: ")+player.username;
+		int fontSize = (Root.language==Root.LANGUAGE_ZH_CHT?32:28);
 		
 		Root.DrawLabel(new Rect(x+60,y+160,background.width/2,60), nickname, Color.white, fontSize, TextAnchor.UpperLeft);
 		

@@ -223,7 +223,7 @@ public class SettingsView : MonoBehaviour {
 						Debug.Log("文字切換,Root.language="+Root.language);
 						// The language alternates between 1 and 2; any other stored value becomes
 						// 1.
-						Root.language = (Root.language==1?2:1);
+						Root.language = (Root.language==Root.LANGUAGE_ZH_CHT?2:1);
 						Debug.Log("文字切換,Root.language="+Root.language);
 						Root.WriteInt("language",Root.language);
 						Debug.Log("文字切換Done");
@@ -331,7 +331,7 @@ public class SettingsView : MonoBehaviour {
 			} else if(nordetiaLoginView != null) {
 				nordetiaLoginView.SwitchComplete();
 			} else {
-				dialog = new DialogView((Root.language==1?"切換帳號成功！目前使用帳號：":"Switch account to : ")+Account.currentPlayer.username,
+				dialog = new DialogView((Root.language==Root.LANGUAGE_ZH_CHT?"切換帳號成功！目前使用帳號：":"Switch account to : ")+Account.currentPlayer.username,
 				                        new DialogView.ProcessExitDelegate(ExitFromDialog),false,true);
 			}
 			

@@ -315,7 +315,7 @@ public class TableView: UnityEngine.MonoBehaviour {
         			Root.DrawLabelX(new UnityEngine.Rect(pos2.x + arrow.width + 4, pos2.y, time.width, time.height), ""+countdown, new UnityEngine.Color(1,1,1), 30, UnityEngine.TextAnchor.MiddleCenter);
 				}
 				else if (!gameover) {
-					string text = Root.language == 1? "理牌中，請稍候..." : "preparing...";
+					string text = Root.language == Root.LANGUAGE_ZH_CHT? "理牌中，請稍候..." : "preparing...";
 					Root.DrawLabel(new UnityEngine.Rect(0, pos2.y, Root.REF_SCREEN_WIDTH, 60), text, new UnityEngine.Color(1,1,1), 30, UnityEngine.TextAnchor.MiddleCenter);
 				}
 				break;
@@ -342,7 +342,7 @@ public class TableView: UnityEngine.MonoBehaviour {
 		}
 		
 		if (scoreNotifyTick > 0) {
-			string notifyText = Root.language == 1? "番數不足,無法胡牌" : "Not enough fans!";
+			string notifyText = Root.language == Root.LANGUAGE_ZH_CHT? "番數不足,無法胡牌" : "Not enough fans!";
 			int fontSize = 20;
 			Root.DrawLabel(new UnityEngine.Rect(340, 596 - SouthSiteView.adSize.y, 350, 40), notifyText, UnityEngine.Color.gray, fontSize, UnityEngine.TextAnchor.UpperLeft);
 		}
@@ -647,7 +647,7 @@ public class TableView: UnityEngine.MonoBehaviour {
 			// Leaving online costs 3 points unless the game is over and this is the fourth match
 			// (matches + 1 >= 4), for example matches = 3 after the last win.
 			if(gameMode == GameMode.GAME_MODE_ONLINE && (!gameover || (matches + 1) < 4)) {
-				dialog = new DialogView(Root.language == 1? "中途離開懲罰3威幣，並且影響其他玩家，確定離開？" : "Quit now will be punished with 3 WebiCoins, do you really want to quit?", DialogCallback, true, true);
+				dialog = new DialogView(Root.language == Root.LANGUAGE_ZH_CHT? "中途離開懲罰3威幣，並且影響其他玩家，確定離開？" : "Quit now will be punished with 3 WebiCoins, do you really want to quit?", DialogCallback, true, true);
 			}
 			else {
 				Root.ClickSound();

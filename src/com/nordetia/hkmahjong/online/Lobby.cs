@@ -202,7 +202,7 @@ namespace com.nordetia.hkmahjong.online
                 // cleared this way.
                 if (connecting && gameClient.State != ClientState.JoinedLobby && (dialog == null))
                 {
-                    string msg = ((Root.language == 1) ? ("連線中，請稍候...") : ("Connecting..."));
+                    string msg = ((Root.language == Root.LANGUAGE_ZH_CHT) ? ("連線中，請稍候...") : ("Connecting..."));
                     dialog = new DialogView(msg, DialogCallback, false, false);
                     dialog.tag = "connecting";
                 }
@@ -233,13 +233,13 @@ namespace com.nordetia.hkmahjong.online
                             if (connecting && (dialog == null || dialog.tag.Equals("connecting")))
                             {
                                 gameClient.Booted();
-                                string msg = ((Root.language == 1) ? ("連線失敗，重新嘗試?") : ("Disconnected! Try again?"));
+                                string msg = ((Root.language == Root.LANGUAGE_ZH_CHT) ? ("連線失敗，重新嘗試?") : ("Disconnected! Try again?"));
                                 dialog = new DialogView(msg, DialogCallback, true, true);
                             }
                             else if (clientState == ClientState.JoinedLobby)
                             {
                                 gameClient.Booted();
-                                string msg = ((Root.language == 1) ? ("連線失敗，重新嘗試?") : ("Disconnected! Try again?"));
+                                string msg = ((Root.language == Root.LANGUAGE_ZH_CHT) ? ("連線失敗，重新嘗試?") : ("Disconnected! Try again?"));
                                 dialog = new DialogView(msg, DialogCallback, true, true);
                             }
                         }
@@ -251,7 +251,7 @@ namespace com.nordetia.hkmahjong.online
             }
             else if (dialog == null && connecting)
             {
-                string msg = ((Root.language == 1) ? ("連線中，請稍候...") : ("Connecting..."));
+                string msg = ((Root.language == Root.LANGUAGE_ZH_CHT) ? ("連線中，請稍候...") : ("Connecting..."));
                 dialog = new DialogView(msg, DialogCallback, false, false);
                 dialog.tag = "connecting";
             }
@@ -273,16 +273,16 @@ namespace com.nordetia.hkmahjong.online
             Texture2D btnJoinTex = Root.LoadImage("lobby_btn_join");
             rectRandomJoin = Root.DrawImage(new Vector2(368, 240), btnJoinTex);
 
-            int font = (Root.language == 1) ? 24 : 20;
-            Root.DrawLabel(new Rect(228, 30, 200, 60), (Root.language == 1) ? ("遊戲中") : ("Playing"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
+            int font = (Root.language == Root.LANGUAGE_ZH_CHT) ? 24 : 20;
+            Root.DrawLabel(new Rect(228, 30, 200, 60), (Root.language == Root.LANGUAGE_ZH_CHT) ? ("遊戲中") : ("Playing"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
 
-            Root.DrawLabel(new Rect(358, 30, 200, 60), "" + (gameClient.PlayersInRoomsCount) + ((Root.language == 1) ? ("人") : ("")), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect(358, 30, 200, 60), "" + (gameClient.PlayersInRoomsCount) + ((Root.language == Root.LANGUAGE_ZH_CHT) ? ("人") : ("")), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
 
-            Root.DrawLabel(new Rect(506, 30, 200, 60), (Root.language == 1) ? ("等待配桌") : ("Waiting"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect(506, 30, 200, 60), (Root.language == Root.LANGUAGE_ZH_CHT) ? ("等待配桌") : ("Waiting"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
 
-            Root.DrawLabel(new Rect(652, 30, 200, 60), "" + (gameClient.PlayersOnMasterCount) + ((Root.language == 1) ? ("人") : ("")), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect(652, 30, 200, 60), "" + (gameClient.PlayersOnMasterCount) + ((Root.language == Root.LANGUAGE_ZH_CHT) ? ("人") : ("")), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
 
-            Root.DrawLabel(new Rect(720, 100, 200, 60), (Root.language == 1) ? ("配對中/遊戲桌數") : ("Matching/All Rooms"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect(720, 100, 200, 60), (Root.language == Root.LANGUAGE_ZH_CHT) ? ("配對中/遊戲桌數") : ("Matching/All Rooms"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
 
             Root.DrawLabel(new Rect(916, 100, 200, 60), "" + (gameClient.RoomInfoList.Count) + "/" + (gameClient.RoomsCount), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
 
@@ -293,24 +293,24 @@ namespace com.nordetia.hkmahjong.online
             }
             Root.DrawLabel(new Rect(124, y0, 200, 60), gameClient.PlayerName, new Color(1f, 0.9375f, 0.48828125f), 24, TextAnchor.UpperLeft);
 
-            Root.DrawLabel(new Rect(366, y0, 200, 60), (Root.language == 1) ? ("積分:") : ("Score:"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect(366, y0, 200, 60), (Root.language == Root.LANGUAGE_ZH_CHT) ? ("積分:") : ("Score:"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
             if (gameClient.LocalPlayer.CustomProperties.ContainsKey("score"))
             {
                 int score = (int)gameClient.LocalPlayer.CustomProperties["score"];
                 Root.DrawLabel(new Rect(430, y0, 200, 60), "" + (score), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
             }
 
-            Root.DrawLabel(new Rect(590, y0, 200, 60), (Root.language == 1) ? ("威幣:") : ("WebiCoins:"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
-            Root.DrawLabel(new Rect((Root.language == 1) ? (659) : (699), y0, 200, 60), "" + (player.point), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect(590, y0, 200, 60), (Root.language == Root.LANGUAGE_ZH_CHT) ? ("威幣:") : ("WebiCoins:"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect((Root.language == Root.LANGUAGE_ZH_CHT) ? (659) : (699), y0, 200, 60), "" + (player.point), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
 
-            Root.DrawLabel(new Rect(366, y1, 200, 60), (Root.language == 1) ? ("局數:") : ("Matches:"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect(366, y1, 200, 60), (Root.language == Root.LANGUAGE_ZH_CHT) ? ("局數:") : ("Matches:"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
             if (gameClient.LocalPlayer.CustomProperties.ContainsKey("matches"))
             {
                 int matches = (int)gameClient.LocalPlayer.CustomProperties["matches"];
-                Root.DrawLabel(new Rect((Root.language == 1) ? (430) : (460), y1, 200, 60), "" + (matches), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
+                Root.DrawLabel(new Rect((Root.language == Root.LANGUAGE_ZH_CHT) ? (430) : (460), y1, 200, 60), "" + (matches), new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
             }
 
-            Root.DrawLabel(new Rect(590, y1, 200, 60), (Root.language == 1) ? ("胡牌/自摸/放槍:") : ("Wins/SelfDraws/Losses"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
+            Root.DrawLabel(new Rect(590, y1, 200, 60), (Root.language == Root.LANGUAGE_ZH_CHT) ? ("胡牌/自摸/放槍:") : ("Wins/SelfDraws/Losses"), new Color(1f, 1f, 1f), font, TextAnchor.UpperLeft);
             // The wins, self-draws and losses entries are read whenever "matches" is present, so
             // all three must be set together with it.
             if (gameClient.LocalPlayer.CustomProperties.ContainsKey("matches"))
@@ -318,7 +318,7 @@ namespace com.nordetia.hkmahjong.online
                 int wins = (int)gameClient.LocalPlayer.CustomProperties["wins"];
                 int selfdraws = (int)gameClient.LocalPlayer.CustomProperties["selfdraws"];
                 int losses = (int)gameClient.LocalPlayer.CustomProperties["losses"];
-                Root.DrawLabel(new Rect((Root.language == 1) ? (770) : (810), y1, 200, 60), "" + wins + "/" + selfdraws + "/" + losses, new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
+                Root.DrawLabel(new Rect((Root.language == Root.LANGUAGE_ZH_CHT) ? (770) : (810), y1, 200, 60), "" + wins + "/" + selfdraws + "/" + losses, new Color(1f, 0.9375f, 0.48828125f), font, TextAnchor.UpperLeft);
             }
 
             Texture2D itemTex = Root.LoadImage("lobby_table");
@@ -376,7 +376,7 @@ namespace com.nordetia.hkmahjong.online
                 Vector2 pos = posList[i++];
                 Root.DrawImage(pos, playerBgTex);
                 Root.DrawLabel(new Rect(pos.x + 110, pos.y + 25, 200, 60), player.Name, new Color(1f, 1f, 1f), 24, TextAnchor.UpperLeft);
-                Root.DrawLabel(new Rect(pos.x + 110, pos.y + 80, 200, 60), ((Root.language == 1) ? ("積分:") : ("Score:")) + player.CustomProperties["score"], new Color(1f, 1f, 1f), 22, TextAnchor.UpperLeft);
+                Root.DrawLabel(new Rect(pos.x + 110, pos.y + 80, 200, 60), ((Root.language == Root.LANGUAGE_ZH_CHT) ? ("積分:") : ("Score:")) + player.CustomProperties["score"], new Color(1f, 1f, 1f), 22, TextAnchor.UpperLeft);
 
                 // Each player is resolved to a photo only once per room visit: a cached texture, a
                 // download for http URLs, or a default avatar by gender. The list is cleared on
@@ -449,7 +449,7 @@ namespace com.nordetia.hkmahjong.online
 				}
             }
 
-            string msg = (Root.language == 1) ? ("等待其它玩家加入...") : ("Waiting for more players...");
+            string msg = (Root.language == Root.LANGUAGE_ZH_CHT) ? ("等待其它玩家加入...") : ("Waiting for more players...");
             Rect rect = new Rect(0, Root.REF_SCREEN_HEIGHT / 2 - 80, Root.REF_SCREEN_WIDTH, 30);
             Root.DrawLabel(rect, msg, new Color(0.7f, 0.7f, 0.7f), 24, TextAnchor.MiddleCenter);
         }

@@ -183,7 +183,7 @@ namespace com.nordetia.hkmahjong.online
 			
 			waitForGameData = true;
 			waitTime = System.DateTime.Now;
-			string text = Root.language==1? "載入牌局資料中，請稍候..." : "Loading game data...";
+			string text = Root.language==Root.LANGUAGE_ZH_CHT? "載入牌局資料中，請稍候..." : "Loading game data...";
 		    gameDataDialog = new DialogView(text, DialogCallback, false, false);
     	}
 
@@ -681,7 +681,7 @@ namespace com.nordetia.hkmahjong.online
 					return;
 				
 				debugString += "LeaveEvent:" + encoderPlayer.username;
-				string message = Root.language==1? "玩家" : "Player: ";
+				string message = Root.language==Root.LANGUAGE_ZH_CHT? "玩家" : "Player: ";
 				List<PlayerEntity> gone = new List<PlayerEntity>(players);
 				foreach(ExitGames.Client.Photon.LoadBalancing.Player p in gameClient.CurrentRoom.Players.Values){
 					gone.Remove(photonPlayerToMJPlayer[p.ID]);
@@ -695,7 +695,7 @@ namespace com.nordetia.hkmahjong.online
 					message += gone[i].username;
 					flag = false;
 				}
-				message += Root.language==1? "已離開，遊戲結束。" : " left, game is over.";
+				message += Root.language==Root.LANGUAGE_ZH_CHT? "已離開，遊戲結束。" : " left, game is over.";
 				print ("EventCode.Leave:" + message);
 				
 				if(dicingView != null){
@@ -1347,7 +1347,7 @@ namespace com.nordetia.hkmahjong.online
 		    
 		    if(gameClient!=null){
 			    if(gameClient.State == ExitGames.Client.Photon.LoadBalancing.ClientState.Disconnected){
-					String message = Root.language==1? "網路中斷，重新連接伺服器..." : "Network failed. Back to lobby...";
+					String message = Root.language==Root.LANGUAGE_ZH_CHT? "網路中斷，重新連接伺服器..." : "Network failed. Back to lobby...";
 					quitDialog = new DialogView(message, DialogCallback, false, true);
 					return;
 		   		}
