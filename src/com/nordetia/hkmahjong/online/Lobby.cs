@@ -621,11 +621,11 @@ namespace com.nordetia.hkmahjong.online
                 bannerView.Destroy();
                 bannerView = null;
             }
-            if (button == 0)
+            if (button == (int)DialogView.DIALOG_RESULT.BUTTON_NO)
             {
                 Application.LoadLevel("nordeTiaHK13Mahjong");
             }
-            else if (button == 1)
+            else if (button == (int)DialogView.DIALOG_RESULT.BUTTON_YES)
             {
                 Application.LoadLevel("Lobby");
             }
